@@ -1,0 +1,27 @@
+#!/usr/bin/env bash
+# Installs what the parts need on a Debian machine and starts the local servers they talk to.
+# Safe to run again: what is installed or running already is left as it is.
+set -e
+cd "$(dirname "$0")"
+PKGS="mono-complete xvfb xauth locales python3-aiosmtpd"
+missing=$(for p in $PKGS; do dpkg -s "$p" >/dev/null 2>&1 || echo "$p"; done)
+if [ -n "$missing" ]; then
+  apt-get update -qq
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing >/dev/null
+fi
+if ! locale -a | grep -qi '^pt_BR.utf8$'; then
+  sed -i 's/^# *pt_BR.UTF-8/pt_BR.UTF-8/' /etc/locale.gen
+  grep -q '^pt_BR.UTF-8' /etc/locale.gen || echo 'pt_BR.UTF-8 UTF-8' >> /etc/locale.gen
+  locale-gen >/dev/null
+fi
+
+listening() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
+
+# SMTP server (Debian's python3-aiosmtpd), keeping each message received in a maildir.
+export SMTP_MAILDIR=${SMTP_MAILDIR:-/tmp/enterprise-mail}
+if ! listening 2525; then
+  mkdir -p "$SMTP_MAILDIR"/{tmp,new,cur}
+  setsid /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$SMTP_MAILDIR" \
+    >/tmp/enterprise-smtp.log 2>&1 < /dev/null &
+  for i in $(seq 50); do listening 2525 && break; sleep 0.2; done
+fi
