@@ -3,7 +3,7 @@
 # Safe to run again: what is installed or running already is left as it is.
 set -e
 cd "$(dirname "$0")"
-PKGS="mono-complete xvfb xauth locales python3-aiosmtpd"
+PKGS="mono-complete xvfb xauth locales python3-aiosmtpd mariadb-server"
 missing=$(for p in $PKGS; do dpkg -s "$p" >/dev/null 2>&1 || echo "$p"; done)
 if [ -n "$missing" ]; then
   apt-get update -qq
@@ -25,3 +25,6 @@ if ! listening 2525; then
     >/tmp/enterprise-smtp.log 2>&1 < /dev/null &
   for i in $(seq 50); do listening 2525 && break; sleep 0.2; done
 fi
+
+# MariaDB, the database behind stubs/OleDb (001, 002, 004).
+bash stubs/OleDb/setup-mariadb.sh >/dev/null

@@ -247,7 +247,7 @@ namespace GalveTix.General
         /// <summary>
         /// Retorna o texto da tag data informada no parâmetro xPath. A convenção adotada para identificar
         /// uma tag consiste em utilizar '#' antes do nome da tag. Exemplo: /#NFe/#infNFe/#Id
-        /// O retorno é no formato dd/MM/yyyy hh:mm:ss.
+        /// O retorno é no formato dd/MM/yyyy HH:mm:ss.
         /// </summary>
         /// <param name="xPath">Unique Xpath da tag no formato /#tag1/#tag2</param>
         public string getTagDate(string xPath)
@@ -255,11 +255,13 @@ namespace GalveTix.General
             string strDate = this.getTagText(xPath);
             DateTime dt;
 
-            // A failed parse leaves DateTime.MinValue, so unreadable dates come back as
-            // 01/01/0001; "hh" is the 12-hour clock with no AM/PM marker.
+            // An absent tag gives null. A failed parse leaves DateTime.MinValue, so unreadable
+            // dates come back as 01/01/0001.
+            if (strDate == null)
+                return null;
             DateTime.TryParse(strDate, out dt);
 
-            return dt.ToString("dd/MM/yyyy hh:mm:ss");
+            return dt.ToString("dd/MM/yyyy HH:mm:ss");
         }
         /// <summary>
         /// Retorna um objeto XmlNode com a tag informada no parâmetro xPath. A convenção adotada para identificar
@@ -300,7 +302,8 @@ namespace GalveTix.General
             }
             else
             {
-                return null;
+                // No document loaded: no occurrences.
+                return new XmlDocument().ChildNodes;
             }
         }
 

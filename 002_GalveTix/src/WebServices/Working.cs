@@ -327,9 +327,8 @@ namespace GalveTix.General
 
         public static string Date(string value)
         {
-            // Only null becomes NULL. Unlike Number, an empty string is still formatted and
-            // wrapped in '#' delimiters.
-            if (value == null)
+            // Null or empty text becomes NULL, like Number.
+            if (value == null || value == string.Empty)
                 return "NULL";
 
             return "#" + Format.value(value, "mm/dd/yyyy") + "#";
@@ -337,7 +336,7 @@ namespace GalveTix.General
 
         public static string DateTime(string value)
         {
-            if (value == null)
+            if (value == null || value == string.Empty)
                 return "NULL";
 
             return "#" + Format.value(value, "mm/dd/yyyy HH:mm:ss") + "#";
@@ -425,7 +424,11 @@ namespace GalveTix.General
                                     // every Signature covers only the element it sits beside.
                                     SignedXmlWithId signedXml = new SignedXmlWithId(_XmlDocEnvio);
                                     signedXml.SigningKey = _X509_Cert.PrivateKey;
+                                    // The fiscal layouts require RSA-SHA1 and SHA-1, which newer
+                                    // frameworks no longer use by default.
+                                    signedXml.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA1Url;
                                     Reference reference = new Reference();
+                                    reference.DigestMethod = SignedXml.XmlDsigSHA1Url;
                                     XmlAttributeCollection _Uri = _node.Attributes;
 
                                     foreach (XmlAttribute _atributo in _Uri)

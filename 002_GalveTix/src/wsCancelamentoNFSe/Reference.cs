@@ -6,6 +6,46 @@ namespace GalveTix.wsCancelamentoNFSe {
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "2.0.50727.5483")]
     public delegate void mCancelamentoNFSeCompletedEventHandler(object sender, mCancelamentoNFSeCompletedEventArgs e);
+    
+    /// <summary>
+    /// SOAP 1.1 client of the CancelamentoNFSe service. The address is set by the caller from Config.
+    /// </summary>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Web.Services.WebServiceBindingAttribute(Name="CancelamentoNFSeSoap", Namespace="http://tempuri.org/")]
+    public partial class CancelamentoNFSe : System.Web.Services.Protocols.SoapHttpClientProtocol {
+        
+        public CancelamentoNFSe() {
+        }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/mCancelamentoNFSe", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public string mCancelamentoNFSe(string remessa, string cabecalho) {
+            object[] results = this.Invoke("mCancelamentoNFSe", new object[] {
+                        remessa,
+                        cabecalho});
+            return ((string)(results[0]));
+        }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "2.0.50727.5483")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    public partial class mCancelamentoNFSeCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        private object[] results;
+        
+        internal mCancelamentoNFSeCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+            this.results = results;
+        }
+        
+        public string Result {
+            get {
+                this.RaiseExceptionIfNecessary();
+                return ((string)(this.results[0]));
+            }
+        }
+    }
 }
 namespace GalveTix.wsConsultaLoteRPS {
     using System.Web.Services;
