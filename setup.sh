@@ -3,7 +3,7 @@
 # Safe to run again: what is installed or running already is left as it is.
 set -e
 cd "$(dirname "$0")"
-PKGS="mono-complete xvfb xauth locales python3-aiosmtpd mariadb-server"
+PKGS="mono-complete xvfb xauth locales python3-aiosmtpd mariadb-server openssl"
 missing=$(for p in $PKGS; do dpkg -s "$p" >/dev/null 2>&1 || echo "$p"; done)
 if [ -n "$missing" ]; then
   apt-get update -qq
@@ -28,3 +28,13 @@ fi
 
 # MariaDB, the database behind stubs/OleDb (001, 002, 004).
 bash stubs/OleDb/setup-mariadb.sh >/dev/null
+
+# Test A1 certificate in Mono's store (serial in stubs/certificate/out/serial.txt).
+bash stubs/certificate/make-cert.sh >/dev/null
+
+# Stand-in for the SEFAZ, city NFS-e and CEP web services on 127.0.0.1:8085.
+if ! listening 8085; then
+  dotnet build -v q -nologo stubs/StandIns/StandIns.csproj >/dev/null
+  setsid mono stubs/StandIns/bin/Debug/net48/StandIns.exe 8085 >/tmp/enterprise-standins.log 2>&1 < /dev/null &
+  for i in $(seq 50); do listening 8085 && break; sleep 0.2; done
+fi

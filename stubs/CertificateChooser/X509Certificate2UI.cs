@@ -3,12 +3,13 @@
 // (with and without the owner window handle). A small WinForms dialog listing the certificates;
 // the first one is selected and OK is the default button. Cancel gives an empty collection.
 // Compiled as source into the callers (CertificateChooser.props); this type wins over System.Security's (CS0436).
+// Internal, so parts that reference each other (002 <- 005, 007; 004 <- 007) don't export clashing copies.
 using System.Drawing;
 using System.Windows.Forms;
 
 namespace System.Security.Cryptography.X509Certificates
 {
-    public static class X509Certificate2UI
+    internal static class X509Certificate2UI
     {
         public static X509Certificate2Collection SelectFromCollection(X509Certificate2Collection certificates, string title, string message, X509SelectionFlag selectionFlag)
         {
