@@ -4,6 +4,7 @@ using System.Xml;
 using System.Security.Cryptography.Xml;
 using System.Security.Cryptography;
 using System.Security.Policy;
+using SignedXmlWithId = GalveTix.General.SignedXmlWithId;
 
 namespace renlatra
 {
@@ -177,7 +178,10 @@ namespace renlatra
                     {
                         SignedXmlWithId signedXml = new SignedXmlWithId(doc);
                         signedXml.SigningKey = X509.PrivateKey;
+                        // The layouts require RSA-SHA1 with a SHA-1 digest, not the runtime default.
+                        signedXml.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA1Url;
                         Reference reference = new Reference();
+                        reference.DigestMethod = SignedXml.XmlDsigSHA1Url;
 
                         // Only an attribute named exactly "Id" is used. The "#" form is a
                         // same-document reference, resolved through SignedXmlWithId.GetIdElement.

@@ -85,7 +85,7 @@ namespace Sefaz.WebServices
                 this.verAplic = file0.getTagText("#verAplic");
                 this.cStat = file0.getTagText("#cStat");
                 this.xMotivo = file0.getTagText("#xMotivo");
-                this.cUf = file0.getTagText("#cUf");
+                this.cUf = file0.getTagText("#cUF");
 
                 // infRec may be absent, for example when the batch is rejected. nRec, dhRecbto and
                 // tMed then stay null while cStat and xMotivo are still filled.

@@ -80,7 +80,7 @@ namespace Sefaz.WebServices
 			{
 				// int.Parse throws on a missing or non-numeric tpAmb, which aborts construction.
 				this.tpAmb = (Ambiente)int.Parse(file0.getTagText("#tpAmb"));
-				this.cUf = file0.getTagText("#cUf");
+				this.cUf = file0.getTagText("#cUF");
 				this.verAplic = file0.getTagText("#verAplic");
 				this.cStat = file0.getTagText("#cStat");
 				this.xMotivo = file0.getTagText("#xMotivo");

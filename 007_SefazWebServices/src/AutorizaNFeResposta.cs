@@ -34,7 +34,7 @@ namespace Sefaz.WebServices
                 verAplic = retEnvi.getTagText("#verAplic");
                 cStat = retEnvi.getTagText("#cStat");
                 xMotivo = retEnvi.getTagText("#xMotivo");
-                cUf = retEnvi.getTagText("#cUf");
+                cUf = retEnvi.getTagText("#cUF");
                 dhRecbto = retEnvi.getTagDate("#dhRecbto");
 
                 // infRec is present only when the batch was accepted. nRec and tMed stay null

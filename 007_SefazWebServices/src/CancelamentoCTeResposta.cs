@@ -1,8 +1,6 @@
 using System;
 using Sefaz.Xml;
-using Sefaz.Exceptions;
 using System.Runtime.InteropServices;
-using Sefaz.Security.Certificates;
 
 namespace Sefaz.WebServices
 {

@@ -2,7 +2,6 @@ using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
 using Sefaz.cteRetRecepcao;
-using Sefaz.Security.Certificates;
 using System.Runtime.InteropServices;
 
 namespace Sefaz.WebServices

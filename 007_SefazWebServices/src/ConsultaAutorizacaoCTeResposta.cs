@@ -29,7 +29,7 @@ namespace Sefaz.WebServices
                 this.nRec = xmlRetorno.getTagText("#nRec");
                 this.cStat = xmlRetorno.getTagText("#cStat");
                 this.xMotivo = xmlRetorno.getTagText("#xMotivo");
-                this.cUf = xmlRetorno.getTagText("#cUf");
+                this.cUf = xmlRetorno.getTagText("#cUF");
                 this.versao = xmlRetorno.getTagText("@versao");
 
                 XmlNode nodeProtCTe = xmlRetorno.getTag("#protCTe");

@@ -30,7 +30,7 @@ namespace Sefaz.WebServices
                 this.nRec = xmlRetorno.getTagText("#nRec");
                 this.cStat = xmlRetorno.getTagText("#cStat");
                 this.xMotivo = xmlRetorno.getTagText("#xMotivo");
-                this.cUf = xmlRetorno.getTagText("#cUf");
+                this.cUf = xmlRetorno.getTagText("#cUF");
                 this.dhRecbto = xmlRetorno.getTagDate("#dhRecbto");
                 this.versao = xmlRetorno.getTagText("@versao");
 

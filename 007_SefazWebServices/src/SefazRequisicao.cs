@@ -376,7 +376,7 @@ namespace Sefaz.WebServices
                 {
                     string strErrors = string.Empty;
 
-                    foreach (SchemaError errorTmp in Validator.Errors)
+                    foreach (GalveTix.Exceptions.ValidationExceptionItem errorTmp in Validator.Errors)
                     {
                         strErrors += errorTmp.ToString() + Environment.NewLine;
                     }

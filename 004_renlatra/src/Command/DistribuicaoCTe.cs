@@ -34,7 +34,7 @@ namespace renlatra.Command
       string xml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>"
         + "<distDFeInt xmlns=\"http://www.portalfiscal.inf.br/cte\" versao=\"" + versao + "\">"
         + "<tpAmb>" + Ambiente.Values[0] + "</tpAmb>"
-        + "<cUFAutor>" + Dominio.IBGE.CodigoUF(Uf.Values[0]) + "</cUFAutor>"
+        + "<cUFAutor>" + IBGE.CodigoUF(Uf.Values[0]) + "</cUFAutor>"
         + "<CNPJ>" + Cnpj.Values[0] + "</CNPJ>" + XmlTipoConsulta()
         + "</distDFeInt>";
       return xml;

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows;
 
 using renlatra.IO;
@@ -15,9 +16,36 @@ namespace renlatra.Command
         {
         }
 
+        public override ResponseFormat DefaultResponseFormat()
+        {
+            return new TextResponseFormat();
+        }
+
+        /// <summary>
+        /// "help name" gives the Help text of that command; plain "help" gives this command's own.
+        /// </summary>
         protected override CommandResponseOutput Execute(CommandLineArgs args)
         {
-            return new CommandResponseOutput(this);
+            CommandParam name = new CommandParam(args);
+            BaseCommand command = this;
+            if (name.Exists)
+            {
+                CommandName = name.Values[0];
+                command = BaseCommandFactory.GetCommand(CommandName);
+                if (command == null)
+                    throw new Exception("Command \"" + CommandName + "\" does not exist.");
+            }
+
+            StringWriter text = new StringWriter();
+            using (Output_ help = new Output_(text))
+            {
+                if (!command.Help(help))
+                    throw new Exception("Command \"" + CommandName + "\" has no help.");
+            }
+
+            CommandResponseOutput output = new CommandResponseOutput(this);
+            output.Values["help"] = text.ToString().TrimEnd();
+            return output;
         }
 
         public override bool Help(Output_ output)

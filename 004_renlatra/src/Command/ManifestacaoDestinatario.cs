@@ -1,6 +1,7 @@
 using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
+using renlatra.IO;
 
 namespace renlatra.Command
 {

@@ -17,6 +17,15 @@ namespace renlatra.Command
         protected override CommandResponseOutput Execute(CommandLineArgs args)
         {
             ConsultaStatusServico consulta = new ConsultaStatusServico();
+            // -apelido picks the Sefaz.xml entries; -certificate overrides the configured serial
+            // once the configuration is loaded.
+            if (ApelidoParam.Exists)
+                consulta.Apelido = ApelidoParam.Values[0];
+            if (CertificateParam.Exists)
+            {
+                consulta.CarregaXmlSefaz();
+                consulta.CertificadoNumeroSerie = CertificateParam.Values[0];
+            }
             StatusServico statusServico = consulta.EnviaConsulta();
 
             CommandResponseOutput output = new CommandResponseOutput(this);

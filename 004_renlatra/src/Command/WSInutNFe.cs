@@ -1,6 +1,5 @@
 namespace renlatra.Command
 {
-    using renlatra.Command.Certificate;
     using renlatra.IO;
     using System;
     using System.Net.Http;

@@ -1,4 +1,4 @@
-using renlatra.Certificate;
+using static renlatra.Certificate;
 using renlatra.IO;
 using System;
 using System.Xml;

@@ -1,7 +1,7 @@
 using renlatra.IO;
 using System;
 using System.Xml;
-using renlatra.Certificate;
+using static renlatra.Certificate;
 using renlatra.Xml;
 using System.Security.Cryptography.X509Certificates;
 using renlatra.WS_MDFeRecepcaoRS;

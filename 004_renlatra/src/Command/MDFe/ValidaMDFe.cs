@@ -1,7 +1,7 @@
 #region using
 
 using renlatra.IO;
-using renlatra.Xml;
+using Sefaz.Xml;
 using System;
 using System.Xml;
 
@@ -86,7 +86,7 @@ namespace renlatra.Command.MDFe
             {
                 Output.Values["valido"] = "0";
                 string erros = string.Empty;
-                foreach (SchemaError erro in validador.Errors)
+                foreach (GalveTix.Exceptions.ValidationExceptionItem erro in validador.Errors)
                 {
                     // Each schema error is followed by a newline, so every error sits on its own
                     // line in both "erros" and the text output.

@@ -1,7 +1,6 @@
-using renlatra.Command.Certificate;
+using static renlatra.Certificate;
 using renlatra.IO;
 using renlatra.NFCeAutorizacao4;
-using renlatra.Tipos;
 using renlatra.Xml;
 using System;
 using System.Xml;
@@ -70,7 +69,7 @@ namespace renlatra.Command.NFCe
             {
                 var tpAmb = xmlRetEnvio.SelectSingleNode("/tpAmb");
                 var verAplic = xmlRetEnvio.SelectSingleNode("/verAplic");
-                var cUf = xmlRetEnvio.SelectSingleNode("/cUf");
+                var cUf = xmlRetEnvio.SelectSingleNode("/cUF");
                 var dhRecbto = xmlRetEnvio.SelectSingleNode("/dhRecbto");
                 var nRec = xmlRetEnvio.SelectSingleNode("/infRec/nRec");
                 var tMed = xmlRetEnvio.SelectSingleNode("/infRec/tMed");

@@ -1,7 +1,7 @@
-using renlatra.Command.Certificate;
+using static renlatra.Certificate;
 using renlatra.IO;
-using renlatra.Tipos;
 using renlatra.Xml;
+using Sefaz.WebServices;
 using System;
 using System.Xml;
 

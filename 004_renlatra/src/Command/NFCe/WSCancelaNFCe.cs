@@ -1,7 +1,6 @@
-using renlatra.Command.Certificate;
+using static renlatra.Certificate;
 using renlatra.IO;
 using renlatra.NFCeRecepcaoEvento4;
-using renlatra.Tipos;
 using renlatra.Xml;
 using System;
 using System.Xml;
@@ -215,7 +214,7 @@ namespace renlatra.Command.NFCe
 
         private XmlNode EnviaWebService(string xml)
         {
-            var nfCancel = new NFeRecepcaoEvento4();
+            var nfCancel = new NFCeRecepcaoEvento4.NFeRecepcaoEvento4();
             nfCancel.Url = UrlParam.Values[0];
             nfCancel.ClientCertificates.Add(GlobalCertificate.X509);
 

@@ -1,7 +1,6 @@
-using renlatra.Command.Certificate;
+using static renlatra.Certificate;
 using renlatra.IO;
 using renlatra.NFeInutilizacao4;
-using renlatra.Tipos;
 using renlatra.Xml;
 using System;
 using System.Xml;

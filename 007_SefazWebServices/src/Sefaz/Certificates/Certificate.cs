@@ -4,6 +4,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Xml;
 using Sefaz.Xml;
+using SignedXmlWithId = GalveTix.General.SignedXmlWithId;
 
 namespace Sefaz.Certificates
 {
@@ -97,8 +98,11 @@ namespace Sefaz.Certificates
                     {
                         SignedXmlWithId signedXml = new SignedXmlWithId(document);
                         signedXml.SigningKey = X509Certificate.PrivateKey;
+                        // The layouts require RSA-SHA1 with a SHA-1 digest, not the runtime default.
+                        signedXml.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA1Url;
 
                         Reference reference = new Reference();
+                        reference.DigestMethod = SignedXml.XmlDsigSHA1Url;
 
                         // The first attribute named exactly "Id" sets the reference, e.g.
                         // Id="CTe1" gives "#CTe1"; the match is case-sensitive.

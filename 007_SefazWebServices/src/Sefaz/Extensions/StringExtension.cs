@@ -1,4 +1,5 @@
 using System.IO;
+using System.Xml;
 
 namespace Sefaz.Extensions
 {
@@ -14,6 +15,27 @@ namespace Sefaz.Extensions
             // stream stays usable.
             stream.Position = 0;
             return stream;
+        }
+
+        /// <summary>
+        /// True when the text loads as an XML document; null or empty text is not XML.
+        /// </summary>
+        public static bool IsXml(this string s)
+        {
+            if (string.IsNullOrEmpty(s))
+                return false;
+
+            try
+            {
+                XmlDocument document = new XmlDocument();
+                document.XmlResolver = null;
+                document.LoadXml(s);
+                return true;
+            }
+            catch (XmlException)
+            {
+                return false;
+            }
         }
     }
 }

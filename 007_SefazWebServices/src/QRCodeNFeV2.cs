@@ -2,9 +2,9 @@ using System;
 using System.Security.Cryptography;
 using System.Xml;
 
-namespace renlatra
+namespace Sefaz.WebServices
 {
-    internal class QRCodeNFeV2 : QRCodeNFe
+    public class QRCodeNFeV2 : QRCodeNFe
     {
         public string ChaveAcessoNFe { get; set; }
         public string XmlVersao { get; set; }

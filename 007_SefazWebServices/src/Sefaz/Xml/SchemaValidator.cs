@@ -2,14 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Schema;
+using GalveTix.Exceptions;
+using Sefaz.Extensions;
 
-namespace renlatra.Xml
+namespace Sefaz.Xml
 {
     #region class SchemaValidator
-    internal class SchemaValidator
+    public class SchemaValidator
     {
         public bool IsValid { get; private set; }
-        public List<SchemaError> Errors { get; private set; }
+        public List<ValidationExceptionItem> Errors { get; private set; }
 
         public SchemaValidator()
             : this(true)
@@ -19,7 +21,7 @@ namespace renlatra.Xml
         public SchemaValidator(bool valid)
         {
             IsValid = valid;
-            Errors = new List<SchemaError>();
+            Errors = new List<ValidationExceptionItem>();
         }
 
         /// <summary>
@@ -53,28 +55,21 @@ namespace renlatra.Xml
         private void ValidationCallBack(object sender, ValidationEventArgs e)
         {
             IsValid = false;
-            Errors.Add(new SchemaError(e.Exception.Message, e.Exception.LineNumber, e.Exception.LinePosition));
+            Errors.Add(new ValidationExceptionItem(e.Exception.Message, e.Exception.LineNumber, e.Exception.LinePosition));
         }
     }
     #endregion
 
-    #region class SchemaError
-    internal class SchemaError
+    #region class ValidationException
+    /// <summary>
+    /// The schema errors of a request; the message lists them one per line.
+    /// </summary>
+    public class ValidationException : GalveTix.Exceptions.ValidationException
     {
-        public string Message { get; private set; }
-        public int Line { get; private set; }
-        public int Position { get; private set; }
-
-        public SchemaError(string message, int line, int position)
+        public ValidationException(List<ValidationExceptionItem> errors)
+            : base(string.Join(Environment.NewLine, errors))
         {
-            Message = message;
-            Line = line;
-            Position = position;
-        }
-
-        public override string ToString()
-        {
-            return Message + " at line " + Line + ", position " + Position;
+            this.errors.AddRange(errors);
         }
     }
     #endregion

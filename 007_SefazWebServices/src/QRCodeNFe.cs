@@ -2,10 +2,11 @@ using System.Linq;
 using System.Text;
 using System.Security.Cryptography;
 using System.Xml;
+using Sefaz.Extensions;
 
-namespace renlatra
+namespace Sefaz.WebServices
 {
-    internal abstract class QRCodeNFe
+    public abstract class QRCodeNFe
     {
         public string BaseUrl { get; set; }
         public string Token { get; set; }

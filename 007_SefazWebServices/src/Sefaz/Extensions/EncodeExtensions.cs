@@ -4,9 +4,9 @@ using System.IO.Compression;
 using System.Linq;
 using System.Text;
 
-namespace renlatra
+namespace Sefaz.Extensions
 {
-    internal static class EncodeExtensions
+    public static class EncodeExtensions
     {
         public static byte[] DecodeBase64(this string value)
         {

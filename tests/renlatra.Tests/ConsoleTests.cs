@@ -1,0 +1,172 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Xunit;
+
+// Starts renlatra.exe as Program does (mono renlatra.exe <args>), feeds standard input and reads
+// standard output. The program ends at the end of its input.
+public class ConsoleTests
+{
+    static readonly string Dir = Path.Combine(Path.GetTempPath(), "renlatra-tests");
+
+    static Process Start(params string[] args)
+    {
+        Directory.CreateDirectory(Dir);
+        string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "renlatra.exe");
+        ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args.Select(a => "\"" + a.Replace("\"", "\\\"") + "\"")))
+        {
+            UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = Dir
+        };
+        return Process.Start(info);
+    }
+
+    static byte[] RunBytes(string input, params string[] args)
+    {
+        using (Process p = Start(args))
+        {
+            p.StandardInput.Write(input);
+            p.StandardInput.Close();
+            MemoryStream output = new MemoryStream();
+            p.StandardOutput.BaseStream.CopyTo(output);
+            Assert.True(p.WaitForExit(20000));
+            return output.ToArray();
+        }
+    }
+
+    static string Run(string input, params string[] args)
+    {
+        return Encoding.UTF8.GetString(RunBytes(input, args)).Replace("\r", "");
+    }
+
+    [Fact]
+    public void VersionFromArgumentsThenPrompt()
+    {
+        Assert.Equal("1.0.0.12\n\n>> ", Run("", "version"));
+    }
+
+    [Fact]
+    public void ExitByEveryKeyEndsTheLoop()
+    {
+        foreach (string key in new[] { "exit", "quit", "close", "end", "sair", "fechar", "tchau", "bye" })
+            Assert.Equal("\n>> ", Run(key + "\nversion\n"));
+        Assert.Equal("", Run("version\n", "exit"));
+    }
+
+    [Fact]
+    public void HelpShowsOwnTextOrTheCommandsHelp()
+    {
+        string output = Run("help\nhelp NFeStatus\nhelp version\nhelp bogus\n");
+        Assert.Contains(">> Type help and the name of the command.\n", output);
+        Assert.Contains(">> Name       : NFeStatusServico, NFeStatus\nParameters : output, certificate, apelido\n", output);
+        Assert.Contains(">> error : Command \"version\" has no help.\n", output);
+        Assert.Contains(">> error : Command \"bogus\" does not exist.\n", output);
+    }
+
+    [Fact]
+    public void EncodingChangesTheOutputBytes()
+    {
+        byte[] output = RunBytes("encoding windows-1252\nhelp ConsultaCadastro\n");
+        string latin1 = Encoding.GetEncoding(1252).GetString(output);
+        Assert.Contains("encoding set to windows-1252", latin1);
+        Assert.Contains("Necessário informar", latin1);
+    }
+
+    [Fact]
+    public void ParsingFramesResponsesWarningsAndErrors()
+    {
+        string output = Run("parsing on\nversion -x\nbogus\nparsing off\nversion\n");
+        Assert.Contains("<< command  : Version\n<< status   : OK\n<< warning  : unknown param \"-x\"\n<< response : 1.0.0.12\n<< end\n", output);
+        Assert.Contains("<< status : ERROR\n<< error  : Command \"bogus\" does not exist.\n<< end\n", output);
+        Assert.EndsWith(">> parsing disabled\n\n>> 1.0.0.12\n\n>> ", output);
+    }
+
+    [Fact]
+    public void TimeoutEndsThePromptWithoutInput()
+    {
+        using (Process p = Start("timeout", "300"))
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            string output = p.StandardOutput.ReadToEnd();
+            Assert.True(p.WaitForExit(10000));
+            Assert.True(watch.ElapsedMilliseconds < 8000);
+            Assert.Equal("timeout set to 300\n\n>> ", output.Replace("\r", ""));
+        }
+    }
+
+    [Fact]
+    public void ParentHwndTakesANumber()
+    {
+        Assert.Equal("\n>> \n>> error : Input string was not in a correct format.\n\n>> ", Run("parent-hwnd 123\nparent-hwnd abc\n"));
+    }
+
+    [Fact]
+    public void SecurityProtocolChecksItsValues()
+    {
+        string output = Run("SecurityProtocol -tls 1.1\nSecurityProtocol -tls 1.0 -ssl 3.0\nSecurityProtocol -tls 2\nSecurityProtocol\n");
+        Assert.Contains(">> <SecurityProtocol><TLS>1.1</TLS></SecurityProtocol>\n", output);
+        Assert.Contains(">> <SecurityProtocol><TLS>1.0</TLS><SSL>3.0</SSL></SecurityProtocol>\n", output);
+        Assert.Contains(">> error : Invalid TLS param\n", output);
+        Assert.Contains(">> error : Missing -tls or -ssl params\n", output);
+    }
+
+    [Fact]
+    public void OutputFormats()
+    {
+        string output = Run("SecurityProtocol -tls 1.2 -ssl 3.0 -fmt map\nSecurityProtocol -tls 1.2 -ssl 3.0 -fmt text\nSecurityProtocol -tls 1.2 -ssl 3.0 -fmt csv\n" +
+                            "SecurityProtocol -tls 1.2 -fmt xml\nSecurityProtocol -tls 1.2 -fmt raw-xml\nversion -fmt bogus\n");
+        Assert.Contains(">> TLS : 1.2\nSSL : 3.0\n", output);
+        Assert.Contains(">> 1.2\n3.0\n", output);
+        Assert.Contains(">> 1.2,3.0\n", output);
+        Assert.Contains(">> <SecurityProtocol><TLS>1.2</TLS></SecurityProtocol>\n", output);
+        Assert.Contains(">> \n>> ", output); // raw-xml: the command kept no XML document
+        Assert.Contains(">> error : Output format bogus does not exist.\n", output);
+    }
+
+    [Fact]
+    public void TextFormatShowsTheMessageTheCommandKept()
+    {
+        Directory.CreateDirectory(Dir);
+        File.WriteAllText(Path.Combine(Dir, "t.xsd"), "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\" targetNamespace=\"urn:t\" elementFormDefault=\"qualified\">" +
+            "<xs:element name=\"a\"><xs:complexType><xs:sequence><xs:element name=\"b\" type=\"xs:int\"/></xs:sequence></xs:complexType></xs:element></xs:schema>");
+        File.WriteAllText(Path.Combine(Dir, "ok.xml"), "<a xmlns=\"urn:t\"><b>1</b></a>");
+        File.WriteAllText(Path.Combine(Dir, "bad.xml"), "<a xmlns=\"urn:t\"><b>x</b></a>");
+        string output = Run("validanfce -xml ok.xml -schema t.xsd\nvalidanfce -xml bad.xml -schema t.xsd\nvalidanfce -xml bad.xml -schema t.xsd -fmt map\n");
+        Assert.Contains(">> XML válido.\n", output);
+        Assert.Contains(">> XML inválido.The 'urn:t:b' element is invalid", output);
+        Assert.Contains(">> valido : 0\nerros  : The 'urn:t:b' element is invalid", output);
+    }
+
+    [Fact]
+    public void SaveChoosesTheFormatByExtension()
+    {
+        foreach (string f in new[] { "s.xml", "s.txt", "s.csv", "s.dat" }) File.Delete(Path.Combine(Dir, f));
+        string output = Run("SecurityProtocol -tls 1.2 -save s.xml\nSecurityProtocol -tls 1.2 -save s.txt\nSecurityProtocol -tls 1.2 -save s.csv -fmt text\n" +
+                            "SecurityProtocol -tls 1.2 -save s.dat map\nversion -save s.json\n");
+        Assert.Equal("<SecurityProtocol><TLS>1.2</TLS></SecurityProtocol>", File.ReadAllText(Path.Combine(Dir, "s.xml")));
+        Assert.Equal("1.2", File.ReadAllText(Path.Combine(Dir, "s.txt")));
+        Assert.Equal("1.2", File.ReadAllText(Path.Combine(Dir, "s.csv")));
+        Assert.Equal("TLS : 1.2", File.ReadAllText(Path.Combine(Dir, "s.dat")));
+        Assert.Contains(">> error : Output format json does not exist.\n", output);
+    }
+
+    [Fact]
+    public void UnknownCommandIsAnErrorAndLeftoversAreWarnings()
+    {
+        string output = Run("bogus -x 1\nversion a b -x c d\n");
+        Assert.Contains(">> error : Command \"bogus\" does not exist.\n", output);
+        // Values belong to the parameter before them, up to the next -name.
+        Assert.Contains(">> warning : unknown value \"a\"\nwarning : unknown value \"b\"\nwarning : unknown param \"-x\"\n1.0.0.12\n", output);
+        Assert.DoesNotContain("\"c\"", output);
+    }
+
+    [Fact]
+    public void QuotesKeepValuesWholeAndSemicolonsSeparateCommands()
+    {
+        string output = Run("help \"a b;c\" ; version;version\nhelp \"x\\\"y\"\n", "version", ";", "SecurityProtocol", "-tls", "1.1");
+        Assert.StartsWith("1.0.0.12\n<SecurityProtocol><TLS>1.1</TLS></SecurityProtocol>\n\n>> ", output);
+        Assert.Contains(">> error : Command \"a b;c\" does not exist.\n1.0.0.12\n1.0.0.12\n\n>> ", output);
+        Assert.Contains(">> error : Command \"x\"y\" does not exist.\n", output);
+    }
+}
