@@ -3,7 +3,7 @@
 # Safe to run again: what is installed or running already is left as it is.
 set -e
 cd "$(dirname "$0")"
-PKGS="mono-complete xvfb xauth locales python3-aiosmtpd mariadb-server openssl"
+PKGS="mono-complete xvfb xauth locales python3-aiosmtpd mariadb-server mariadb-client openssl fonts-wine fonts-liberation"
 missing=$(for p in $PKGS; do dpkg -s "$p" >/dev/null 2>&1 || echo "$p"; done)
 if [ -n "$missing" ]; then
   apt-get update -qq
@@ -38,3 +38,6 @@ if ! listening 8085; then
   setsid mono stubs/StandIns/bin/Debug/net48/StandIns.exe 8085 >/tmp/enterprise-standins.log 2>&1 < /dev/null &
   for i in $(seq 50); do listening 8085 && break; sleep 0.2; done
 fi
+
+# 001_BrateNia's database, when it has none yet (001_BrateNia/setup-db.sh gives a fresh one).
+mariadb -h127.0.0.1 -uenterprise -penterprise bratenia -e 'SELECT 1 FROM Empresa' >/dev/null 2>&1 || bash 001_BrateNia/setup-db.sh >/dev/null

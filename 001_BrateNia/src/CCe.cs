@@ -8,6 +8,7 @@ using BrateNia.PdfHelper;
 using BarcodeLib;
 
 
+using XFontStyle = PdfSharp.Drawing.XFontStyleEx;
 namespace BrateNia
 {
     /// <summary>

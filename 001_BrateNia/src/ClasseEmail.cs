@@ -179,3 +179,6 @@ namespace BrateNia {
         }
     }
 }
+
+// Program.cs imports this namespace; the e-mail classes above are in BrateNia itself.
+namespace BrateNia.Nfe.Email { }

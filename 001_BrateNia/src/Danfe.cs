@@ -10,6 +10,7 @@ using BarcodeLib;
 using ImageFormat = System.Drawing.Imaging.ImageFormat;
 using PdfSharp.Drawing.Layout;
 
+using XFontStyle = PdfSharp.Drawing.XFontStyleEx;
 namespace BrateNia
 {
     class Danfe

@@ -41,6 +41,7 @@ namespace BrateNia
         static void Main()
         {
             Application.EnableVisualStyles();
+            PdfSharp.Fonts.GlobalFontSettings.FontResolver = new ResolvedorFontes();
 
             // The main form is stored in the static field before the message loop starts so
             // FrmMain is available while it runs.

@@ -348,7 +348,7 @@ namespace BrateNia
             {
                 MessageBox.Show("Selecione uma empresa.", "Gerenciador de NF-e");
             }
-            this.toolStripComboBoxEmpresa.ComboBox.SelectedValue = Empresa.ToString();
+            this.toolStripComboBoxEmpresa.ComboBox.SelectedValue = Empresa;
             this.toolStripComboBoxDanfe.ComboBox.SelectedItem = "Impressora";
         }
         private void CarregaEmpresas()

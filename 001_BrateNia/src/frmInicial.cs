@@ -10,6 +10,7 @@ namespace BrateNia
 		public frmInicial()
 		{
 			InitializeComponent();
+			Program.Notificacao = notifyIcon1;
 
 			// The tray icon uses the form's icon and is visible from construction.
 			Program.Notificacao.Icon = Icon;

@@ -66,7 +66,7 @@ namespace nfec
                 arqNFe.WriteLine("<infNFe Id=\"" + chaveAcessoNFe + "\" versao=\"" + chaveNFe.GetValue("VerProc") + "\">");
                 arqNFe.WriteLine("\t\t<ide>");
                 arqNFe.WriteLine("\t\t <cUF>" + util.CodUFIBGE(chaveNFe.GetValue("UnidadeFederada").ToString()).ToString() + "</cUF>");
-                arqNFe.WriteLine("\t\t\t<cNF>" + String.Format("{0:D9}", ide[1]) + "</cNF>");
+                arqNFe.WriteLine("\t\t\t<cNF>" + String.Format("{0:D8}", Convert.ToInt32(ide[1])) + "</cNF>");
                 arqNFe.WriteLine("\t\t\t<natOp>" + util.LimpaTexto(ide[2]) + "</natOp>");
                 arqNFe.WriteLine("\t\t\t<indPag>" + ide[3] + "</indPag>");
                 arqNFe.WriteLine("\t\t\t<mod>" + ide[4] + "</mod>");
@@ -1006,7 +1006,7 @@ namespace nfec
 
                 String id = "ID" +
                             util.CodUFIBGE(chaveNFe.GetValue("UnidadeFederada").ToString()) +
-                            ano +
+                            util.CortaTextoEsquerda(ano, 2) +
                             util.LimpaTexto(chaveNFe.GetValue("CNPJ").ToString()) +
                             String.Format("{0:D2}", Convert.ToInt32(chaveNFe.GetValue("modelo").ToString())) +
                             String.Format("{0:D3}", Convert.ToInt32(chaveNFe.GetValue("serie").ToString())) +

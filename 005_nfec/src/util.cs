@@ -8,6 +8,7 @@ using System.Web;
 using System.Net;
 using Microsoft.Win32;
 using System.Globalization;
+using GalveTix.General;
 
 namespace nfec
 {
@@ -1531,7 +1532,7 @@ namespace nfec
                 string retorno2 = retorno.InnerXml;
                 string protocolo = RetornaValorTag(retorno2, "nProt");
 
-                retorno2 = Convert.ToString(RetornaValorTag(retorno2, "xMotivo") + " " + RetornaValorTag(retorno2, "dhRecbto")).Trim().Replace("<xMotivo xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty) + (protocolo == string.Empty ? string.Empty : "#" + protocolo);
+                retorno2 = Convert.ToString(RetornaValorTag(retorno2, "xMotivo") + " " + RetornaValorTag(retorno2, "dhRecbto")).Trim().Replace("<xMotivo xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty).Replace("<dhRecbto xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty) + (protocolo == string.Empty ? string.Empty : "#" + protocolo);
 
                 return (retorno2 == string.Empty ? retorno.InnerText : retorno2);
 
@@ -1590,7 +1591,7 @@ namespace nfec
                 string retorno2 = retorno.InnerXml;
                 string protocolo = RetornaValorTag(retorno2, "nProt");
 
-                retorno2 = Convert.ToString(RetornaValorTag(retorno2, "xMotivo") + " " + RetornaValorTag(retorno2, "dhRecbto")).Trim().Replace("<xMotivo xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty) + (protocolo == string.Empty ? string.Empty : "#" + protocolo);
+                retorno2 = Convert.ToString(RetornaValorTag(retorno2, "xMotivo") + " " + RetornaValorTag(retorno2, "dhRecbto")).Trim().Replace("<xMotivo xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty).Replace("<dhRecbto xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty) + (protocolo == string.Empty ? string.Empty : "#" + protocolo);
 
                 return (retorno2 == string.Empty ? retorno.InnerText : retorno2);
 

@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using System.Windows.Forms;
+using nfec;
+using WeifenLuo.WinFormsUI.Docking;
+
+namespace BrateNia
+{
+    /// <summary>
+    /// Error pane docked at the bottom of the main window: one row per validation error or SEFAZ rejection.
+    /// </summary>
+    public class frmErros : DockContent
+    {
+        public int Empresa;
+        private DataGridView Grid = new DataGridView();
+
+        public frmErros()
+        {
+            Text = "Erros";
+            Grid.Dock = DockStyle.Fill;
+            Grid.ReadOnly = true;
+            Grid.AllowUserToAddRows = false;
+            Grid.RowHeadersVisible = false;
+            Grid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
+            Grid.Columns.Add("Erro", "Erro");
+            Grid.Columns.Add("Posicao", "Posição");
+            Grid.Columns.Add("Linha", "Linha");
+            Grid.Columns.Add("Observacao", "Observação");
+            Grid.Columns["Erro"].FillWeight = 300;
+            Controls.Add(Grid);
+        }
+
+        /// <summary>
+        /// Lists the errors; a null list (no validation result file) leaves the pane empty.
+        /// </summary>
+        public void CarregaErros(List<nfeErro> erros)
+        {
+            Grid.Rows.Clear();
+            if (erros == null) return;
+            foreach (nfeErro erro in erros)
+            {
+                Grid.Rows.Add(erro.Erro, erro.Posicao, erro.Linha, erro.Observacao);
+            }
+        }
+    }
+}

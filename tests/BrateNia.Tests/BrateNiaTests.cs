@@ -1,0 +1,275 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using BrateNia;
+using WeifenLuo.WinFormsUI.Docking;
+using Xunit;
+
+// The program's jobs through its own forms, as Program.Main starts them (frmInicial), on the MariaDB database
+// that 001_BrateNia/setup-db.sh makes fresh. Needs Xvfb (xvfb-run -a), MariaDB (stubs/OleDb/setup-mariadb.sh),
+// 005_nfec/setup-registry.sh and the test certificate (stubs/certificate/make-cert.sh).
+public class BrateNiaTests
+{
+    static readonly string Raiz = AcharRaiz();
+    static readonly BlockingCollection<Action> Fila = new BlockingCollection<Action>();
+
+    static BrateNiaTests()
+    {
+        var ui = new Thread(() => { foreach (var a in Fila.GetConsumingEnumerable()) a(); }) { IsBackground = true };
+        ui.SetApartmentState(ApartmentState.STA);
+        ui.Start();
+    }
+
+    static string AcharRaiz()
+    {
+        var d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+        while (!Directory.Exists(Path.Combine(d.FullName, "001_BrateNia"))) d = d.Parent;
+        return d.FullName;
+    }
+
+    static void BancoNovo()
+    {
+        var p = Process.Start(new ProcessStartInfo("bash", Path.Combine(Raiz, "001_BrateNia", "setup-db.sh")) { UseShellExecute = false, RedirectStandardOutput = true });
+        p.StandardOutput.ReadToEnd();
+        p.WaitForExit();
+        Assert.Equal(0, p.ExitCode);
+    }
+
+    /// <summary>Starts the main window as Program.Main does, runs the check on the UI thread, closes it.</summary>
+    static void NaJanela(Action<frmInicial> acao)
+    {
+        Exception erro = null;
+        var fim = new ManualResetEventSlim();
+        Fila.Add(() =>
+        {
+            try
+            {
+                var janela = new frmInicial();
+                typeof(frmInicial).Assembly.GetType("BrateNia.Program").GetProperty("FrmMain").SetValue(null, janela);
+                janela.Show();
+                Esperar(() => Emissores(janela).Length > 0 && Grid(Emissores(janela)[0]).Columns.Count > 0);
+                Esperar(() => false, 1000);
+                acao(janela);
+                if (!janela.IsDisposed) janela.Dispose();
+            }
+            catch (Exception e) { erro = e; }
+            finally { fim.Set(); }
+        });
+        Assert.True(fim.Wait(120000), "the window did not finish (a message box open?)");
+        if (erro != null) throw new Exception(erro.ToString());
+    }
+
+    static void Esperar(Func<bool> condicao, int ms = 20000)
+    {
+        var relogio = Stopwatch.StartNew();
+        while (!condicao() && relogio.ElapsedMilliseconds < ms)
+        {
+            Application.DoEvents();
+            Thread.Sleep(20);
+        }
+    }
+
+    static T Campo<T>(object o, string nome)
+    {
+        return (T)o.GetType().GetField(nome, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+    }
+
+    static frmEmissor[] Emissores(frmInicial j)
+    {
+        return j.dockPanel.Contents.OfType<frmEmissor>().ToArray();
+    }
+
+    static DataGridView Grid(frmEmissor e) { return Campo<DataGridView>(e, "Grid"); }
+
+    static string Valor(string sql)
+    {
+        using (var c = Conexao.getInstancia().AbreConexao())
+        {
+            c.Open();
+            var r = Conexao.Busca(sql, c);
+            return r.Read() ? r[0].ToString() : null;
+        }
+    }
+
+    static void Executa(string sql)
+    {
+        using (var c = Conexao.getInstancia().AbreConexao())
+        {
+            c.Open();
+            Conexao.Executa(sql, c);
+        }
+    }
+
+    static void Clicar(Form f, string item)
+    {
+        Campo<ToolStripItem>(f, item).PerformClick();
+        Esperar(() => false, 300);
+    }
+
+    [Fact]
+    public void Inicio_AtualizaBancoNovoEmQuatorzePassos_ESegundoInicioNadaFaz()
+    {
+        BancoNovo();
+        NaJanela(j =>
+        {
+            Assert.Single(Emissores(j));
+            Assert.Equal("Empresa Teste", Emissores(j)[0].TabText);
+            Assert.Equal(DockState.Document, Emissores(j)[0].DockState);
+        });
+        Assert.Equal("14", Valor("SELECT Versao FROM Parametro"));
+        // A second start: every step is skipped (a repeated step would fail on its ALTER and show a message box).
+        NaJanela(j => Assert.Single(Emissores(j)));
+        Assert.Equal("14", Valor("SELECT Versao FROM Parametro"));
+    }
+
+    [Fact]
+    public void PassosDaAtualizacao_MudamEstruturaEDados()
+    {
+        BancoNovo();
+        string pasta = Path.Combine(Path.GetTempPath(), "bratenia-" + Guid.NewGuid().ToString("N"));
+        Executa("INSERT INTO Empresa (Empresa, Fantasia) VALUES (87, 'Filial')");
+        Executa("INSERT INTO Parametro (Empresa, ChaveDeRegistro, DiretorioNFeDanfe) VALUES (87, 'nfe', '" + pasta + "/Danfe/')");
+        Executa("INSERT INTO ProcessamentoNFe (Empresa, NotaFiscal, Emissao, CodigoSituacao, DataEnvioEmail, DataHoraGeracao) VALUES " +
+                "(87, 1, #03/05/2024#, 3, #03/05/2024 10:00:00#, #03/05/2024 09:00:00#), (87, 2, #03/05/2024#, 3, #03/05/2024 10:00:00#, #03/05/2024 09:00:00#)");
+        Executa("INSERT INTO RegistroEvento (CodigoEvento, Data, Empresa, NotaFiscal, Emissao, Texto) VALUES (110110, #03/06/2024#, 87, 1, #03/05/2024#, 'x')");
+
+        NaJanela(j => { });
+
+        Assert.Equal("1970-01-01", Convert.ToDateTime(Valor("SELECT DataEnvioEmailCCe FROM ProcessamentoNFe WHERE NotaFiscal=1")).ToString("yyyy-MM-dd"));
+        Assert.Equal("", Valor("SELECT DataEnvioEmailCCe FROM ProcessamentoNFe WHERE NotaFiscal=2"));
+        Assert.Equal(pasta + "/Modelos/", Valor("SELECT DiretorioNFeModelos FROM Parametro WHERE Empresa=87"));
+        Assert.True(Directory.Exists(pasta + "/Modelos/"));
+        Assert.Equal("7", Valor("SELECT DiasValidadeCancelamento FROM Parametro WHERE Empresa=87"));
+        Assert.Equal("S", Valor("SELECT EnviaEmailAutomatico FROM Empresa WHERE Empresa=87"));
+        Assert.Equal("", Valor("SELECT EnviaEmailAutomatico FROM Empresa WHERE Empresa=1"));
+        Assert.Equal("14", Valor("SELECT MIN(Versao) FROM Parametro"));
+        using (var c = Conexao.getInstancia().AbreConexao())
+        {
+            c.Open();
+            Assert.False(Conexao.ExisteColuna("Parametro", "StringConexaoSIGDelta", c));
+            Assert.True(Conexao.ExisteColuna("Empresa", "EmailUsuario", c));
+            Assert.True(Conexao.ExisteColuna("Destinatario", "Fantasia", c));
+            Assert.True(Conexao.ExisteColuna("XmlAutorizacao", "DocumentoXml", c));
+            Assert.True(Conexao.ExisteColuna("MensagemFazerCCe", "DataProcessamento", c));
+        }
+        Assert.Equal("2", Valor("SELECT COUNT(*) FROM information_schema.STATISTICS WHERE TABLE_SCHEMA=DATABASE() AND INDEX_NAME LIKE 'IND_ProcessamentoNFe_%' AND SEQ_IN_INDEX=1"));
+        Directory.Delete(pasta, true);
+    }
+
+    [Fact]
+    public void Emissor_ListaCemPorPagina_ComPaginacaoEFiltroDeSituacao()
+    {
+        BancoNovo();
+        var pnf = new StringBuilder();
+        var emi = new StringBuilder();
+        var des = new StringBuilder();
+        var hora = new DateTime(2024, 3, 5, 8, 0, 0);
+        for (int n = 1; n <= 250; n++)
+        {
+            string chave = Conexao.Fn(n) + "," + Conexao.Fd(hora.Date);
+            pnf.Append(n > 1 ? "," : "").Append("(1," + chave + "," + (n % 2 == 0 ? 3 : 0) + ",'chave" + n + "'," + Conexao.Fdh(hora.AddMinutes(n)) + ")");
+            emi.Append(n > 1 ? "," : "").Append("(1," + chave + ",'Empresa Teste')");
+            des.Append(n > 1 ? "," : "").Append("(1," + chave + ",'Cliente " + n + "','Porto Alegre')");
+        }
+        Executa("INSERT INTO ProcessamentoNFe (Empresa, NotaFiscal, Emissao, CodigoSituacao, ChaveAcessoNFe, DataHoraGeracao) VALUES " + pnf);
+        Executa("INSERT INTO Emitente (Empresa, NotaFiscal, Emissao, NomeFantasia) VALUES " + emi);
+        Executa("INSERT INTO Destinatario (Empresa, NotaFiscal, Emissao, RazaoSocial, NomeMunicipio) VALUES " + des);
+
+        NaJanela(j =>
+        {
+            var emissor = Emissores(j)[0];
+            var grid = Grid(emissor);
+            Func<string> primeira = () => grid.Rows[0].Cells[1].Value.ToString();
+            Assert.Equal(100, grid.Rows.Count);
+            Assert.Equal("250", primeira());
+
+            Campo<Button>(emissor, "btnAvancar").PerformClick();
+            Assert.Equal(100, grid.Rows.Count);
+            Assert.Equal("150", primeira());
+            Assert.Equal("51", grid.Rows[99].Cells[1].Value.ToString());
+
+            Campo<Button>(emissor, "btnVoltar").PerformClick();
+            Assert.Equal("250", primeira());
+
+            Campo<ToolStripComboBox>(emissor, "toolStripComboBoxSituacao").ComboBox.SelectedValue = 0;
+            Esperar(() => false, 300);
+            Assert.Equal(100, grid.Rows.Count);
+            Assert.Equal("249", primeira());
+            Assert.All(grid.Rows.Cast<DataGridViewRow>(), r => Assert.Equal("Gerada", r.Cells[6].Value));
+        });
+    }
+
+    [Fact]
+    public void Gerenciador_AbreSegundaAba()
+    {
+        BancoNovo();
+        NaJanela(j =>
+        {
+            Clicar(j, "emissorNFeToolStripMenuItem");
+            Esperar(() => Emissores(j).Length == 2);
+            Assert.Equal(2, Emissores(j).Length);
+            Assert.All(Emissores(j), e => Assert.Equal(DockState.Document, e.DockState));
+        });
+    }
+
+    [Fact]
+    public void MenusAbremSeusFormularios()
+    {
+        BancoNovo();
+        NaJanela(j =>
+        {
+            Clicar(j, "configuraçõesToolStripMenuItem");
+            Clicar(j, "sobreToolStripMenuItem");
+            Clicar(j, "versãoToolStripMenuItem");
+            Clicar(j, "atualizacaoToolStripMenuItem");
+            Clicar(j, "gerenciadorDeArquivosToolStripMenuItem");
+            var abertos = Application.OpenForms.Cast<Form>().ToList();
+            foreach (var nome in new[] { "frmConfiguracao", "frmSobre", "frmVersao", "frmAtualizacao", "frmGerenciadorDeArquivos" })
+                Assert.Contains(abertos, f => f.GetType().Name == nome);
+
+            var config = abertos.OfType<frmConfiguracao>().Single();
+            Assert.Equal(1, Campo<DataGridView>(config, "Grid").Rows.Count);
+            var versao = abertos.OfType<frmVersao>().Single();
+            Assert.Contains("Estrutura do banco de dados: 14", Campo<Label>(versao, "lblVersao").Text);
+            var arquivos = abertos.OfType<frmGerenciadorDeArquivos>().Single();
+            Assert.Contains(Campo<ComboBox>(arquivos, "cmbPasta").Items.Cast<string>(), p => p.EndsWith("/nfe/Danfe/"));
+            Assert.Equal("2.0.4.7", Campo<TextBox>(abertos.OfType<frmAtualizacao>().Single(), "txtVersaoAtual").Text);
+            foreach (var f in abertos.Where(f => f != j)) f.Close();
+        });
+    }
+
+    [Fact]
+    public void Sair_FechaJanela()
+    {
+        BancoNovo();
+        NaJanela(j =>
+        {
+            Clicar(j, "sairToolStripMenuItem");
+            Assert.True(j.IsDisposed || !j.Visible);
+        });
+    }
+
+    [Fact]
+    public void Bandeja_AbrirRestauraJanela()
+    {
+        BancoNovo();
+        NaJanela(j =>
+        {
+            var bandeja = (NotifyIcon)typeof(frmInicial).Assembly.GetType("BrateNia.Program").GetProperty("Notificacao").GetValue(null);
+            Assert.True(bandeja.Visible);
+            j.WindowState = FormWindowState.Minimized;
+            j.Hide();
+            Esperar(() => false, 300);
+            bandeja.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Abrir").PerformClick();
+            Esperar(() => false, 300);
+            Assert.True(j.Visible);
+            Assert.Equal(FormWindowState.Normal, j.WindowState);
+        });
+    }
+}
