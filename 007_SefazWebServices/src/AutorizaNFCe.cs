@@ -153,6 +153,11 @@ namespace Sefaz.WebServices
             {
                 QRCode = new QRCodeNFeV1();
             }
+
+            // The QR code's consultation address, token (CSC) and token id come from Sefaz.xml.
+            QRCode.BaseUrl = BuscaValorChaveSefaz("qrcode_url");
+            QRCode.Token = BuscaValorChaveSefaz("qrcode_token");
+            QRCode.IdToken = int.Parse(BuscaValorChaveSefaz("qrcode_idtoken") ?? "1");
         }
 
         protected override void GerarLote()
