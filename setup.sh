@@ -3,7 +3,7 @@
 # Safe to run again: what is installed or running already is left as it is.
 set -e
 cd "$(dirname "$0")"
-PKGS="mono-complete xvfb xauth locales python3-aiosmtpd mariadb-server mariadb-client openssl fonts-wine fonts-liberation"
+PKGS="mono-complete xvfb xauth locales python3-aiosmtpd mariadb-server mariadb-client openssl fonts-wine fonts-liberation gcc"
 missing=$(for p in $PKGS; do dpkg -s "$p" >/dev/null 2>&1 || echo "$p"; done)
 if [ -n "$missing" ]; then
   apt-get update -qq
@@ -41,3 +41,9 @@ fi
 
 # 001_BrateNia's database, when it has none yet (001_BrateNia/setup-db.sh gives a fresh one).
 mariadb -h127.0.0.1 -uenterprise -penterprise bratenia -e 'SELECT 1 FROM Empresa' >/dev/null 2>&1 || bash 001_BrateNia/setup-db.sh >/dev/null
+
+# 005_nfec's settings under HKCU\nfe in Mono's registry (services at the stand-in, the test certificate).
+bash 005_nfec/setup-registry.sh >/dev/null
+
+# 002_GalveTix's database (schema, seed rows, the certificate serial) and its folders.
+bash 002_GalveTix/db/setup.sh >/dev/null

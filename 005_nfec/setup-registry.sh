@@ -2,6 +2,7 @@
 # Writes the settings 005_nfec (nfec.nfecsharp) reads under HKCU\<key> into Mono's registry
 # (~/.mono/registry/CurrentUser), makes the folder tree it writes into and links the XSD schemas.
 # Usage: 005_nfec/setup-registry.sh [key]     (key = ChaveRegistro, default "nfe")
+# URLs as stubs/StandIns/README.md lists them (http://127.0.0.1:8085/ws/<Service>.asmx).
 # Env: NFEC_HOME (PathPrincipal, default ~/nfec), SEFAZ_URL (SEFAZ stand-in, default http://127.0.0.1:8085),
 #      SMTP_HOST (default 127.0.0.1), CERT_CNPJ (default 12345678000195, as stubs/certificate/make-cert.sh),
 #      NFEC_UF (default RS).
@@ -27,7 +28,7 @@ REG=$HOME/.mono/registry/CurrentUser
 esc() { sed -e 's/&/\&amp;/g' -e 's/</\&lt;/g' -e 's/>/\&gt;/g' -e 's/"/\&quot;/g' <<< "$1"; }
 # writekey <subkey> name=value ...
 writekey() {
-  local dir="$REG/$1"; shift
+  local dir="$REG/${1,,}"; shift   # Mono keeps key names in lower case
   mkdir -p "$dir"
   { echo "<values>"
     for nv in "$@"; do echo "<value name=\"$(esc "${nv%%=*}")\" type=\"string\">$(esc "${nv#*=}")</value>"; done
@@ -38,10 +39,10 @@ writekey "$KEY" \
   UnidadeFederada=$UF UnidadeFederadaCodigo=$C CNPJ=$CNPJ PathPrincipal="$P" \
   verProc=2.00 VerProc=2.00 verProcEvento=1.00 VerProcEvento=1.00 verProcCons=2.01 VerProcCons=2.01 \
   TipoDanfe=1 Ambiente=2 NoSerieCertificado=$SERIAL AtivaTrace=0 'Schemas=schemas\' modelo=55 serie=1 \
-  NfeRecepcao=$URL/nfe/NFeAutorizacao4 NfeRetRecepcao=$URL/nfe/NFeRetAutorizacao4 \
-  NfeConsultaProtocolo=$URL/nfe/NFeConsultaProtocolo4 NfeInutilizacao=$URL/nfe/NFeInutilizacao4 \
-  NfeRecepcaoEvento=$URL/nfe/NFeRecepcaoEvento4 NfeStatusServico=$URL/nfe/NfeStatusServico2 \
-  NfeCancelamento=$URL/nfe/NfeCancelamento2 \
+  NfeRecepcao=$URL/ws/NFeAutorizacao4.asmx NfeRetRecepcao=$URL/ws/NFeRetAutorizacao4.asmx \
+  NfeConsultaProtocolo=$URL/ws/NFeConsultaProtocolo4.asmx NfeInutilizacao=$URL/ws/NFeInutilizacao4.asmx \
+  NfeRecepcaoEvento=$URL/ws/NFeRecepcaoEvento4.asmx NfeStatusServico=$URL/ws/NfeStatusServico2.asmx \
+  NfeCancelamento=$URL/ws/NfeCancelamento2.asmx \
   ProxyHost= ProxyPorta= ProxyUsuario= ProxySenha= DanfeLogo=
 writekey "$KEY/proxy" Host= Porta= Usuario= Senha=
 writekey "nfe/eMail" ServidorSMTP=${SMTP_HOST:-127.0.0.1} eMail=nfe@empresa.teste Senha= NomeExibicao="NF-e Empresa Teste"

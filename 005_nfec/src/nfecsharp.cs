@@ -1042,6 +1042,8 @@ namespace nfec
                     }
 
                     AssinarArquivoXML(arqXML, "infInut");
+                    // AssinarArquivoXML closes its own handle on this key, which on Mono closes this one too.
+                    chaveNFe = Registry.CurrentUser.OpenSubKey(ChaveRegistro, true);
 
                     String pathAssinado = (chaveNFe.GetValue("PathPrincipal").ToString() == string.Empty ? System.Windows.Forms.Application.StartupPath : chaveNFe.GetValue("PathPrincipal").ToString()) + "\\" + ChaveRegistro + "\\arquivos\\assinado" + "\\" +
                                            id + "-ped-inu-assinado.xml";
@@ -1180,6 +1182,8 @@ namespace nfec
                 }
 
                 AssinarArquivoXML(pathArqNFeCanc, "infCanc");
+                // AssinarArquivoXML closes its own handle on this key, which on Mono closes this one too.
+                chaveNFe = Registry.CurrentUser.OpenSubKey(ChaveRegistro, true);
 
                 util cNFe = new util(ChaveRegistro);
                resposta = cNFe.NfeCancelamento(chaveNFe.GetValue("Ambiente").ToString(), 

@@ -79,7 +79,7 @@ namespace StandIns
             foreach (XmlElement rps in rpsList)
             {
                 XmlElement inf = Xml.Child(rps, "InfDeclaracaoPrestacaoServico");
-                Note n = new Note { Cnpj = cnpj, Numero = (Notes.Count(x => x.Cnpj == cnpj) + 1).ToString(), Emissao = Now, InfDecl = inf.OuterXml };
+                Note n = new Note { Cnpj = cnpj, Numero = Xml.T(Xml.Find(inf, "IdentificacaoRps"), "Numero"), Emissao = Now, InfDecl = inf.OuterXml };
                 using (SHA1 sha = SHA1.Create())
                     n.Codigo = BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(inf.OuterXml))).Replace("-", "").Substring(0, 9);
                 Notes.Add(n);
@@ -98,7 +98,7 @@ namespace StandIns
             XElement rps = decl.Element(A + "Rps");
             if (rps != null) rps.SetElementValue(A + "Status", n.CancelDh == null ? 1 : 2);
             return new XElement(A + "CompNfse", new XElement(A + "Nfse", new XAttribute("versao", "2.01"), new XElement(A + "InfNfse",
-                    new XElement(A + "Numero", n.Numero), new XElement(A + "CodigoVerificacao", n.Codigo), new XElement(A + "DataEmissao", n.Emissao),
+                    new XElement(A + "Numero", n.Numero), new XElement(A + "CodigoVerificacao", n.Codigo), new XElement(A + "LinkNota", "http://127.0.0.1/nfse/danfse?numero=" + n.Numero + "&codigo=" + n.Codigo), new XElement(A + "DataEmissao", n.Emissao),
                     new XElement(A + "DeclaracaoPrestacaoServico", decl))),
                 n.CancelDh == null ? null : new XElement(A + "NfseCancelamento", Confirmation(n)));
         }

@@ -83,9 +83,16 @@ namespace StandIns
                 payload = text.DocumentElement;
             }
             if (payload == null) throw new Exception("Mensagem sem conteúdo (" + op.LocalName + ")");
+            bool asText = payload.OwnerDocument != dados.OwnerDocument;
+            if (!asText)
+            {   // the message is read as its own document, without the envelope around it
+                XmlDocument own = new XmlDocument { PreserveWhitespace = true };
+                own.AppendChild(own.ImportNode(payload, true));
+                payload = own.DocumentElement;
+            }
             XElement answer = Sefaz.Handle(payload);
             if (!bare) return new XElement(ns + (op.LocalName + "Response"), new XElement(ns + (op.LocalName + "Result"),
-                payload.OwnerDocument == dados.OwnerDocument ? (object)answer : answer.ToString(SaveOptions.DisableFormatting)));
+                asText ? (object)answer.ToString(SaveOptions.DisableFormatting) : answer));
             string svc = op.NamespaceURI.Substring(op.NamespaceURI.LastIndexOf('/') + 1);
             string opName = action.Substring(action.LastIndexOf('/') + 1);
             string name = svc.EndsWith("4") || opName == "" ? op.LocalName.Replace("DadosMsg", "ResultMsg") : opName + "Result";

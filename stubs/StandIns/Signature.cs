@@ -25,9 +25,8 @@ namespace StandIns
         public static string Check(XmlElement signed, XmlElement info, out X509Certificate2 cert)
         {
             cert = null;
-            XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
-            doc.LoadXml(signed.OuterXml);
-            XmlElement sig = Xml.Child(doc.DocumentElement, "Signature");
+            XmlDocument doc = signed.OwnerDocument;
+            XmlElement sig = Xml.Child(signed, "Signature");
             if (sig == null || sig.NamespaceURI != SignedXml.XmlDsigNamespaceUrl) return "sem assinatura";
             SignedXmlWithId signedXml = new SignedXmlWithId(doc);
             try
