@@ -3,7 +3,7 @@
 # Safe to run again: what is installed or running already is left as it is.
 set -e
 cd "$(dirname "$0")"
-PKGS="mono-complete xvfb xauth locales python3-aiosmtpd mariadb-server mariadb-client openssl fonts-wine fonts-liberation gcc"
+PKGS="mono-complete xvfb xauth locales python3-aiosmtpd mariadb-server mariadb-client openssl fonts-wine fonts-liberation gcc xdotool"
 missing=$(for p in $PKGS; do dpkg -s "$p" >/dev/null 2>&1 || echo "$p"; done)
 if [ -n "$missing" ]; then
   apt-get update -qq

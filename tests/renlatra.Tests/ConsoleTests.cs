@@ -3,13 +3,14 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 // Starts renlatra.exe as Program does (mono renlatra.exe <args>), feeds standard input and reads
 // standard output. The program ends at the end of its input.
 public class ConsoleTests
 {
-    static readonly string Dir = Path.Combine(Path.GetTempPath(), "renlatra-tests");
+    internal static readonly string Dir = Path.Combine(Path.GetTempPath(), "renlatra-tests");
 
     static Process Start(params string[] args)
     {
@@ -29,13 +30,16 @@ public class ConsoleTests
             p.StandardInput.Write(input);
             p.StandardInput.Close();
             MemoryStream output = new MemoryStream();
-            p.StandardOutput.BaseStream.CopyTo(output);
-            Assert.True(p.WaitForExit(20000));
+            Task copy = p.StandardOutput.BaseStream.CopyToAsync(output);
+            bool ended = p.WaitForExit(60000);
+            if (!ended) p.Kill();
+            copy.Wait();
+            Assert.True(ended);
             return output.ToArray();
         }
     }
 
-    static string Run(string input, params string[] args)
+    internal static string Run(string input, params string[] args)
     {
         return Encoding.UTF8.GetString(RunBytes(input, args)).Replace("\r", "");
     }

@@ -1,6 +1,7 @@
 using renlatra.IO;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Net;
 using System.Text;
 using System.Xml;
@@ -66,7 +67,9 @@ namespace renlatra.Command
             using (WebClient wc = new WebClient())
             {
                 // The service replies in XML and the bytes are decoded as UTF-8.
-                var json = wc.DownloadData("https://viacep.com.br/ws/" + cep + "/xml/");
+                // The service's base address comes from the ViaCepUrl setting (app.config), the public
+                // service when it is not set.
+                var json = wc.DownloadData((ConfigurationManager.AppSettings["ViaCepUrl"] ?? "https://viacep.com.br/ws/") + cep + "/xml/");
                 string xmlstr = System.Text.Encoding.UTF8.GetString(json);
                 XmlDocument xml = new XmlDocument();
                 xml.LoadXml(xmlstr);
