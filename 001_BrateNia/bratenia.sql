@@ -2,8 +2,10 @@
 -- the structure the start-up upgrade (frmInicial.ModificaEstruturas) starts from, i.e. before Parametro.Versao,
 -- and the seed rows: one company with its folders, the NF-e situations and the two events.
 -- Recreates every table. Run by setup-db.sh, which sets @pasta to the company's folder of 005_nfec's layout
--- (PathPrincipal\ChaveDeRegistro, see 005_nfec/setup-registry.sh).
+-- (PathPrincipal\ChaveDeRegistro, see 005_nfec/setup-registry.sh), with "\" separators as the code and 005_nfec
+-- build and split paths (MONO_IOMAP=all maps them to "/").
 SET @pasta = COALESCE(@pasta, '/root/nfec/nfe');
+SET @b = CHAR(92);
 
 DROP TABLE IF EXISTS MensagemFazerCCe, XmlAutorizacao, RegistroEvento, Evento, ErroNFe, Cobranca, Produto, Total,
   Observacao, Identificacao, Transporte, Destinatario, Emitente, ProcessamentoNFe, Situacao, Parametro, Empresa;
@@ -131,9 +133,9 @@ VALUES (1, 'Empresa Teste', 'Empresa Teste Ltda', 'S', 'N', 'N', 'N', 'N', '127.
 INSERT INTO Parametro (Empresa, ChaveDeRegistro, DiretorioArquivos, DiretorioNFe, DiretorioNFeAssinado,
   DiretorioNFeProcessado, DiretorioNFeDanfe, DiretorioNFeRetorno, DiretorioNFeBoleto, FusoHorario, ImpressaoDanfe,
   GerarArquivoPdf)
-VALUES (1, 'nfe', CONCAT(@pasta, '/arquivos/'), CONCAT(@pasta, '/arquivos/'), CONCAT(@pasta, '/arquivos/assinado/'),
-  CONCAT(@pasta, '/arquivos/procNFe/'), CONCAT(@pasta, '/Danfe/'), CONCAT(@pasta, '/retornos/'),
-  CONCAT(@pasta, '/Boleto/'), '-03:00', 'N', 'S');
+VALUES (1, 'nfe', CONCAT(@pasta, @b, 'arquivos', @b), CONCAT(@pasta, @b, 'arquivos', @b), CONCAT(@pasta, @b, 'arquivos', @b, 'assinado', @b),
+  CONCAT(@pasta, @b, 'arquivos', @b, 'procNFe', @b), CONCAT(@pasta, @b, 'Danfe', @b), CONCAT(@pasta, @b, 'retornos', @b),
+  CONCAT(@pasta, @b, 'Boleto', @b), '-03:00', 'N', 'S');
 
 INSERT INTO Situacao (CodigoSituacao, Descricao, PermiteExclusao) VALUES
   (0, 'Gerada', 'S'),

@@ -238,7 +238,7 @@ namespace BrateNia
                 tbSerie.DrawRectangle(page.Graphics, this.Borda, "Série", this.FonteNormal);
 
                 XmlNode nNF = infNFe.SelectSingleNode("ide/nNF");
-                XmlNode dhEmi = infNFe.SelectSingleNode("ide/dhEmi");
+                XmlNode dhEmi = infNFe.SelectSingleNode("ide/dhEmi") ?? infNFe.SelectSingleNode("ide/dEmi");
                 XmlNode serie = infNFe.SelectSingleNode("ide/serie");
                 // DateTime.Parse converts any offset in the value to local time, so the printed
                 // time follows the machine's time zone.

@@ -195,7 +195,7 @@ namespace BrateNia
                 (faturamentoBoleto ? "," : "."));
 
 
-            DateTime dataEmissao = DateTime.Parse(infNFe.SelectSingleNode("ide/dhEmi").InnerText);
+            DateTime dataEmissao = DateTime.Parse((infNFe.SelectSingleNode("ide/dhEmi") ?? infNFe.SelectSingleNode("ide/dEmi")).InnerText);
             double valorTotalNota = double.Parse(infNFe.SelectSingleNode("total/ICMSTot/vNF").InnerText, CultureInfo.InvariantCulture);
             XmlNode nomeDest = infNFe.SelectSingleNode("dest/xNome");
 
@@ -441,7 +441,7 @@ namespace BrateNia
 
             // dhEmi is parsed with the current culture. An offset in the value may move the
             // displayed date into local time.
-            DateTime dtEmi = DateTime.Parse(infNFe.SelectSingleNode("ide/dhEmi").InnerText);
+            DateTime dtEmi = DateTime.Parse((infNFe.SelectSingleNode("ide/dhEmi") ?? infNFe.SelectSingleNode("ide/dEmi")).InnerText);
             linha1.DrawText(page.Graphics, dtEmi.ToString("dd/MM/yyyy"), FonteA, XStringFormats.Center);
 
             XmlNode dtEnt = infNFe.SelectSingleNode("ide/dhSaiEnt");

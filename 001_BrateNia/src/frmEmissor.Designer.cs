@@ -640,6 +640,7 @@ namespace BrateNia
             // backgroundWorkerEnviaEmail
             // 
             this.backgroundWorkerEnviaEmail.DoWork += new System.ComponentModel.DoWorkEventHandler(this.backgroundWorkerEnviaEmail_DoWork);
+            this.backgroundWorkerEnviaEmail.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.backgroundWorkerEnviaEmail_RunWorkerCompleted);
             // 
             // dataGridViewImageColumn1
             // 

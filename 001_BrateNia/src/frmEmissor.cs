@@ -596,7 +596,7 @@ namespace BrateNia
                                     var xmlEvento = resposta;
                                     if (System.IO.File.Exists(xmlEvento))
                                     {
-                                        string XMlString = System.IO.File.ReadAllText(xmlEvento).Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", "<?xml version=\"1.0\"?>");
+                                        string XMlString = System.IO.File.ReadAllText(xmlEvento).Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", string.Empty);
                                         var comandoString2 = "INSERT INTO XmlAutorizacao (Empresa, NotaFiscal, Emissao, Evento, Sequencial, DocumentoXml) VALUES (" + Conexao.Fn(this.Empresa)
                                             + "," + Conexao.Fn(NumeroNotaFiscal)
                                             + "," + Conexao.Fd(dataEmissao)
@@ -776,7 +776,7 @@ namespace BrateNia
                         var xmlEvento = _retornoNfeRecepcaoEvento;
                         if (System.IO.File.Exists(xmlEvento))
                         {
-                            string XMlString = System.IO.File.ReadAllText(xmlEvento).Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", "<?xml version=\"1.0\"?>");
+                            string XMlString = System.IO.File.ReadAllText(xmlEvento).Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", string.Empty);
                             var comandoString2 = "INSERT INTO XmlAutorizacao (Empresa, NotaFiscal, Emissao, Evento, Sequencial, DocumentoXml) VALUES (" + Conexao.Fn(this.Empresa)
                                 + "," + Conexao.Fn(numeroNFe)
                                 + "," + Conexao.Fd(Convert.ToDateTime(dataEmissao.ToString()))
@@ -819,7 +819,7 @@ namespace BrateNia
         private void AtualizaLinhaGrade(int linha, OleDbDataReader dados)
         {
             DataGridViewRow r = Grid.Rows[linha];
-            r.Cells[0].Value = "false";
+            r.Cells[0].Value = false;
             r.Cells[1].Value = dados["NotaFiscal"].ToString();
             r.Cells[2].Value = dados["Emissao"].ToString().Substring(0, 10);
             r.Cells[3].Value = dados["DataAutorizacaoNFe"].ToString();
@@ -1154,8 +1154,9 @@ namespace BrateNia
         {
             try
             {
-                foreach (DataGridViewRow linha in Grid.Rows)
+                for (int i = 0; i < Grid.Rows.Count; i++)
                 {
+                    DataGridViewRow linha = Grid.Rows[i];
                     if (linha.Cells[0].EditedFormattedValue.ToString() == "True")
                     {
                         if (linha.Cells["PermiteExclusao"].Value.ToString() == "S")// PermiteExclusao por SituacaoNFe
@@ -1259,8 +1260,9 @@ namespace BrateNia
         {
             string _retornoCancelamento = "";
             string _justificativa = "";
-            foreach (DataGridViewRow linha in Grid.Rows)
+            for (int i = 0; i < Grid.Rows.Count; i++)
             {
+                DataGridViewRow linha = Grid.Rows[i];
                 if (linha.Cells[0].EditedFormattedValue.ToString() == "True")
                 {
                     if (linha.Cells["ChaveAcessoNFe"].Value.ToString().Length > 0 && linha.Cells["Protocolo"].Value.ToString().Length > 0)
@@ -1535,6 +1537,11 @@ namespace BrateNia
             EnviaEmail();
         }//Fim do método
 
+        private void backgroundWorkerEnviaEmail_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            toolStripStatusSendMail.Visible = false;
+        }//Fim do método
+
         private string ListaNotasSelecionadas()
         {
             string retorno = string.Empty;
@@ -1739,6 +1746,7 @@ namespace BrateNia
         private EmailMensagem MontaEmailNFeAutorizada(System.Data.OleDb.OleDbDataReader rs)
         {
             EmailMensagem Mensagem = new EmailMensagem();
+            Mensagem.ConfirmacaoLeitura = rs["ConfirmacaoLeitura"].ToString() == "S";
 
             long NotaFiscal = long.Parse(rs["NotaFiscal"].ToString());
             DateTime Emissao = DateTime.Parse(rs["Emissao"].ToString());
@@ -1796,6 +1804,7 @@ namespace BrateNia
         private EmailMensagem MontaEmailNFeCancelada(OleDbDataReader rsNFe)
         {
             EmailMensagem Mensagem = new EmailMensagem();
+            Mensagem.ConfirmacaoLeitura = rsNFe["ConfirmacaoLeitura"].ToString() == "S";
             Mensagem.Assunto = "[CANCELAMENTO] NF-e nro " + rsNFe["NotaFiscal"].ToString() + " de  " + rsNFe["RazaoSocial"].ToString();
 
             // Texto do email
@@ -1935,7 +1944,7 @@ namespace BrateNia
 
         private Boolean CaractereValidoXml(char c)
         {
-            if ((c >= 32 && c <= 90 && c != '"' && c != '<' && c != '>') // maiúsculas/pontuação
+            if ((c >= 32 && c <= 90 && c != '"' && c != '<' && c != '>' && c != '&') // maiúsculas/pontuação
                 || c == '[' || c == ']' || c == '_' // exceções
                 || c >= 97 && c <= 122 // minúsculas
                 || c >= 123 && c <= 125) // chaves
@@ -2060,7 +2069,7 @@ namespace BrateNia
                             var xmlEvento = _retorno;
                             if (System.IO.File.Exists(xmlEvento))
                             {
-                                string XMlString = System.IO.File.ReadAllText(xmlEvento).Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", "<?xml version=\"1.0\"?>");
+                                string XMlString = System.IO.File.ReadAllText(xmlEvento).Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", string.Empty);
                                 var comandoString2 = "INSERT INTO XmlAutorizacao (Empresa, NotaFiscal, Emissao, Evento, Sequencial, DocumentoXml) VALUES (" + Conexao.Fn(this.Empresa)
                                     + "," + Conexao.Fn(NotaFiscal)
                                     + "," + Conexao.Fd(System.Convert.ToDateTime(Emissao))
@@ -2119,8 +2128,9 @@ namespace BrateNia
                 try
                 {
                     bancoNFe.Open();
-                    foreach (DataGridViewRow linha in Grid.Rows)
+                    for (int i = 0; i < Grid.Rows.Count; i++)
                     {
+                        DataGridViewRow linha = Grid.Rows[i];
                         if (linha.Cells[0].EditedFormattedValue.ToString() == "True")
                         {
                             if (linha.Cells["ChaveAcessoNFe"].Value.ToString().Length > 0 && linha.Cells["Protocolo"].Value.ToString().Length > 0)

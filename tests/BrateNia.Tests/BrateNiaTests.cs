@@ -14,7 +14,7 @@ using Xunit;
 // The program's jobs through its own forms, as Program.Main starts them (frmInicial), on the MariaDB database
 // that 001_BrateNia/setup-db.sh makes fresh. Needs Xvfb (xvfb-run -a), MariaDB (stubs/OleDb/setup-mariadb.sh),
 // 005_nfec/setup-registry.sh and the test certificate (stubs/certificate/make-cert.sh).
-public class BrateNiaTests
+public partial class BrateNiaTests
 {
     static readonly string Raiz = AcharRaiz();
     static readonly BlockingCollection<Action> Fila = new BlockingCollection<Action>();
@@ -238,7 +238,7 @@ public class BrateNiaTests
             var versao = abertos.OfType<frmVersao>().Single();
             Assert.Contains("Estrutura do banco de dados: 14", Campo<Label>(versao, "lblVersao").Text);
             var arquivos = abertos.OfType<frmGerenciadorDeArquivos>().Single();
-            Assert.Contains(Campo<ComboBox>(arquivos, "cmbPasta").Items.Cast<string>(), p => p.EndsWith("/nfe/Danfe/"));
+            Assert.Contains(Campo<ComboBox>(arquivos, "cmbPasta").Items.Cast<string>(), p => p.EndsWith("\\Danfe\\"));
             Assert.Equal("2.0.4.7", Campo<TextBox>(abertos.OfType<frmAtualizacao>().Single(), "txtVersaoAtual").Text);
             foreach (var f in abertos.Where(f => f != j)) f.Close();
         });
