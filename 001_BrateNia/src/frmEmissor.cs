@@ -52,6 +52,10 @@ namespace BrateNia
         public frmEmissor()
         {
             this.InitializeComponent();
+            // Mono's ToolStripPanel stays one row short of the strips it lays out: grow it to the lowest one.
+            ToolStripPanel barras = this.toolStripContainer1.TopToolStripPanel;
+            foreach (Control barra in barras.Controls)
+                barra.LocationChanged += (s, e) => barras.MinimumSize = new Size(0, Math.Max(barras.MinimumSize.Height, ((Control)s).Bottom));
             this.Mensageiro = new Mensageiro("BrateNiaApp", "WeldeVioApp");
             this.Mensageiro.AoFazerCCe += this.FazerCceMsg;
         }

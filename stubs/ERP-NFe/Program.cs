@@ -3,8 +3,8 @@
 // Produto, Total, Transporte, Cobranca, Observacao), and the NF-e file NFe<key>.xml in the company's folder through
 // 005_nfec's nfecsharp.GeraNFe (registry key = Parametro.ChaveDeRegistro; see 005_nfec/setup-registry.sh).
 // The customer, carrier and items are the ERP's own data: fixed here; the key's numeric code (cNF) is random. "-invalida" writes indPag=9, which the
-// NF-e schema refuses (validation error).
-// Usage: ErpNfe.exe <company> <invoice> [items] [-invalida] [MySQL connection string]
+// NF-e schema refuses (validation error); "-denegada" sells to a customer the SEFAZ holds as not active (use denied).
+// Usage: ErpNfe.exe <company> <invoice> [items] [-invalida] [-denegada] [MySQL connection string]
 using System;
 using System.Linq;
 using MySqlConnector;
@@ -20,19 +20,20 @@ namespace ErpNfe
         {
             if (args.Length < 2)
             {
-                Console.Error.WriteLine("uso: ErpNfe.exe <empresa> <nota fiscal> [itens] [-invalida] [conexao MySQL]");
+                Console.Error.WriteLine("uso: ErpNfe.exe <empresa> <nota fiscal> [itens] [-invalida] [-denegada] [conexao MySQL]");
                 return 2;
             }
             bool invalida = args.Contains("-invalida");
-            string[] resto = args.Skip(2).Where(a => a != "-invalida").ToArray();
+            bool denegada = args.Contains("-denegada");
+            string[] resto = args.Skip(2).Where(a => a != "-invalida" && a != "-denegada").ToArray();
             int itens = resto.Length > 0 && int.TryParse(resto[0], out int n) ? n : 1;
             string conexao = resto.FirstOrDefault(a => a.Contains("=")) ?? DefaultConnection;
-            Console.WriteLine(Gera(conexao, int.Parse(args[0]), int.Parse(args[1]), itens, invalida));
+            Console.WriteLine(Gera(conexao, int.Parse(args[0]), int.Parse(args[1]), itens, invalida, denegada));
             return 0;
         }
 
         /// <summary>Writes the invoice's rows and XML file; returns the access key (44 digits).</summary>
-        public static string Gera(string conexao, int empresa, int notaFiscal, int itens = 1, bool invalida = false)
+        public static string Gera(string conexao, int empresa, int notaFiscal, int itens = 1, bool invalida = false, bool denegada = false)
         {
             DateTime hoje = DateTime.Today;
             using (var c = new MySqlConnection(conexao))
@@ -41,7 +42,7 @@ namespace ErpNfe
                 string chaveRegistro = (string)Comando(c, "SELECT ChaveDeRegistro FROM Parametro WHERE Empresa=@e", empresa).ExecuteScalar();
                 string fantasia = (string)Comando(c, "SELECT Fantasia FROM Empresa WHERE Empresa=@e", empresa).ExecuteScalar();
 
-                string chave = Xml(new nfecsharp(chaveRegistro), notaFiscal, itens, invalida).Substring(3);
+                string chave = Xml(new nfecsharp(chaveRegistro), notaFiscal, itens, invalida, denegada).Substring(3);
 
                 Comando(c, "INSERT INTO ProcessamentoNFe (Empresa, NotaFiscal, Emissao, CodigoSituacao, ChaveAcessoNFe, NumeroLoteEnvio, DataHoraGeracao)" +
                     " VALUES (@e, @n, @d, 0, @k, @n, @g)", empresa, notaFiscal, hoje, chave, DateTime.Now).ExecuteNonQuery();
@@ -68,7 +69,7 @@ namespace ErpNfe
         }
 
         // The NF-e as the ERP hands it to GeraNFe: one sale to a customer in SP, 'itens' products, ICMS 00, PIS/COFINS 01.
-        static string Xml(nfecsharp nfe, int notaFiscal, int itens, bool invalida)
+        static string Xml(nfecsharp nfe, int notaFiscal, int itens, bool invalida, bool denegada)
         {
             string hoje = DateTime.Today.ToString("yyyy-MM-dd");
             string[] ide = Vazio(17);
@@ -82,7 +83,7 @@ namespace ErpNfe
             emit[10] = "0960000001"; emit[14] = "3";
 
             string[] dest = Vazio(21);
-            dest[0] = "11.222.333/0001-81"; dest[1] = "CLIENTE TESTE SA"; dest[2] = "AVENIDA PAULISTA"; dest[3] = "1000";
+            dest[0] = denegada ? "11.444.777/0001-61" : "11.222.333/0001-81"; dest[1] = "CLIENTE TESTE SA"; dest[2] = "AVENIDA PAULISTA"; dest[3] = "1000";
             dest[5] = "BELA VISTA"; dest[6] = "3550308"; dest[7] = "SAO PAULO"; dest[8] = "SP"; dest[9] = "01310-100";
             dest[10] = "1058"; dest[11] = "BRASIL"; dest[12] = "(11) 3000-0000"; dest[13] = "ISENTO"; dest[20] = "cliente@teste.com.br";
 

@@ -27,7 +27,7 @@ namespace StandIns
     {
         public Family F;
         public string Key, NProt, NRec, Dh, ProcXml;
-        public int Status = 100; // 100 authorised, 101 cancelled, 132 closed (MDF-e)
+        public int Status = 100; // 100 authorised, 101 cancelled, 132 closed (MDF-e), 302 denied
         public HashSet<string> Parties = new HashSet<string>();
         public HashSet<string> EventIds = new HashSet<string>();
         public List<string> Events = new List<string>();
@@ -181,6 +181,8 @@ namespace StandIns
             else if (f == NFe && Voided.Any(v => v[0] == key.Substring(6, 14) && v[1] == key.Substring(20, 2) && int.Parse(v[2]) == int.Parse(key.Substring(22, 3))
                 && v[3] == key.Substring(2, 2) && long.Parse(v[4]) <= long.Parse(key.Substring(25, 9)) && long.Parse(key.Substring(25, 9)) <= long.Parse(v[5])))
             { cStat = 206; motivo = "Rejeição: NF-e já está inutilizada na Base de dados da SEFAZ"; }
+            else if (f == NFe && Irregular(Xml.T(Xml.Child(inf, "dest"), "CNPJ")))
+            { cStat = 302; motivo = "Uso Denegado: Irregularidade fiscal do destinatário"; nProt = NewProt(key.Substring(0, 2)); }
             else { cStat = 100; motivo = "Autorizado o uso d" + f.A + " " + f.Noun; nProt = NewProt(key.Substring(0, 2)); }
             XElement prot = new XElement((XNamespace)f.Ns + f.Prot, new XAttribute("versao", lot.Versao),
                 E(f, "infProt", new object[] { nProt == null ? null : new XAttribute("Id", "ID" + nProt), E(f, "tpAmb", tpAmb), E(f, "verAplic", VerAplic),
@@ -188,7 +190,7 @@ namespace StandIns
             if (nProt != null)
             {
                 XElement proc = new XElement((XNamespace)f.Ns + f.Proc, new XAttribute("versao", lot.Versao), Xml.ToX(d.OuterXml), prot);
-                Doc doc = new Doc { F = f, Key = key, NProt = nProt, NRec = lot.NRec, Dh = lot.Dh, ProcXml = proc.ToString(SaveOptions.DisableFormatting), Parties = PartiesOf(inf) };
+                Doc doc = new Doc { F = f, Key = key, Status = cStat, NProt = nProt, NRec = lot.NRec, Dh = lot.Dh, ProcXml = proc.ToString(SaveOptions.DisableFormatting), Parties = PartiesOf(inf) };
                 Docs[key] = doc;
                 AddNsu(f, key, "proc" + f.Doc + "_v" + lot.Versao + ".xsd", proc, doc.Parties);
             }
@@ -214,7 +216,8 @@ namespace StandIns
             int cStat = d == null ? 217 : d.Status;
             string motivo = d == null ? "Rejeição: " + f.Noun + " não consta na base de dados da SEFAZ"
                 : d.Status == 100 ? "Autorizado o uso d" + f.A + " " + f.Noun
-                : d.Status == 101 ? "Cancelamento de " + f.Noun + " homologado" : "Encerramento de " + f.Noun + " homologado";
+                : d.Status == 101 ? "Cancelamento de " + f.Noun + " homologado"
+                : d.Status == 302 ? "Uso Denegado: Irregularidade fiscal do destinatário" : "Encerramento de " + f.Noun + " homologado";
             XElement prot = d == null ? null : XElement.Parse(d.ProcXml).Element((XNamespace)f.Ns + f.Prot);
             return R(f, p, "ret" + char.ToUpper(p.LocalName[0]) + p.LocalName.Substring(1), E(f, "tpAmb", Xml.T(p, "tpAmb")), E(f, "verAplic", VerAplic),
                 E(f, "cStat", cStat), E(f, "xMotivo", motivo), E(f, "cUF", key != null && key.Length >= 2 ? key.Substring(0, 2) : null),
@@ -253,7 +256,7 @@ namespace StandIns
             else if (d == null) { cStat = 217; motivo = "Rejeição: " + f.Noun + " não consta na base de dados da SEFAZ"; }
             else if (d.EventIds.Contains(tp + "|" + seq)) { cStat = 573; motivo = "Rejeição: Duplicidade de Evento"; }
             else if (d.Status == 101 && tp == "110111") { cStat = 218; motivo = "Rejeição: " + f.Noun + " já está cancelad" + f.A + " na base de dados da SEFAZ [nProt:" + d.NProt + "]"; }
-            else if (d.Status == 101) { cStat = 580; motivo = "Rejeição: O evento exige um" + (f.A == "a" ? "a " : " ") + f.Noun + " autorizad" + f.A; }
+            else if (d.Status == 101 || d.Status == 302) { cStat = 580; motivo = "Rejeição: O evento exige um" + (f.A == "a" ? "a " : " ") + f.Noun + " autorizad" + f.A; }
             else if (d.Status == 132) { cStat = 609; motivo = "Rejeição: MDF-e já está encerrado na base de dados da SEFAZ"; }
             else if ((tp == "110111" || tp == "110112") && Xml.T(Xml.Find(inf, "detEvento"), "nProt") != d.NProt) { cStat = 222; motivo = "Rejeição: Protocolo de Autorização de Uso difere do cadastrado"; }
             else if (!EventNames.ContainsKey(tp ?? "")) { cStat = 490; motivo = "Rejeição: Tipo do evento inválido"; }
@@ -326,6 +329,15 @@ namespace StandIns
         }
 
         // ---- taxpayer registry (data/taxpayers.xml) -----------------------------------------------
+        /// <summary>A recipient the registry holds as not active (cSit 0): its NF-e are denied (302).</summary>
+        static bool Irregular(string cnpj)
+        {
+            XNamespace ns = NFe.Ns;
+            return cnpj != null && XElement.Load(Path.Combine(Program.DataDir, "taxpayers.xml")).Elements(ns + "infCad")
+                .Any(c => (string)c.Element(ns + "CNPJ") == cnpj && (string)c.Element(ns + "cSit") == "0");
+        }
+
+
         static XElement Registry(Family f, XmlElement p)
         {
             XmlElement inf = Xml.Child(p, "infCons");

@@ -207,6 +207,21 @@ public partial class BrateNiaTests
     }
 
     [Fact]
+    public void Consultar_DestinatarioIrregular_Denegada()
+    {
+        BancoNovo();
+        NoEmissor(e =>
+        {
+            ErpNfe.Program.Gera(ErpNfe.Program.DefaultConnection, 1, 1, 1, false, true);
+            Clicar(e, "toolStripButtonAssinarValidar");
+            Clicar(e, "toolStripButtonTransmitir");
+            Esperar(() => !Campo<BackgroundWorker>(e, "backgroundWorkerConsultaSituacao").IsBusy && Sit(1) != "2");
+            Assert.Equal("7", Sit(1));
+            Assert.Contains("Denegado", Valor("SELECT Descricao FROM ErroNFe"));
+        });
+    }
+
+    [Fact]
     public void Impressao_DanfeDeMuitosItensEmVariasPaginas_XmlRestauradoDaAutorizacao()
     {
         BancoNovo();
