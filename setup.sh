@@ -17,14 +17,17 @@ fi
 
 listening() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 
-# SMTP server (Debian's python3-aiosmtpd), keeping each message received in a maildir.
+# SMTP server (Debian's python3-aiosmtpd), keeping each message received in a maildir; on port 2525 and on
+# SMTP's own port 25, which 005's EnviaEmail uses (it names only the host).
 export SMTP_MAILDIR=${SMTP_MAILDIR:-/tmp/enterprise-mail}
-if ! listening 2525; then
-  mkdir -p "$SMTP_MAILDIR"/{tmp,new,cur}
-  setsid /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$SMTP_MAILDIR" \
-    >/tmp/enterprise-smtp.log 2>&1 < /dev/null &
-  for i in $(seq 50); do listening 2525 && break; sleep 0.2; done
-fi
+mkdir -p "$SMTP_MAILDIR"/{tmp,new,cur}
+for port in 2525 25; do
+  if ! listening $port; then
+    setsid /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:$port -c aiosmtpd.handlers.Mailbox "$SMTP_MAILDIR" \
+      >/tmp/enterprise-smtp-$port.log 2>&1 < /dev/null &
+    for i in $(seq 50); do listening $port && break; sleep 0.2; done
+  fi
+done
 
 # MariaDB, the database behind stubs/OleDb (001, 002, 004).
 bash stubs/OleDb/setup-mariadb.sh >/dev/null

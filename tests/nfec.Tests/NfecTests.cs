@@ -208,6 +208,23 @@ namespace nfec.Tests
             nfe.NFeDanfe(Path.Combine(P, "invalido.xml"), "", 1, false);
         }
 
+        [Fact]
+        public void EnviaEmailSendsTheFileToTheRecipient()
+        {
+            // Through setup.sh's SMTP server on SMTP's own port (the settings under HKCU\nfe\eMail name only the host).
+            String assunto = "NF-e " + Guid.NewGuid().ToString("N"), anexo = Path.Combine(P, "anexo.xml");
+            File.WriteAllText(anexo, "<NFe/>");
+            using (new System.Net.Sockets.TcpClient("127.0.0.1", 25)) { } // else EnviaEmail's message box would wait
+            Assert.True(nfe.EnviaEmail("cliente@exemplo.com.br", assunto, "Segue a NF-e.", anexo));
+            String caixa = Path.Combine(Environment.GetEnvironmentVariable("SMTP_MAILDIR") ?? "/tmp/enterprise-mail", "new");
+            String recebida = null;
+            for (int i = 0; i < 50 && recebida == null; i++, System.Threading.Thread.Sleep(100))
+                recebida = Directory.GetFiles(caixa).Select(File.ReadAllText).FirstOrDefault(t => t.Contains(assunto));
+            Assert.NotNull(recebida);
+            Assert.Contains("X-RcptTo: cliente@exemplo.com.br", recebida);
+            Assert.Contains("filename=anexo.xml", recebida);
+        }
+
         // The client is chosen from the URL text: "…4" service name, then "Autorizacao", then any '2'.
         [Theory]
         [InlineData("NFeRetAutorizacao4.asmx", "NFeRetAutorizacao4/nfeRetAutorizacaoLote")]
