@@ -40,6 +40,9 @@ if ! certmgr -list -c My 2>/dev/null | tr a-f A-F | grep -q "$SERIAL"; then
 fi
 certmgr -importKey -c -p "$PW" My $OUT/leaf.pfx >/dev/null
 [ -L $STORE/MY ] || cp -n $STORE/My/*.cer $STORE/MY/ 2>/dev/null || true   # MY already a real folder
+# A CA made earlier has the same subject, so the same file name in Mono's trust folder: cert-sync would drop it
+# and skip the new one. Take it out first.
+rm -f $HOME/.config/.mono/new-certs/Trust/$(openssl x509 -in $OUT/ca.crt -noout -hash).0
 cert-sync --quiet --user $OUT/ca.crt >/dev/null 2>&1 || cert-sync --user $OUT/ca.crt >/dev/null
 # Check: X509Store("MY", CurrentUser) finds it time- and chain-valid with a usable private key.
 mcs -nologo -out:$OUT/CheckCert.exe CheckCert.cs && mono $OUT/CheckCert.exe >&2
