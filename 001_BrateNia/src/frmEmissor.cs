@@ -52,10 +52,20 @@ namespace BrateNia
         public frmEmissor()
         {
             this.InitializeComponent();
-            // Mono's ToolStripPanel stays one row short of the strips it lays out: grow it to the lowest one.
+            // Mono's ToolStripPanel stays one row short of the strips it lays out, and can leave a strip off
+            // the row it put it in: keep each strip on its row and grow the panel to the lowest row.
             ToolStripPanel barras = this.toolStripContainer1.TopToolStripPanel;
+            EventHandler ajustaBarras = (s, e) =>
+            {
+                foreach (ToolStripPanelRow linha in barras.Rows)
+                    foreach (Control barra in linha.Controls)
+                    {
+                        barra.Top = linha.Bounds.Top;
+                        barras.MinimumSize = new Size(0, Math.Max(barras.MinimumSize.Height, linha.Bounds.Bottom));
+                    }
+            };
             foreach (Control barra in barras.Controls)
-                barra.LocationChanged += (s, e) => barras.MinimumSize = new Size(0, Math.Max(barras.MinimumSize.Height, ((Control)s).Bottom));
+                barra.LocationChanged += ajustaBarras;
             this.Mensageiro = new Mensageiro("BrateNiaApp", "WeldeVioApp");
             this.Mensageiro.AoFazerCCe += this.FazerCceMsg;
         }

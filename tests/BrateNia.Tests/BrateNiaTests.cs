@@ -197,8 +197,9 @@ public partial class BrateNiaTests
             Campo<Button>(emissor, "btnVoltar").PerformClick();
             Assert.Equal("250", primeira());
 
-            // Every tool strip (the filter's too) lies inside the tool strip panel, where the user sees it.
+            // Every tool strip (the filter's too) lies on its own row inside the tool strip panel, where the user sees it.
             ToolStripPanel barras = Campo<ToolStripContainer>(emissor, "toolStripContainer1").TopToolStripPanel;
+            Assert.All(barras.Rows, linha => Assert.All(linha.Controls, b => Assert.Equal(linha.Bounds.Top, b.Top)));
             Assert.All(barras.Controls.Cast<Control>(), b => Assert.True(b.Bottom <= barras.Height, b.Name + " " + b.Bounds + " " + barras.Height));
             Campo<ToolStripComboBox>(emissor, "toolStripComboBoxSituacao").ComboBox.SelectedValue = 0;
             Esperar(() => false, 300);
