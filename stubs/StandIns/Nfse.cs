@@ -24,7 +24,8 @@ namespace StandIns
         static readonly Dictionary<string, Batch> Batches = new Dictionary<string, Batch>();
         static readonly List<Note> Notes = new List<Note>();
         static readonly HashSet<string> RpsSeen = new HashSet<string>();
-        static long seqProt;
+        // Numbered on from the clock, so a restarted stand-in never gives a protocol number again.
+        static long seqProt = (long)(DateTime.UtcNow - new DateTime(DateTime.UtcNow.Year, 1, 1)).TotalSeconds * 1000;
 
         public static XElement Handle(XmlElement op)
         {

@@ -47,7 +47,9 @@ namespace StandIns
         static readonly Dictionary<string, Lot> Lots = new Dictionary<string, Lot>();
         static readonly List<NsuEntry> Nsus = new List<NsuEntry>();
         static readonly List<string[]> Voided = new List<string[]>(); // cnpj, mod, serie, yy, ini, fin
-        static long seqRec, seqProt;
+        // Numbered on from the clock, so a restarted stand-in never gives a receipt or protocol number again.
+        static long seqRec = (long)(DateTime.UtcNow - new DateTime(2020, 1, 1)).TotalSeconds * 1000;
+        static long seqProt = (long)(DateTime.UtcNow - new DateTime(DateTime.UtcNow.Year, 1, 1)).TotalSeconds * 100;
         static readonly Dictionary<string, string> EventNames = new Dictionary<string, string> {
             { "110110", "Carta de Correção" }, { "110111", "Cancelamento" }, { "110112", "Encerramento" },
             { "210200", "Confirmação da Operação" }, { "210210", "Ciência da Operação" },
