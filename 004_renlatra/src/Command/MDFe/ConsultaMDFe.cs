@@ -4,8 +4,10 @@ using System.Xml;
 using static renlatra.Certificate;
 using renlatra.Xml;
 using System.Security.Cryptography.X509Certificates;
-using renlatra.WS_MDFeConsultaRS;
-using renlatra.WS_MDFeRetRecepcaoRS;
+using Sefaz.MDFeConsulta;
+using Sefaz.WSMDFeRetRecepcao;
+using WS_MDFeConsultaRS = Sefaz.MDFeConsulta;
+using WS_MDFeRetRecepcaoRS = Sefaz.WSMDFeRetRecepcao;
 
 namespace renlatra.Command.MDFe
 {

@@ -4,7 +4,7 @@ using System.Xml;
 using static renlatra.Certificate;
 using renlatra.Xml;
 using System.Security.Cryptography.X509Certificates;
-using renlatra.WS_MDFeRecepcaoEventoRS;
+using Sefaz.WSMDFeRecepcaoEvento;
 
 namespace renlatra.Command.MDFe
 {

@@ -4,7 +4,7 @@ using System.Xml;
 using static renlatra.Certificate;
 using renlatra.Xml;
 using System.Security.Cryptography.X509Certificates;
-using renlatra.WS_MDFeRecepcaoRS;
+using Sefaz.WSMDFeRecepcao;
 
 namespace renlatra.Command.MDFe
 {
