@@ -186,6 +186,7 @@ namespace renlatra
             ResponseFormatFactory.Register(new CSVResponseFormatFactory());
             ResponseFormatFactory.Register(new RawXmlResponseFormatFactory());
             ResponseFormatFactory.Register(new XmlResponseFormatFactory());
+            ResponseFormatFactory.Register(new JsonResponseFormatFactory());
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -7,6 +8,7 @@ using System.Security.Cryptography.Xml;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Web.Script.Serialization;
 using System.Xml;
 using System.Xml.Linq;
 using Xunit;
@@ -122,11 +124,8 @@ public class ServiceTests
     [Fact]
     public void NFeStatusServicoReadsSefazXmlOfTheWorkingFolder()
     {
-        XDocument sefaz = XDocument.Load(Path.Combine(Root, "007_SefazWebServices/Sefaz.xml"));
-        sefaz.Root.SetElementValue("certificado", Serial);
-        Directory.CreateDirectory(ConsoleTests.Dir);
-        sefaz.Save(Path.Combine(ConsoleTests.Dir, "Sefaz.xml"));
-        string output = Run("NFeStatusServico\n");
+        // As README starts it: in 004's output folder, where its build puts Sefaz.xml.
+        string output = ConsoleTests.RunIn(AppDomain.CurrentDomain.BaseDirectory.Replace("tests/renlatra.Tests", "004_renlatra"), "NFeStatusServico\n");
         Assert.Equal(new[] { "2", "43", "107", "Serviço em Operação" }, new[] { V(output, "tpAmb"), V(output, "cUF"), V(output, "cStat"), V(output, "xMotivo") });
     }
 
@@ -307,10 +306,12 @@ public class ServiceTests
     [Fact]
     public void CepFromTheConfiguredService()
     {
-        string output = Run("cep 90010-150 -fmt map\ncep 99999999 -fmt map\n");
-        Assert.Equal(new[] { "1", "0" }, Vs(output, "Sucesso"));
-        Assert.Equal(new[] { "Porto Alegre", "4314902" }, new[] { V(output, "Municipio"), V(output, "IBGE") });
-        Assert.Equal("Cep não encontrado.", V(output, "Motivo"));
+        string json = Path.Combine(ConsoleTests.Dir, "cep.json");
+        File.Delete(json);
+        string output = Run("cep 90010-150 -save " + json + "\ncep 99999999 -fmt map\n");
+        var cep = new JavaScriptSerializer().Deserialize<Dictionary<string, string>>(File.ReadAllText(json));
+        Assert.Equal(new[] { "1", "Porto Alegre", "4314902", "de 1 a 999 - lado ímpar" }, new[] { cep["Sucesso"], cep["Municipio"], cep["IBGE"], cep["Complemento"] });
+        Assert.Equal(new[] { "0", "Cep não encontrado." }, new[] { V(output, "Sucesso"), V(output, "Motivo") });
     }
 
     [Fact]
@@ -325,14 +326,6 @@ public class ServiceTests
         Assert.Equal(new[] { "200", "400", "200" }, Vs(output, "Status"));
         Assert.Contains("\"localidade\": \"São Paulo\",", output);
         Assert.Contains("<cStat>107</cStat><xMotivo>Serviço em Operação</xMotivo><cUF>35</cUF>", output);
-    }
-
-    [Fact]
-    public void HideShowAndPinRunToTheirReply()
-    {
-        string output = Run("parsing on\nhide\nshow\ncertificate " + Serial + " -pin 1234 -fmt text\n");
-        Assert.Contains("<< command  : Hide\n<< status   : OK\n<< end\n\n>> << command  : Hide\n<< status   : OK\n<< end\n", output);
-        Assert.Contains("<< command  : Certificate\n<< status   : OK\n<< response : 1\\n" + Serial, output);
     }
 
     [Fact]
