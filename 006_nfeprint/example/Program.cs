@@ -8,7 +8,8 @@ namespace nfeprint.Example
     /// <summary>
     /// nfeprint.Example.exe --setup &lt;templates folder&gt; [logo file]: writes the registry settings.
     /// nfeprint.Example.exe &lt;NF-e or -procNFe.xml&gt; [output folder]: prints the DANFE, the CC-e
-    /// (authorised NF-e only; its event file sits beside it) and the Cancelamento page as HTML.
+    /// (authorised NF-e only; its event file sits beside it) and, for a cancelled NF-e (its event
+    /// 110111-&lt;key&gt;-procEventoNfe.xml beside it), the Cancelamento page as HTML.
     /// </summary>
     static class Program
     {
@@ -43,7 +44,12 @@ namespace nfeprint.Example
             {
                 Imprime(new CCe(arquivoNFe, ChaveRegistro), saida);
             }
-            Imprime(new Cancelamento(ChaveRegistro), saida);
+            String eventoCancelamento = Path.Combine(Path.GetDirectoryName(arquivoNFe),
+                "110111-" + Path.GetFileNameWithoutExtension(arquivoNFe).Replace("-procNFe", "") + "-procEventoNfe.xml");
+            if (File.Exists(eventoCancelamento))
+            {
+                Imprime(new Cancelamento(ChaveRegistro), saida);
+            }
             return 0;
         }
 

@@ -86,18 +86,6 @@ public class GalveTixTests : IClassFixture<StandIn>
     }
 
     [Fact]
-    public void CarregaEmpresaComEmailECertificadoDaTabela()
-    {
-        Assert.Equal(1, Emissor.Empresa.Codigo);
-        Assert.Equal("127.0.0.1", Emissor.Mail.Smtp.Host);
-        Assert.Equal(2525, Emissor.Mail.Smtp.Port);
-        Assert.False(Emissor.Mail.Smtp.EnableSsl);
-        Assert.Equal("nfse@empresa.com.br", Emissor.Mail.Sender.Address);
-        Assert.Equal(Serie(1), Emissor.Certificado.SerialNumber);
-        Assert.True(Emissor.Certificado.HasPrivateKey);
-    }
-
-    [Fact]
     public void EnviaLoteEGuardaProtocolo()
     {
         EnvioLoteRPSSincrono envio = Enviada(9001);

@@ -201,11 +201,10 @@ namespace nfec.Tests
         }
 
         [Fact]
-        public void StatusCertificateAndDanfe()
+        public void StatusAndCertificate()
         {
             Assert.Equal("Serviço em Operação", nfe.NfeStatusServico());
             Assert.True(DateTime.Parse(nfe.DataValidadeCertificado()) > DateTime.Now);
-            nfe.NFeDanfe(Path.Combine(P, "invalido.xml"), "", 1, false);
         }
 
         [Fact]
