@@ -4,10 +4,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using BrateNia;
+using MySqlConnector;
 using WeifenLuo.WinFormsUI.Docking;
 using Xunit;
 
@@ -87,22 +87,30 @@ public partial class BrateNiaTests
 
     static DataGridView Grid(frmEmissor e) { return Campo<DataGridView>(e, "Grid"); }
 
-    static string Valor(string sql)
+    /// <summary>Runs <paramref name="sql"/> on the program's database (MariaDB, where the ERP stand-in writes), its
+    /// values bound as @p0, @p1…</summary>
+    static MySqlCommand Comando(MySqlConnection c, string sql, object[] valores)
     {
-        using (var c = Conexao.getInstancia().AbreConexao())
+        var comando = new MySqlCommand(sql, c);
+        for (int i = 0; i < valores.Length; i++) comando.Parameters.AddWithValue("@p" + i, valores[i]);
+        return comando;
+    }
+
+    static string Valor(string sql, params object[] valores)
+    {
+        using (var c = new MySqlConnection(ErpNfe.Program.DefaultConnection))
         {
             c.Open();
-            var r = Conexao.Busca(sql, c);
-            return r.Read() ? r[0].ToString() : null;
+            return Comando(c, sql, valores).ExecuteScalar()?.ToString();
         }
     }
 
-    static void Executa(string sql)
+    static void Executa(string sql, params object[] valores)
     {
-        using (var c = Conexao.getInstancia().AbreConexao())
+        using (var c = new MySqlConnection(ErpNfe.Program.DefaultConnection))
         {
             c.Open();
-            Conexao.Executa(sql, c);
+            Comando(c, sql, valores).ExecuteNonQuery();
         }
     }
 
@@ -133,21 +141,22 @@ public partial class BrateNiaTests
     {
         BancoNovo();
         string pasta = Path.Combine(Path.GetTempPath(), "bratenia-" + Guid.NewGuid().ToString("N"));
-        Executa("INSERT INTO Empresa (Empresa, Fantasia) VALUES (87, 'Filial')");
-        Executa("INSERT INTO Parametro (Empresa, ChaveDeRegistro, DiretorioNFeDanfe) VALUES (87, 'nfe', '" + pasta + "/Danfe/')");
+        var emissao = new DateTime(2024, 3, 5);
+        Executa("INSERT INTO Empresa (Empresa, Fantasia) VALUES (@p0, @p1)", 87, "Filial");
+        Executa("INSERT INTO Parametro (Empresa, ChaveDeRegistro, DiretorioNFeDanfe) VALUES (@p0, @p1, @p2)", 87, "nfe", pasta + "/Danfe/");
         Executa("INSERT INTO ProcessamentoNFe (Empresa, NotaFiscal, Emissao, CodigoSituacao, DataEnvioEmail, DataHoraGeracao) VALUES " +
-                "(87, 1, #03/05/2024#, 3, #03/05/2024 10:00:00#, #03/05/2024 09:00:00#), (87, 2, #03/05/2024#, 3, #03/05/2024 10:00:00#, #03/05/2024 09:00:00#)");
-        Executa("INSERT INTO RegistroEvento (CodigoEvento, Data, Empresa, NotaFiscal, Emissao, Texto) VALUES (110110, #03/06/2024#, 87, 1, #03/05/2024#, 'x')");
+                "(@p0, @p1, @p2, @p3, @p4, @p5), (@p0, @p6, @p2, @p3, @p4, @p5)", 87, 1, emissao, 3, emissao.AddHours(10), emissao.AddHours(9), 2);
+        Executa("INSERT INTO RegistroEvento (CodigoEvento, Data, Empresa, NotaFiscal, Emissao, Texto) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)", 110110, emissao.AddDays(1), 87, 1, emissao, "x");
 
         NaJanela(j => { });
 
-        Assert.Equal("1970-01-01", Convert.ToDateTime(Valor("SELECT DataEnvioEmailCCe FROM ProcessamentoNFe WHERE NotaFiscal=1")).ToString("yyyy-MM-dd"));
-        Assert.Equal("", Valor("SELECT DataEnvioEmailCCe FROM ProcessamentoNFe WHERE NotaFiscal=2"));
-        Assert.Equal(pasta + "/Modelos/", Valor("SELECT DiretorioNFeModelos FROM Parametro WHERE Empresa=87"));
+        Assert.Equal("1970-01-01", Convert.ToDateTime(Valor("SELECT DataEnvioEmailCCe FROM ProcessamentoNFe WHERE NotaFiscal=@p0", 1)).ToString("yyyy-MM-dd"));
+        Assert.Equal("", Valor("SELECT DataEnvioEmailCCe FROM ProcessamentoNFe WHERE NotaFiscal=@p0", 2));
+        Assert.Equal(pasta + "/Modelos/", Valor("SELECT DiretorioNFeModelos FROM Parametro WHERE Empresa=@p0", 87));
         Assert.True(Directory.Exists(pasta + "/Modelos/"));
-        Assert.Equal("7", Valor("SELECT DiasValidadeCancelamento FROM Parametro WHERE Empresa=87"));
-        Assert.Equal("S", Valor("SELECT EnviaEmailAutomatico FROM Empresa WHERE Empresa=87"));
-        Assert.Equal("", Valor("SELECT EnviaEmailAutomatico FROM Empresa WHERE Empresa=1"));
+        Assert.Equal("7", Valor("SELECT DiasValidadeCancelamento FROM Parametro WHERE Empresa=@p0", 87));
+        Assert.Equal("S", Valor("SELECT EnviaEmailAutomatico FROM Empresa WHERE Empresa=@p0", 87));
+        Assert.Equal("", Valor("SELECT EnviaEmailAutomatico FROM Empresa WHERE Empresa=@p0", 1));
         Assert.Equal("14", Valor("SELECT MIN(Versao) FROM Parametro"));
         using (var c = Conexao.getInstancia().AbreConexao())
         {
@@ -158,7 +167,7 @@ public partial class BrateNiaTests
             Assert.True(Conexao.ExisteColuna("XmlAutorizacao", "DocumentoXml", c));
             Assert.True(Conexao.ExisteColuna("MensagemFazerCCe", "DataProcessamento", c));
         }
-        Assert.Equal("2", Valor("SELECT COUNT(*) FROM information_schema.STATISTICS WHERE TABLE_SCHEMA=DATABASE() AND INDEX_NAME LIKE 'IND_ProcessamentoNFe_%' AND SEQ_IN_INDEX=1"));
+        Assert.Equal("2", Valor("SELECT COUNT(*) FROM information_schema.STATISTICS WHERE TABLE_SCHEMA=DATABASE() AND INDEX_NAME LIKE @p0 AND SEQ_IN_INDEX=@p1", "IND_ProcessamentoNFe_%", 1));
         Directory.Delete(pasta, true);
     }
 
@@ -166,20 +175,14 @@ public partial class BrateNiaTests
     public void Emissor_ListaCemPorPagina_ComPaginacaoEFiltroDeSituacao()
     {
         BancoNovo();
-        var pnf = new StringBuilder();
-        var emi = new StringBuilder();
-        var des = new StringBuilder();
         var hora = new DateTime(2024, 3, 5, 8, 0, 0);
         for (int n = 1; n <= 250; n++)
         {
-            string chave = Conexao.Fn(n) + "," + Conexao.Fd(hora.Date);
-            pnf.Append(n > 1 ? "," : "").Append("(1," + chave + "," + (n % 2 == 0 ? 3 : 0) + ",'chave" + n + "'," + Conexao.Fdh(hora.AddMinutes(n)) + ")");
-            emi.Append(n > 1 ? "," : "").Append("(1," + chave + ",'Empresa Teste')");
-            des.Append(n > 1 ? "," : "").Append("(1," + chave + ",'Cliente " + n + "','Porto Alegre')");
+            Executa("INSERT INTO ProcessamentoNFe (Empresa, NotaFiscal, Emissao, CodigoSituacao, ChaveAcessoNFe, DataHoraGeracao) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)",
+                    1, n, hora.Date, n % 2 == 0 ? 3 : 0, "chave" + n, hora.AddMinutes(n));
+            Executa("INSERT INTO Emitente (Empresa, NotaFiscal, Emissao, NomeFantasia) VALUES (@p0, @p1, @p2, @p3)", 1, n, hora.Date, "Empresa Teste");
+            Executa("INSERT INTO Destinatario (Empresa, NotaFiscal, Emissao, RazaoSocial, NomeMunicipio) VALUES (@p0, @p1, @p2, @p3, @p4)", 1, n, hora.Date, "Cliente " + n, "Porto Alegre");
         }
-        Executa("INSERT INTO ProcessamentoNFe (Empresa, NotaFiscal, Emissao, CodigoSituacao, ChaveAcessoNFe, DataHoraGeracao) VALUES " + pnf);
-        Executa("INSERT INTO Emitente (Empresa, NotaFiscal, Emissao, NomeFantasia) VALUES " + emi);
-        Executa("INSERT INTO Destinatario (Empresa, NotaFiscal, Emissao, RazaoSocial, NomeMunicipio) VALUES " + des);
 
         NaJanela(j =>
         {

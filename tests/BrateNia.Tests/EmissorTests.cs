@@ -77,7 +77,7 @@ public partial class BrateNiaTests
         return ErpNfe.Program.Gera(ErpNfe.Program.DefaultConnection, 1, nf, itens, invalida);
     }
 
-    static string Sit(int nf) { return Valor("SELECT CodigoSituacao FROM ProcessamentoNFe WHERE NotaFiscal=" + nf); }
+    static string Sit(int nf) { return Valor("SELECT CodigoSituacao FROM ProcessamentoNFe WHERE NotaFiscal=@p0", nf); }
 
     static string Pasta(string coluna) { return Valor("SELECT " + coluna + " FROM Parametro").Replace('\\', '/'); }
 
@@ -146,12 +146,12 @@ public partial class BrateNiaTests
             Clicar(e, "toolStripButtonAssinarValidar");
 
             // Issued before today: the user is asked, and "No" keeps it validated.
-            Executa("UPDATE ProcessamentoNFe SET Emissao=" + Conexao.Fd(DateTime.Today.AddDays(-1)));
+            Executa("UPDATE ProcessamentoNFe SET Emissao=@p0", DateTime.Today.AddDays(-1));
             Respostas.Enqueue("No");
             Clicar(e, "toolStripButtonTransmitir");
             Assert.StartsWith("A data de emissão da NFe é diferente", Mensagens.Single());
             Assert.Equal("1", Sit(1));
-            Executa("UPDATE ProcessamentoNFe SET Emissao=" + Conexao.Fd(DateTime.Today));
+            Executa("UPDATE ProcessamentoNFe SET Emissao=@p0", DateTime.Today);
             Esperar(() => !trabalhador.IsBusy);
 
             // Transmitir sends the lot and starts the status query.
@@ -161,19 +161,19 @@ public partial class BrateNiaTests
             Assert.Equal("3", Sit(1));
             Assert.Matches("^[0-9]{15}$", Valor("SELECT NumeroProtocoloNFe FROM ProcessamentoNFe"));
             Assert.Equal(DateTime.Today, Convert.ToDateTime(Valor("SELECT DataAutorizacaoNFe FROM ProcessamentoNFe")).Date);
-            Assert.Contains("<protNFe", Valor("SELECT DocumentoXml FROM XmlAutorizacao WHERE Evento=0"));
+            Assert.Contains("<protNFe", Valor("SELECT DocumentoXml FROM XmlAutorizacao WHERE Evento=@p0", 0));
             Assert.True(File.Exists(Pasta("DiretorioNFeDanfe") + "Danfe_1.pdf"));
             Assert.Empty(Emails(chave));
 
             // Consultar situação on a lot still in processing, for a company that mails automatically.
-            Executa("UPDATE Empresa SET EnviaEmailAutomatico='S', ConfirmacaoLeitura='S'");
+            Executa("UPDATE Empresa SET EnviaEmailAutomatico=@p0, ConfirmacaoLeitura=@p0", "S");
             Chama(e, "CarregaInformacoesEmpresa");
-            Executa("UPDATE ProcessamentoNFe SET CodigoSituacao=2");
+            Executa("UPDATE ProcessamentoNFe SET CodigoSituacao=@p0", 2);
             Executa("DELETE FROM XmlAutorizacao");
             Clicar(e, "toolStripButtonConsultarSituacao");
             Esperar(() => !trabalhador.IsBusy && Sit(1) != "2");
             Assert.Equal("3", Sit(1));
-            Assert.Contains("<protNFe", Valor("SELECT DocumentoXml FROM XmlAutorizacao WHERE Evento=0"));
+            Assert.Contains("<protNFe", Valor("SELECT DocumentoXml FROM XmlAutorizacao WHERE Evento=@p0", 0));
             string email = Emails(chave).Single();
             Assert.Contains("To: \"cliente@teste.com.br\"", email);
             Assert.Contains("Disposition-Notification-To: nfe@empresa.teste", email);
@@ -272,12 +272,12 @@ public partial class BrateNiaTests
         NoEmissor(e =>
         {
             string chave = Autoriza(e, 1);
-            Executa("UPDATE ProcessamentoNFe SET DataAutorizacaoNFe=" + Conexao.Fdh(DateTime.Now.AddDays(-7).AddHours(-1)));
+            Executa("UPDATE ProcessamentoNFe SET DataAutorizacaoNFe=@p0", DateTime.Now.AddDays(-7).AddHours(-1));
             Marca(e, 1);
             Clicar(e, "toolStripButtonCancelarNFe");
             Assert.StartsWith("Data de autorização da NF-e é superior a 7 dias", Mensagens.Single());
 
-            Executa("UPDATE ProcessamentoNFe SET DataAutorizacaoNFe=" + Conexao.Fdh(DateTime.Now.AddDays(-6)));
+            Executa("UPDATE ProcessamentoNFe SET DataAutorizacaoNFe=@p0", DateTime.Now.AddDays(-6));
             Marca(e, 1);
             foreach (var r in new[] { "Yes", "curta demais", "Yes", "Mercadoria devolvida & nota emitida em duplicidade" }) Respostas.Enqueue(r);
             Clicar(e, "toolStripButtonCancelarNFe");
@@ -289,7 +289,7 @@ public partial class BrateNiaTests
             Assert.Equal("Mercadoria devolvida   nota emitida em duplicidade", Valor("SELECT JustificativaCancelamento FROM ProcessamentoNFe"));
             Assert.Matches("^[0-9]{15}$", Valor("SELECT NumeroProtocoloCancelamento FROM ProcessamentoNFe"));
             Assert.Equal("110111", Valor("SELECT CodigoEvento FROM RegistroEvento"));
-            Assert.Contains(chave, Valor("SELECT DocumentoXml FROM XmlAutorizacao WHERE Evento=110111"));
+            Assert.Contains(chave, Valor("SELECT DocumentoXml FROM XmlAutorizacao WHERE Evento=@p0", 110111));
         });
     }
 
@@ -300,21 +300,23 @@ public partial class BrateNiaTests
         NoEmissor(e =>
         {
             string chave = Autoriza(e, 1);
-            Executa("INSERT INTO RegistroEvento (CodigoEvento, Data, Empresa, NotaFiscal, Emissao, Texto, NumeroLote) VALUES (110111, " + Conexao.Fdh(DateTime.Now) + ", 1, 99, " + Conexao.Fd(DateTime.Today) + ", 'outro lote', 41)");
+            Executa("INSERT INTO RegistroEvento (CodigoEvento, Data, Empresa, NotaFiscal, Emissao, Texto, NumeroLote) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
+                    110111, DateTime.Now, 1, 99, DateTime.Today, "outro lote", 41);
             Marca(e, 1);
             foreach (var r in new[] { "Yes", "Peso bruto & líquido corretos: 10 kg" }) Respostas.Enqueue(r);
             Clicar(e, "toolStripButtonCCe");
             Assert.Equal("Evento de Carta de Correção da NF-e 1 registrado e vinculado.", Mensagens.Last());
 
             // The ERP's request (TalteRio's table): the suggested text comes in the InputBox.
-            Executa("INSERT INTO MensagemFazerCCe (Empresa, NotaFiscal, Emissao, Correcao, DataMensagem) VALUES (1, 1, " + Conexao.Fd(DateTime.Today) + ", 'Volumes: 3 caixas de papelao', " + Conexao.Fdh(DateTime.Now) + ")");
+            Executa("INSERT INTO MensagemFazerCCe (Empresa, NotaFiscal, Emissao, Correcao, DataMensagem) VALUES (@p0, @p1, @p2, @p3, @p4)",
+                    1, 1, DateTime.Today, "Volumes: 3 caixas de papelao", DateTime.Now);
             Respostas.Enqueue("Volumes: 3 caixas de papelao");
             Assert.True(Campo<TalteRio.Mensageiro>(e, "Mensageiro").Recebe());
             Assert.NotEqual("", Valor("SELECT DataProcessamento FROM MensagemFazerCCe"));
 
             Assert.Equal("1:42:Peso bruto   liquido corretos: 10 kg|2:43:Volumes: 3 caixas de papelao", Valor(
-                "SELECT GROUP_CONCAT(CONCAT(SequencialCCe, ':', NumeroLote, ':', Texto) ORDER BY SequencialCCe SEPARATOR '|') FROM RegistroEvento WHERE CodigoEvento=110110"));
-            Assert.Equal("2", Valor("SELECT COUNT(*) FROM XmlAutorizacao WHERE Evento=110110"));
+                "SELECT GROUP_CONCAT(CONCAT(SequencialCCe, ':', NumeroLote, ':', Texto) ORDER BY SequencialCCe SEPARATOR '|') FROM RegistroEvento WHERE CodigoEvento=@p0", 110110));
+            Assert.Equal("2", Valor("SELECT COUNT(*) FROM XmlAutorizacao WHERE Evento=@p0", 110110));
             Grid(e).Refresh();
             Assert.Equal(System.Drawing.Color.Green, Linha(e, 1).DefaultCellStyle.ForeColor);
 
@@ -336,10 +338,10 @@ public partial class BrateNiaTests
         BancoNovo();
         NoEmissor(e =>
         {
-            Executa("UPDATE Empresa SET EnviarEmailTransportadora='S', EnviarEmailContador='S', EmailContador='contador@teste.com.br', ConfirmacaoLeitura='S'");
+            Executa("UPDATE Empresa SET EnviarEmailTransportadora=@p0, EnviarEmailContador=@p0, EmailContador=@p1, ConfirmacaoLeitura=@p0", "S", "contador@teste.com.br");
             string chave1 = Autoriza(e, 1), chave2 = Autoriza(e, 2);
             Erp(3);
-            Executa("UPDATE ProcessamentoNFe SET CodigoSituacao=3, DataAutorizacaoNFe=" + Conexao.Fdh(DateTime.Now.AddMonths(-1).AddDays(-1)) + " WHERE NotaFiscal=3");
+            Executa("UPDATE ProcessamentoNFe SET CodigoSituacao=@p0, DataAutorizacaoNFe=@p1 WHERE NotaFiscal=@p2", 3, DateTime.Now.AddMonths(-1).AddDays(-1), 3);
             var enviando = Campo<ToolStripItem>(e, "toolStripStatusSendMail");
             var trabalhador = Campo<BackgroundWorker>(e, "backgroundWorkerEnviaEmail");
 
@@ -358,7 +360,7 @@ public partial class BrateNiaTests
             Esperar(() => !trabalhador.IsBusy && !enviando.Visible);
             Assert.Single(Emails(chave2));
             Assert.Single(Emails(chave1));
-            Assert.Equal("", Valor("SELECT DataEnvioEmail FROM ProcessamentoNFe WHERE NotaFiscal=3"));
+            Assert.Equal("", Valor("SELECT DataEnvioEmail FROM ProcessamentoNFe WHERE NotaFiscal=@p0", 3));
             Assert.Empty(Mensagens);
         });
     }
@@ -367,16 +369,17 @@ public partial class BrateNiaTests
     public void Grade_CoresDuploCliqueCopiarEReenviarEmail()
     {
         BancoNovo();
-        var hoje = Conexao.Fd(DateTime.Today);
+        var hoje = DateTime.Today;
+        var agora = DateTime.Now;
         for (int nf = 3; nf <= 7; nf++)
         {
             Executa("INSERT INTO ProcessamentoNFe (Empresa, NotaFiscal, Emissao, CodigoSituacao, ChaveAcessoNFe, DataEnvioEmail, DataEnvioEmailCancelamento, JustificativaCancelamento, DataHoraGeracao)"
-                + " VALUES (1, " + nf + ", " + hoje + ", " + (nf == 5 ? 3 : nf) + ", 'chave" + nf + "', " + Conexao.Fdh(DateTime.Now) + ", " + Conexao.Fdh(DateTime.Now) + ", 'Justificativa da nota " + nf + "', " + Conexao.Fdh(DateTime.Now.AddMinutes(nf)) + ")");
-            Executa("INSERT INTO Emitente (Empresa, NotaFiscal, Emissao, NomeFantasia) VALUES (1, " + nf + ", " + hoje + ", 'Empresa Teste')");
-            Executa("INSERT INTO Destinatario (Empresa, NotaFiscal, Emissao, RazaoSocial) VALUES (1, " + nf + ", " + hoje + ", 'Cliente')");
+                + " VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p5, @p6, @p7)", 1, nf, hoje, nf == 5 ? 3 : nf, "chave" + nf, agora, "Justificativa da nota " + nf, agora.AddMinutes(nf));
+            Executa("INSERT INTO Emitente (Empresa, NotaFiscal, Emissao, NomeFantasia) VALUES (@p0, @p1, @p2, @p3)", 1, nf, hoje, "Empresa Teste");
+            Executa("INSERT INTO Destinatario (Empresa, NotaFiscal, Emissao, RazaoSocial) VALUES (@p0, @p1, @p2, @p3)", 1, nf, hoje, "Cliente");
         }
-        Executa("INSERT INTO RegistroEvento (CodigoEvento, Data, Empresa, NotaFiscal, Emissao, Texto) VALUES (110110, " + Conexao.Fdh(DateTime.Now) + ", 1, 5, " + hoje + ", 'x')");
-        Executa("INSERT INTO ErroNFe (Empresa, NotaFiscal, Emissao, Codigo, Descricao, Data) VALUES (1, 7, " + hoje + ", 0, 'Uso Denegado', " + Conexao.Fdh(DateTime.Now) + ")");
+        Executa("INSERT INTO RegistroEvento (CodigoEvento, Data, Empresa, NotaFiscal, Emissao, Texto) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)", 110110, agora, 1, 5, hoje, "x");
+        Executa("INSERT INTO ErroNFe (Empresa, NotaFiscal, Emissao, Codigo, Descricao, Data) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)", 1, 7, hoje, 0, "Uso Denegado", agora);
         NoEmissor(e =>
         {
             var grid = Grid(e);
@@ -399,8 +402,8 @@ public partial class BrateNiaTests
             Clicar(e, "copiarToolStripMenuItem");
             Assert.Equal("chave6", Clipboard.GetText());
             Clicar(e, "reenviarEmailToolStripMenuItem");
-            Assert.Equal("", Valor("SELECT DataEnvioEmailCancelamento FROM ProcessamentoNFe WHERE NotaFiscal=6"));
-            Assert.NotEqual("", Valor("SELECT DataEnvioEmailCancelamento FROM ProcessamentoNFe WHERE NotaFiscal=5"));
+            Assert.Equal("", Valor("SELECT DataEnvioEmailCancelamento FROM ProcessamentoNFe WHERE NotaFiscal=@p0", 6));
+            Assert.NotEqual("", Valor("SELECT DataEnvioEmailCancelamento FROM ProcessamentoNFe WHERE NotaFiscal=@p0", 5));
         });
     }
 
