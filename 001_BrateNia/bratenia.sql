@@ -124,11 +124,13 @@ CREATE TABLE RegistroEvento (
   CONSTRAINT EventoRegistroEvento FOREIGN KEY (CodigoEvento) REFERENCES Evento (CodigoEvento)
 );
 
+-- VesaoSistema: the system version whose structure the database holds once the start-up upgrade has run (its
+-- first step adds ProcessamentoNFe.DataEnvioEmailCCe, the older updater's step for versions below 2.0.4.8).
 INSERT INTO Empresa (Empresa, Fantasia, RazaoSocial, EnviarEmailNFe, EnviarEmailContador, EnviarEmailTransportadora,
   EnviarEmailBoleto, ConfirmacaoLeitura, HostSmtp, EmailRemetente, EmailSenha, EmailContador, EmailPorta,
   EmailAutenticacaoSSL, VesaoSistema)
 VALUES (1, 'Empresa Teste', 'Empresa Teste Ltda', 'S', 'N', 'N', 'N', 'N', '127.0.0.1', 'nfe@empresa.teste', '',
-  '', 2525, FALSE, '2.0.4.7');
+  '', 2525, FALSE, '2.0.4.8');
 
 INSERT INTO Parametro (Empresa, ChaveDeRegistro, DiretorioArquivos, DiretorioNFe, DiretorioNFeAssinado,
   DiretorioNFeProcessado, DiretorioNFeDanfe, DiretorioNFeRetorno, DiretorioNFeBoleto, FusoHorario, ImpressaoDanfe,

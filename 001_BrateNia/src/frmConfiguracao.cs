@@ -47,6 +47,7 @@ namespace BrateNia
         private void btnGravar_Click(object sender, EventArgs e)
         {
             Grid.EndEdit();
+            BindingContext[Parametros].EndCurrentEdit();
             using (OleDbConnection bancoNFe = Conexao.getInstancia().AbreConexao())
             {
                 bancoNFe.Open();

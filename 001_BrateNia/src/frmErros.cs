@@ -21,6 +21,7 @@ namespace BrateNia
             Grid.AllowUserToAddRows = false;
             Grid.RowHeadersVisible = false;
             Grid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
+            Grid.DefaultCellStyle.WrapMode = DataGridViewTriState.True;
             Grid.Columns.Add("Erro", "Erro");
             Grid.Columns.Add("Posicao", "Posição");
             Grid.Columns.Add("Linha", "Linha");
@@ -38,7 +39,11 @@ namespace BrateNia
             if (erros == null) return;
             foreach (nfeErro erro in erros)
             {
-                Grid.Rows.Add(erro.Erro, erro.Posicao, erro.Linha, erro.Observacao);
+                int linha = Grid.Rows.Add(erro.Erro, erro.Posicao, erro.Linha, erro.Observacao);
+                // The row as tall as the error's whole text, wrapped to its column (on Mono the automatic row
+                // sizing leaves the last line out).
+                Grid.Rows[linha].Height = TextRenderer.MeasureText(erro.Erro ?? "", Grid.Font,
+                    new System.Drawing.Size(Grid.Columns["Erro"].Width, 0), TextFormatFlags.WordBreak).Height + 8;
             }
         }
     }

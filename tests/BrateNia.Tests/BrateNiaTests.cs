@@ -246,8 +246,43 @@ public partial class BrateNiaTests
             Assert.Contains("Estrutura do banco de dados: 14", Campo<Label>(versao, "lblVersao").Text);
             var arquivos = abertos.OfType<frmGerenciadorDeArquivos>().Single();
             Assert.Contains(Campo<ComboBox>(arquivos, "cmbPasta").Items.Cast<string>(), p => p.EndsWith("\\Danfe\\"));
-            Assert.Equal("2.0.4.7", Campo<TextBox>(abertos.OfType<frmAtualizacao>().Single(), "txtVersaoAtual").Text);
             foreach (var f in abertos.Where(f => f != j)) f.Close();
+        });
+    }
+
+    [Fact]
+    public void Configuracoes_GravarEscreveOValorDigitado()
+    {
+        BancoNovo();
+        NoEmissor(e =>
+        {
+            Clicar(Application.OpenForms.OfType<frmInicial>().Single(), "configuraçõesToolStripMenuItem");
+            var config = Application.OpenForms.OfType<frmConfiguracao>().Single();
+            var grid = Campo<DataGridView>(config, "Grid");
+            grid.CurrentCell = grid.Rows[0].Cells["DiasValidadeCancelamento"];
+            grid.BeginEdit(true);
+            grid.EditingControl.Text = "9";
+            Campo<Button>(config, "btnGravar").PerformClick();
+            Assert.Equal("Configurações gravadas.", Mensagens.Single());
+            Assert.Equal("9", Valor("SELECT DiasValidadeCancelamento FROM Parametro WHERE Empresa=@p0", 1));
+            config.Close();
+        });
+    }
+
+    [Fact]
+    public void Atualizacao_DaVersaoGravadaParaUmaNova()
+    {
+        BancoNovo();
+        NoEmissor(e =>
+        {
+            Clicar(Application.OpenForms.OfType<frmInicial>().Single(), "atualizacaoToolStripMenuItem");
+            var tela = Application.OpenForms.OfType<frmAtualizacao>().Single();
+            Assert.Equal("2.0.4.8", Campo<TextBox>(tela, "txtVersaoAtual").Text);
+            Campo<TextBox>(tela, "txtVersaoNova").Text = "2.0.4.9";
+            Campo<Button>(tela, "btnAtualizar").PerformClick();
+            Assert.Equal("Atualização concluída: ok", Mensagens.Single());
+            Assert.Equal("2.0.4.9", Valor("SELECT VesaoSistema FROM Empresa WHERE Empresa=@p0", 1));
+            tela.Close();
         });
     }
 

@@ -393,6 +393,7 @@ public partial class BrateNiaTests
             duplo.Invoke(e, new object[] { grid, new DataGridViewCellEventArgs(1, Linha(e, 7).Index) });
             var erros = Campo<DataGridView>(typeof(frmInicial).Assembly.GetType("BrateNia.Program").GetProperty("Erros").GetValue(null), "Grid");
             Assert.Contains("Erro: Uso Denegado", erros.Rows[0].Cells[0].Value.ToString());
+            Assert.True(erros.Rows[0].Height >= 4 * erros.Font.Height, "the whole text: number, date, error, time");
             duplo.Invoke(e, new object[] { grid, new DataGridViewCellEventArgs(1, Linha(e, 6).Index) });
             Esperar(() => Mensagens.Count > 0, 2000);
             Assert.Contains("Justificativa: Justificativa da nota 6", Mensagens.Single());
