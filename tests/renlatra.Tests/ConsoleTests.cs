@@ -24,12 +24,7 @@ public class ConsoleTests
         return Process.Start(info);
     }
 
-    static byte[] RunBytes(string input, params string[] args)
-    {
-        return RunBytesIn(null, input, args);
-    }
-
-    static byte[] RunBytesIn(string dir, string input, params string[] args)
+    static byte[] RunBytes(string dir, string input, params string[] args)
     {
         using (Process p = Start(dir, args))
         {
@@ -52,7 +47,7 @@ public class ConsoleTests
 
     internal static string RunIn(string dir, string input, params string[] args)
     {
-        return Encoding.UTF8.GetString(RunBytesIn(dir, input, args)).Replace("\r", "");
+        return Encoding.UTF8.GetString(RunBytes(dir, input, args)).Replace("\r", "");
     }
 
     [Fact]
@@ -82,7 +77,7 @@ public class ConsoleTests
     [Fact]
     public void EncodingChangesTheOutputBytes()
     {
-        byte[] output = RunBytes("encoding windows-1252\nhelp ConsultaCadastro\n");
+        byte[] output = RunBytes(null, "encoding windows-1252\nhelp ConsultaCadastro\n");
         string latin1 = Encoding.GetEncoding(1252).GetString(output);
         Assert.Contains("encoding set to windows-1252", latin1);
         Assert.Contains("Necessário informar", latin1);
