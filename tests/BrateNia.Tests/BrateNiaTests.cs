@@ -41,25 +41,30 @@ public partial class BrateNiaTests
         Assert.Equal(0, p.ExitCode);
     }
 
-    /// <summary>Starts the main window as Program.Main does, runs the check on the UI thread, closes it.</summary>
+    /// <summary>Starts the main window as Program.Main does, runs the check on the UI thread, closes it however the
+    /// check ends.</summary>
     static void NaJanela(Action<frmInicial> acao)
     {
         Exception erro = null;
         var fim = new ManualResetEventSlim();
         Fila.Add(() =>
         {
+            frmInicial janela = null;
             try
             {
-                var janela = new frmInicial();
+                janela = new frmInicial();
                 typeof(frmInicial).Assembly.GetType("BrateNia.Program").GetProperty("FrmMain").SetValue(null, janela);
                 janela.Show();
                 Esperar(() => Emissores(janela).Length > 0 && Grid(Emissores(janela)[0]).Columns.Count > 0);
                 Esperar(() => false, 1000);
                 acao(janela);
-                if (!janela.IsDisposed) janela.Dispose();
             }
             catch (Exception e) { erro = e; }
-            finally { fim.Set(); }
+            finally
+            {
+                if (janela != null && !janela.IsDisposed) janela.Dispose();
+                fim.Set();
+            }
         });
         Assert.True(fim.Wait(120000), "the window did not finish (a message box open?)");
         if (erro != null) throw new Exception(erro.ToString());

@@ -46,6 +46,7 @@ public partial class BrateNiaTests
             relogio.Tick += (s, e) => Responde();
             relogio.Start();
             try { acao(Emissores(j)[0]); }
+            catch (Exception erro) { throw new Exception("Mensagens: " + string.Join(" | ", Mensagens), erro); }
             finally { relogio.Dispose(); }
         });
     }

@@ -12,8 +12,9 @@ public class ConsoleTests
 {
     internal static readonly string Dir = Path.Combine(Path.GetTempPath(), "renlatra-tests");
 
-    /// <summary>Starts renlatra.exe of <paramref name="dir"/> in that folder, or the tests' copy in <see cref="Dir"/>.</summary>
-    static Process Start(string dir, params string[] args)
+    /// <summary>Starts renlatra.exe of <paramref name="dir"/> in that folder, or the tests' copy in <see cref="Dir"/>,
+    /// on the X display <paramref name="display"/>, or the tests' own.</summary>
+    static Process Start(string dir, string display, params string[] args)
     {
         Directory.CreateDirectory(Dir);
         string exe = Path.Combine(dir ?? AppDomain.CurrentDomain.BaseDirectory, "renlatra.exe");
@@ -21,12 +22,13 @@ public class ConsoleTests
         {
             UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = dir ?? Dir
         };
+        if (display != null) info.EnvironmentVariables["DISPLAY"] = display;
         return Process.Start(info);
     }
 
-    static byte[] RunBytes(string dir, string input, params string[] args)
+    static byte[] RunBytes(string dir, string display, string input, params string[] args)
     {
-        using (Process p = Start(dir, args))
+        using (Process p = Start(dir, display, args))
         {
             p.StandardInput.Write(input);
             p.StandardInput.Close();
@@ -42,12 +44,12 @@ public class ConsoleTests
 
     internal static string Run(string input, params string[] args)
     {
-        return RunIn(null, input, args);
+        return RunIn(null, null, input, args);
     }
 
-    internal static string RunIn(string dir, string input, params string[] args)
+    internal static string RunIn(string dir, string display, string input, params string[] args)
     {
-        return Encoding.UTF8.GetString(RunBytes(dir, input, args)).Replace("\r", "");
+        return Encoding.UTF8.GetString(RunBytes(dir, display, input, args)).Replace("\r", "");
     }
 
     [Fact]
@@ -77,7 +79,7 @@ public class ConsoleTests
     [Fact]
     public void EncodingChangesTheOutputBytes()
     {
-        byte[] output = RunBytes(null, "encoding windows-1252\nhelp ConsultaCadastro\n");
+        byte[] output = RunBytes(null, null, "encoding windows-1252\nhelp ConsultaCadastro\n");
         string latin1 = Encoding.GetEncoding(1252).GetString(output);
         Assert.Contains("encoding set to windows-1252", latin1);
         Assert.Contains("Necessário informar", latin1);
@@ -95,7 +97,7 @@ public class ConsoleTests
     [Fact]
     public void TimeoutEndsThePromptWithoutInput()
     {
-        using (Process p = Start(null, "timeout", "300"))
+        using (Process p = Start(null, null, "timeout", "300"))
         {
             Stopwatch watch = Stopwatch.StartNew();
             string output = p.StandardOutput.ReadToEnd();

@@ -15,7 +15,7 @@ using Xunit;
 
 // The commands that sign, validate, send, query and mail, through the program (ConsoleTests.Run) against
 // the local servers setup.sh starts: the SEFAZ/CEP stand-in on 127.0.0.1:8085, SMTP on 127.0.0.1:2525,
-// MariaDB, and the test certificate in Mono's store. The chooser needs a display (xvfb-run -a) and xdotool.
+// MariaDB, and the test certificate in Mono's store. The chooser needs Xvfb and xdotool.
 public class ServiceTests
 {
     const string Ws = "http://127.0.0.1:8085/ws/";
@@ -93,27 +93,38 @@ public class ServiceTests
     [Fact]
     public void CertificateChooserPicksTheCertificateTheCommandsSignWith()
     {
-        // The chooser is a window: xdotool presses Enter (its OK button) once it shows.
+        // The chooser is a window: xdotool presses Enter (its OK button) once it shows. It shows on an X display of
+        // its own, since the choosers of other test hosts on the tests' display (GalveTix's) have the same title.
         Assert.True(File.Exists("/usr/bin/xdotool"), "xdotool (Debian package) answers the chooser");
-        Task.Run(() =>
+        using (Process x = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -screen 0 1280x1024x24") { UseShellExecute = false, RedirectStandardOutput = true }))
         {
-            for (int i = 0; i < 100; i++, Thread.Sleep(200))
+            string display = ":" + x.StandardOutput.ReadLine();
+            try
             {
-                string window = Sh("search --name \"Certificados Digitais\"").Split('\n')[0];
-                if (window == "") continue;
-                Thread.Sleep(500);
-                Sh("key --window " + window + " Return");
-                return;
+                Task.Run(() =>
+                {
+                    for (int i = 0; i < 100; i++, Thread.Sleep(200))
+                    {
+                        string window = Sh(display, "search --name \"Certificados Digitais\"").Split('\n')[0];
+                        if (window == "") continue;
+                        Thread.Sleep(500);
+                        Sh(display, "key --window " + window + " Return");
+                        return;
+                    }
+                });
+                string output = ConsoleTests.RunIn(null, display, "certificate\nassinamdfe -xml " + NewDoc("mdfe.xml", out _) + " -fmt map\n");
+                Assert.Equal(Serial, V(output, "SerialNumber"));
+                Assert.Contains("<X509Certificate>" + Convert.ToBase64String(StoreCertificate().RawData) + "</X509Certificate>", V(output, "xml"));
             }
-        });
-        string output = Run("certificate\nassinamdfe -xml " + NewDoc("mdfe.xml", out _) + " -fmt map\n");
-        Assert.Equal(Serial, V(output, "SerialNumber"));
-        Assert.Contains("<X509Certificate>" + Convert.ToBase64String(StoreCertificate().RawData) + "</X509Certificate>", V(output, "xml"));
+            finally { x.Kill(); }
+        }
     }
 
-    static string Sh(string xdotoolArgs)
+    static string Sh(string display, string xdotoolArgs)
     {
-        using (Process p = Process.Start(new ProcessStartInfo("xdotool", xdotoolArgs) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }))
+        ProcessStartInfo info = new ProcessStartInfo("xdotool", xdotoolArgs) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+        info.EnvironmentVariables["DISPLAY"] = display;
+        using (Process p = Process.Start(info))
         {
             string output = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
@@ -125,7 +136,7 @@ public class ServiceTests
     public void NFeStatusServicoReadsSefazXmlOfTheWorkingFolder()
     {
         // As README starts it: in 004's output folder, where its build puts Sefaz.xml.
-        string output = ConsoleTests.RunIn(AppDomain.CurrentDomain.BaseDirectory.Replace("tests/renlatra.Tests", "004_renlatra"), "NFeStatusServico\n");
+        string output = ConsoleTests.RunIn(AppDomain.CurrentDomain.BaseDirectory.Replace("tests/renlatra.Tests", "004_renlatra"), null, "NFeStatusServico\n");
         Assert.Equal(new[] { "2", "43", "107", "Serviço em Operação" }, new[] { V(output, "tpAmb"), V(output, "cUF"), V(output, "cStat"), V(output, "xMotivo") });
     }
 
