@@ -199,11 +199,15 @@ public class GalveTixTests : IClassFixture<StandIn>
         return Emissor.Certificado;
     }
 
+    /// <summary>Answers the dialog from a timer: Mono raises Application.Idle just before its loop waits for the
+    /// next X event, and the dialog's loop sees the answer only after a message, which may not come.</summary>
     static void Responde(DialogResult resposta, Action acao)
     {
-        EventHandler fecha = (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.DialogResult = resposta; };
-        Application.Idle += fecha;
-        try { acao(); }
-        finally { Application.Idle -= fecha; }
+        using (var relogio = new System.Windows.Forms.Timer { Interval = 100 })
+        {
+            relogio.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.DialogResult = resposta; };
+            relogio.Start();
+            acao();
+        }
     }
 }

@@ -37,7 +37,7 @@ public class ConsoleTests
             bool ended = p.WaitForExit(60000);
             if (!ended) p.Kill();
             copy.Wait();
-            Assert.True(ended);
+            Assert.True(ended, "renlatra did not end within 60 s; it wrote: " + Encoding.UTF8.GetString(output.ToArray()));
             return output.ToArray();
         }
     }
