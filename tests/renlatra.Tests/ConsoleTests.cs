@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -35,7 +36,13 @@ public class ConsoleTests
             MemoryStream output = new MemoryStream();
             Task copy = p.StandardOutput.BaseStream.CopyToAsync(output);
             bool ended = p.WaitForExit(60000);
-            if (!ended) p.Kill();
+            if (!ended)
+            {
+                // Mono writes every thread's stack to standard output on SIGQUIT: the failure shows where it waits.
+                using (Process quit = Process.Start(new ProcessStartInfo("kill", "-QUIT " + p.Id) { UseShellExecute = false })) quit.WaitForExit();
+                Thread.Sleep(1000);
+                p.Kill();
+            }
             copy.Wait();
             Assert.True(ended, "renlatra did not end within 60 s; it wrote: " + Encoding.UTF8.GetString(output.ToArray()));
             return output.ToArray();
