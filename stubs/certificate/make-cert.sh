@@ -21,7 +21,13 @@ CNF
   openssl req -x509 -newkey rsa:2048 -nodes -keyout $OUT/ca.key -out $OUT/ca.crt -days 3650 \
     -subj "/C=BR/O=ICP-Brasil Teste/CN=AC TESTE LOCAL" -addext "basicConstraints=critical,CA:TRUE" \
     -addext "keyUsage=critical,keyCertSign,cRLSign" 2>/dev/null
-  openssl req -newkey rsa:2048 -nodes -keyout $OUT/leaf.key -out $OUT/leaf.csr \
+  # Mono's store hands the key to BoringSSL with each number at its full width (D 256 bytes, the others 128);
+  # a number whose top byte is zero then is not minimal DER, and the certificate shows no private key. Such keys
+  # (about one in fifty) are drawn again.
+  until openssl genrsa -out $OUT/leaf.key 2048 2>/dev/null && openssl rsa -in $OUT/leaf.key -traditional -outform der \
+      2>/dev/null | openssl asn1parse -inform der | awk 'NR >= 5 { match($0, / l= *[0-9]+/)
+        if (substr($0, RSTART + 3, RLENGTH - 3) + 0 < (NR == 5 ? 256 : 128)) short = 1 } END { exit short }'; do :; done
+  openssl req -new -key $OUT/leaf.key -out $OUT/leaf.csr \
     -subj "/C=BR/ST=RS/L=PORTO ALEGRE/O=ICP-Brasil/OU=Certificado PJ A1/CN=EMPRESA TESTE LTDA:$CNPJ" 2>/dev/null
   serial=4$(openssl rand -hex 8 | cut -c2-16)
   openssl x509 -req -in $OUT/leaf.csr -CA $OUT/ca.crt -CAkey $OUT/ca.key -set_serial 0x$serial -days 365 \
