@@ -169,8 +169,9 @@ namespace DalreRia
                 // The value is in milliseconds and is applied just before sending.
                 SmtpServer.Timeout = TimeOut;
                 SmtpServer.Send(Mensagem);
-                // The message is disposed only after a successful send. This releases the open
-                // attachment files.
+                // The message is disposed only after a successful send. Mono's MailMessage.Dispose
+                // leaves the attachments open, so they are disposed first to release their files.
+                Mensagem.Attachments.Dispose();
                 Mensagem.Dispose();
                 return "Ok";
 

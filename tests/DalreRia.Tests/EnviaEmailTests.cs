@@ -36,6 +36,8 @@ public class EnviaEmailTests
         };
 
         Assert.Equal("Ok", email.EnviarEmail());
+        // The sent mail no longer holds the file, so the program can write it again (the Danfe).
+        using (new FileStream(anexo, FileMode.Open, FileAccess.Write, FileShare.None)) { }
 
         string msg = Recebida(assunto);
         Assert.NotNull(msg);
