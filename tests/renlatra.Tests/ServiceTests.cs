@@ -94,9 +94,10 @@ public class ServiceTests
     public void CertificateChooserPicksTheCertificateTheCommandsSignWith()
     {
         // The chooser is a window: xdotool presses Enter (its OK button) once it shows. It shows on an X display of
-        // its own, since the choosers of other test hosts on the tests' display (GalveTix's) have the same title.
+        // its own, since the choosers of other test hosts on the tests' display (GalveTix's) have the same title. With
+        // -noreset, it does not reset when xdotool's search leaves as its last client, refusing renlatra meanwhile.
         Assert.True(File.Exists("/usr/bin/xdotool"), "xdotool (Debian package) answers the chooser");
-        using (Process x = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -screen 0 1280x1024x24") { UseShellExecute = false, RedirectStandardOutput = true }))
+        using (Process x = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -noreset -screen 0 1280x1024x24") { UseShellExecute = false, RedirectStandardOutput = true }))
         {
             string display = ":" + x.StandardOutput.ReadLine();
             try
