@@ -40,8 +40,7 @@ public class ConsoleTests
             {
                 // Mono writes every thread's stack to standard output on SIGQUIT: the failure shows where it waits.
                 using (Process quit = Process.Start(new ProcessStartInfo("kill", "-QUIT " + p.Id) { UseShellExecute = false })) quit.WaitForExit();
-                Thread.Sleep(1000);
-                p.Kill();
+                if (!p.WaitForExit(1000)) p.Kill();
             }
             copy.Wait();
             Assert.True(ended, "renlatra did not end within 60 s; it wrote: " + Encoding.UTF8.GetString(output.ToArray()));
