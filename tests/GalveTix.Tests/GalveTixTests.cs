@@ -137,6 +137,8 @@ public class GalveTixTests : IClassFixture<StandIn>
         string assunto = "NFS-e " + Guid.NewGuid().ToString("N");
 
         Emissor.Mail.Send(assunto, "Segue a NFS-e.", "cliente@exemplo.com.br;contador@empresa.com.br", false, new List<string> { anexo }, true);
+        // The sent mail no longer holds the file, so the caller can write it again.
+        using (new FileStream(anexo, FileMode.Open, FileAccess.Write, FileShare.None)) { }
 
         string dir = Path.Combine(Environment.GetEnvironmentVariable("SMTP_MAILDIR") ?? "/tmp/enterprise-mail", "new");
         string msg = null;

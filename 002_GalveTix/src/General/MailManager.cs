@@ -73,9 +73,10 @@ namespace GalveTix.General
         public void Send(string subject, string body, string receiver, 
             bool isBodyHtml, List<string> attachments, bool requestReadReceipt)
         {
-            // Disposing the message also disposes its attachments, which releases the attached
-            // files.
+            // Mono's MailMessage.Dispose leaves the attachments open, so they are disposed with the
+            // message to release the attached files.
             using (MailMessage message = GetNewMessage())
+            using (message.Attachments)
             {
                 message.Subject = subject;
                 message.Body = body;

@@ -256,6 +256,7 @@ namespace renlatra.Command
             }
 
             client.Send(mailMsg);
+            mailMsg.Attachments.Dispose();
             mailMsg.Dispose();
 
 
