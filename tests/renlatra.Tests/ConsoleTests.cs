@@ -34,7 +34,9 @@ public class ConsoleTests
             p.StandardInput.Close();
             MemoryStream output = new MemoryStream();
             Task copy = p.StandardOutput.BaseStream.CopyToAsync(output);
-            bool ended = p.WaitForExit(60000);
+            // After its last output Mono can take most of a minute to end the process: its shutdown waits for a
+            // parked thread-pool worker whose park times out on its own. So the limit is the commands' time plus that.
+            bool ended = p.WaitForExit(180000);
             if (!ended)
             {
                 // Mono writes every thread's stack to standard output on SIGQUIT: the failure shows where it waits.
@@ -42,7 +44,7 @@ public class ConsoleTests
                 if (!p.WaitForExit(1000)) p.Kill();
             }
             copy.Wait();
-            Assert.True(ended, "renlatra did not end within 60 s; it wrote: " + Encoding.UTF8.GetString(output.ToArray()));
+            Assert.True(ended, "renlatra did not end within 180 s; it wrote: " + Encoding.UTF8.GetString(output.ToArray()));
             return output.ToArray();
         }
     }
