@@ -290,12 +290,13 @@ public class ServiceTests
     public void EmailToTheLocalServer()
     {
         string subject = "NFC-e " + Guid.NewGuid().ToString("N");
+        string anexo = Path.Combine(ConsoleTests.Dir, "anexo.txt");
         Directory.CreateDirectory(ConsoleTests.Dir);
-        File.WriteAllText(Path.Combine(ConsoleTests.Dir, "anexo.txt"), "anexo");
+        File.WriteAllText(anexo, "anexo");
         string output = Run("email rem -email nfe@empresa.com.br -senha x -smtp 127.0.0.1 -porta 2525 -ssl 0\n"
             + "email envia -rem NFE@empresa.com.br -dest \"a@cliente.com;b@cliente.com\" -cc \"c@cliente.com; d@cliente.com\" -assunto \"" + subject
-            + "\" -msg \"<p>Segue a <b>nota</b></p>\" -html 1 -confirma 1 -anexos \"" + Path.Combine(ConsoleTests.Dir, "anexo.txt") + ";nada.txt\" -id 7\n"
-            + "cep 90010-150 -save " + Path.Combine(ConsoleTests.Dir, "anexo.txt") + "\n");
+            + "\" -msg \"<p>Segue a <b>nota</b></p>\" -html 1 -confirma 1 -anexos \"" + anexo + ";nada.txt\" -id 7\n"
+            + "cep 90010-150 -save " + anexo + "\n");
         Assert.Contains(">> <Email><resultado>1</resultado><descricao>Envio realizado com sucesso.</descricao><destinatario>a@cliente.com;b@cliente.com</destinatario><id>7</id></Email>", output);
         string maildir = Path.Combine(Environment.GetEnvironmentVariable("SMTP_MAILDIR") ?? "/tmp/enterprise-mail", "new");
         string mail = Directory.GetFiles(maildir).Select(File.ReadAllText).Single(m => m.Contains("Subject: " + subject));
@@ -303,7 +304,7 @@ public class ServiceTests
                                         "content-type: text/html", "<p>Segue a <b>nota</b></p>", "content-disposition: attachment; filename=anexo.txt" })
             Assert.Contains(line, mail);
         // The sent mail no longer holds the attached file, so a later command saves to it.
-        Assert.Contains("Porto Alegre", File.ReadAllText(Path.Combine(ConsoleTests.Dir, "anexo.txt")));
+        Assert.Contains("Porto Alegre", File.ReadAllText(anexo));
     }
 
     [Fact]
