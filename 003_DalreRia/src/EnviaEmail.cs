@@ -138,7 +138,7 @@ namespace DalreRia
             {
                 foreach (string Anexo in Anexos)
                 {
-                    if (Anexo != string.Empty)
+                    if (!string.IsNullOrEmpty(Anexo))
                     {
                         // A path that does not exist is skipped without error, so the mail still
                         // goes out without that file.
@@ -166,13 +166,11 @@ namespace DalreRia
             #region Send email...
             try
             {
-                // The value is in milliseconds and is applied just before sending.
-                SmtpServer.Timeout = TimeOut;
+                // The value is in milliseconds and is applied just before sending. Zero or a negative
+                // value leaves the SmtpClient default timeout in place.
+                if (TimeOut > 0)
+                    SmtpServer.Timeout = TimeOut;
                 SmtpServer.Send(Mensagem);
-                // The message is disposed only after a successful send. Mono's MailMessage.Dispose
-                // leaves the attachments open, so they are disposed first to release their files.
-                Mensagem.Attachments.Dispose();
-                Mensagem.Dispose();
                 return "Ok";
 
             }
@@ -183,6 +181,14 @@ namespace DalreRia
                 // type is not preserved.
                 throw new Exception(ex.ToString());
             #endregion
+            }
+            finally
+            {
+                // Mono's MailMessage.Dispose leaves the attachments open, so they are disposed first
+                // to release their files, whether the send succeeded or not.
+                Mensagem.Attachments.Dispose();
+                Mensagem.Dispose();
+                SmtpServer.Dispose();
             }
         }
 
