@@ -95,7 +95,7 @@ namespace nfeprint
             String nomeCCe = "110110-" + Path.GetFileNameWithoutExtension(NomeArquivo);
             nomeCCe = nomeCCe.Replace("-procNFe","");
 
-            nomeCCe = Path.GetDirectoryName(NomeArquivo) + '\\' + nomeCCe + "-procEventoNfe.xml";
+            nomeCCe = Path.Combine(Path.GetDirectoryName(NomeArquivo), nomeCCe + "-procEventoNfe.xml");
             if (System.IO.File.Exists(nomeCCe))
             {
                 cceInexistente = false;

@@ -285,6 +285,10 @@ namespace nfeprint
             {
                 html = html.Replace("{CNPJ TRANSPORTADORA}", WebUtility.HtmlEncode(Format(cpftransportadora, CPF)));
             }
+            else
+            {
+                html = html.Replace("{CNPJ TRANSPORTADORA}", String.Empty);
+            }
             html = html.Replace("{ENDERECO TRANSPORTADORA}", WebUtility.HtmlEncode(transp.BuscaTexto("#transporta/#xEnder")));
             html = html.Replace("{CIDADE TRANSPORTADORA}", WebUtility.HtmlEncode(transp.BuscaTexto("#transporta/#xMun")));
             html = html.Replace("{UF TRANSPORTADORA}", WebUtility.HtmlEncode(transp.BuscaTexto("#transporta/#UF")));

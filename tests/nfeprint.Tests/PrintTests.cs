@@ -13,7 +13,7 @@ using Xunit;
 
 namespace nfeprint.Tests
 {
-    // Run with MONO_IOMAP=all (CCe joins the event file path with '\'); amounts print in pt-BR.
+    // Amounts print in pt-BR.
     public class PrintTests
     {
         const String Chave = "nfeprint.Tests";
@@ -56,6 +56,11 @@ namespace nfeprint.Tests
             Assert.Contains("<img src=", html);
             Assert.Contains("<svg", html);
             Assert.DoesNotMatch(new Regex(@"\{[A-Z ]+\}"), html);
+
+            // With no carrier tax ID, as when nothing is shipped, its field is left blank.
+            String semTransportadora = Path.GetTempFileName();
+            File.WriteAllText(semTransportadora, File.ReadAllText(Assinada).Replace("<CNPJ>98765432000155</CNPJ>", ""));
+            Assert.Contains("CNPJ / CPF: </td></tr>", new Danfe(semTransportadora, Chave).GeraHtml());
         }
 
         [Fact]
