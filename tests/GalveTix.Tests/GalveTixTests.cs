@@ -101,6 +101,15 @@ public class GalveTixTests : IClassFixture<StandIn>
     public void ConsultaLoteEGuardaCodigoDeVerificacao()
     {
         Enviada(9002);
+        // A company name with '&', and an e-mail date that the next update keeps.
+        using (MySqlConnection db = new MySqlConnection(Db))
+        {
+            db.Open();
+            MySqlCommand cmd = new MySqlCommand("UPDATE Prestador SET RazaoSocial=@r WHERE Empresa=1 AND NotaFiscal=9002", db);
+            cmd.Parameters.AddWithValue("@r", "SILVA & FILHOS LTDA");
+            cmd.ExecuteNonQuery();
+        }
+        new NotaFiscalServico(9002) { DataEnvioEmail = Emissao }.Update();
         ConsultaLoteRPS consulta = new ConsultaLoteRPS { NotaFiscal = 9002, Emissao = Emissao };
         consulta.Submit();
         NotaFiscalServico nota = new NotaFiscalServico(9002) { CodigoVerificacao = consulta.CodigoVerificacao, ResultadoSituacaoLoteRps = consulta.SituacaoLoteRps };
@@ -113,13 +122,14 @@ public class GalveTixTests : IClassFixture<StandIn>
         Assert.Equal(consulta.CodigoVerificacao, nota.CodigoVerificacao);
         Assert.False(string.IsNullOrEmpty(nota.CodigoVerificacao));
         Assert.Equal(4, nota.ResultadoSituacaoLoteRps);
+        Assert.Equal(Data, DateTime.Parse(nota.DataEnvioEmail));
     }
 
     [Fact]
     public void CancelaNfseEConsultaMostraCancelada()
     {
         Enviada(9003);
-        CancelamentoNFSe cancelamento = new CancelamentoNFSe { NotaFiscal = 9003, Emissao = Emissao, TipoCancelamento = TipoCancelamento.ErroEmissao, MotivoCancelamento = "Erro na emissao" };
+        CancelamentoNFSe cancelamento = new CancelamentoNFSe { NotaFiscal = 9003, Emissao = Emissao, TipoCancelamento = TipoCancelamento.ErroEmissao, MotivoCancelamento = "Erro na emissao & no valor" };
         cancelamento.Submit();
         ConsultaLoteRPS consulta = new ConsultaLoteRPS { NotaFiscal = 9003, Emissao = Emissao };
         consulta.Submit();

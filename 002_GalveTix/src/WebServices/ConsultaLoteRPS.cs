@@ -41,8 +41,7 @@ namespace GalveTix.WebServices
         }
 
         /// <summary>
-        /// Values are concatenated without escaping, so a company name containing '&amp;' or '&lt;'
-        /// produces malformed XML.
+        /// The company name is escaped, so a name containing '&amp;' or '&lt;' stays well-formed.
         /// </summary>
         protected override string GenerateXml()
         {
@@ -54,7 +53,7 @@ namespace GalveTix.WebServices
             xml += "        <CpfCnpj>\n";
             xml += "            <Cnpj>" + cnpjPrestador + "</Cnpj>\n";
             xml += "        </CpfCnpj>\n";
-            xml += "        <RazaoSocial>" + razaoSocialPrestador + "</RazaoSocial>\n";
+            xml += "        <RazaoSocial>" + System.Security.SecurityElement.Escape(razaoSocialPrestador) + "</RazaoSocial>\n";
             xml += "        <InscricaoMunicipal>" + inscricaoMunicipalPrestador + "</InscricaoMunicipal>\n";
             xml += "    </Prestador>\n";
             xml += "    <Protocolo>" + protocolo + "</Protocolo>\n";

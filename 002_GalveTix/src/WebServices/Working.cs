@@ -61,7 +61,7 @@ namespace GalveTix.WebServices
             // The cancellation code is the numeric value of the enum member, so renumbering
             // TipoCancelamento changes what is sent.
             strXml += "            <CodigoCancelamento>" + ((int)this.TipoCancelamento).ToString() + "</CodigoCancelamento>\n";
-            strXml += "            <MotivoCancelamento>" + this.MotivoCancelamento + "</MotivoCancelamento>\n";
+            strXml += "            <MotivoCancelamento>" + System.Security.SecurityElement.Escape(this.MotivoCancelamento) + "</MotivoCancelamento>\n";
             strXml += "        </InfPedidoCancelamento>\n";
             strXml += "    </Pedido>\n";
             strXml += " </CancelarNfseEnvio>";
@@ -168,6 +168,7 @@ namespace GalveTix.Models
                     NotaFiscal = ParseHelper.ParseLong(dataTable.Reader["NotaFiscal"].ToString(), 0);
                     Emissao = dataTable.Reader["Emissao"].ToString();
                     Situacao = ParseHelper.ParseInt(dataTable.Reader["Situacao"].ToString(), 0);
+                    DataEnvioEmail = dataTable.Reader["DataEnvioEmail"].ToString();
                     Protocolo = dataTable.Reader["Protocolo"].ToString();
                     DataAutorizacao = dataTable.Reader["DataAutorizacaoNFSe"].ToString();
                     CodigoVerificacao = dataTable.Reader["CodigoVerificacao"].ToString();
@@ -258,17 +259,27 @@ namespace GalveTix.General
         {
             OleDbConnection _connection = getConnection();
 
-            return new SqlData(_connection, sql);
+            try
+            {
+                return new SqlData(_connection, sql);
+            }
+            catch
+            {
+                _connection.Dispose();
+                throw;
+            }
         }
 
         public static int execute(string sql)
         {
-            OleDbConnection _connection = getConnection();
-            OleDbCommand _command = new OleDbCommand(sql, _connection);
-            int linesAffetcted = _command.ExecuteNonQuery();
-            _connection.Close();
+            using (OleDbConnection _connection = getConnection())
+            {
+                OleDbCommand _command = new OleDbCommand(sql, _connection);
+                int linesAffetcted = _command.ExecuteNonQuery();
+                _connection.Close();
 
-            return linesAffetcted;
+                return linesAffetcted;
+            }
         }
     }
 
