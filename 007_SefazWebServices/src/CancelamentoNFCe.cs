@@ -82,7 +82,7 @@ namespace Sefaz.WebServices
             // in that case, so only direct callers of GenerateXml get xml without it.
             if (Justificativa != String.Empty)
             {
-                Xml += "               <xJust>" + Justificativa + "</xJust>";
+                Xml += "               <xJust>" + System.Security.SecurityElement.Escape(Justificativa) + "</xJust>";
             }
 
             Xml += "           </detEvento>" +

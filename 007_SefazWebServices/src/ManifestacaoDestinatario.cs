@@ -238,7 +238,7 @@ namespace Sefaz.WebServices
 
             // An empty Justificativa leaves xJust out entirely.
             if (Justificativa != string.Empty)
-                Xml += "               <xJust>" + Justificativa + "</xJust>";
+                Xml += "               <xJust>" + System.Security.SecurityElement.Escape(Justificativa) + "</xJust>";
 
             Xml +=  "           </detEvento>" +
                     "       </infEvento>" +

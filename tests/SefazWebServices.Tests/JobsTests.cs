@@ -83,7 +83,7 @@ namespace SefazWebServices.Tests
                 TipoEventoManifestacao.DesconhecimentoOperacao, TipoEventoManifestacao.OperacaoNaoRealizada })
             {
                 ManifestacaoDestinatarioResposta manifestacao = new ManifestacaoDestinatario { Cnpj = Destinatario, ChaveAcessoNFe = chave,
-                    TipoManifestacao = tipo, LoteId = "1", Justificativa = "Mercadoria devolvida na portaria" }.EnviaManifestacao();
+                    TipoManifestacao = tipo, LoteId = "1", Justificativa = "Mercadoria devolvida na portaria da Silva & Filhos" }.EnviaManifestacao();
                 Assert.True(manifestacao.LoteEventoProcessado, manifestacao.xMotivo);
                 Assert.True(manifestacao.Evento.EventoRegistrado, manifestacao.Evento.xMotivo);
                 Assert.Equal(tipo, manifestacao.Evento.TipoManifestacao);
