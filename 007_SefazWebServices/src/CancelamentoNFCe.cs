@@ -99,7 +99,7 @@ namespace Sefaz.WebServices
         {
             // Both values must be non-empty before anything is sent. Otherwise a plain Exception
             // is thrown and no request is made.
-            if (ProtocoloAutorizacao != String.Empty && Justificativa != String.Empty)
+            if (!String.IsNullOrEmpty(ProtocoloAutorizacao) && !String.IsNullOrEmpty(Justificativa))
             {
                 SendRequest();
                 return Resposta;

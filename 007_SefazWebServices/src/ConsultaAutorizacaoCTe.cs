@@ -85,8 +85,8 @@ namespace Sefaz.WebServices
         /// <returns>Os resultados obtidos pelo webservice</returns>
         public ConsultaAutorizacaoCTeResposta EnviaConsulta()
         {
-            // An empty receipt number throws before any request is sent.
-            if (NumeroRecibo != String.Empty)
+            // A missing (null) or empty receipt number throws before any request is sent.
+            if (!String.IsNullOrEmpty(NumeroRecibo))
             {
                 SendRequest();
                 return Resposta;

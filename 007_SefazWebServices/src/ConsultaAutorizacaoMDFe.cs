@@ -53,8 +53,8 @@ namespace Sefaz.WebServices
 
         public ConsultaAutorizacaoMDFeResposta EnviaConsulta()
         {
-            // Only the empty string is rejected here.
-            if (this.NumeroRecibo != string.Empty)
+            // A missing (null) or empty receipt number is rejected here.
+            if (!string.IsNullOrEmpty(this.NumeroRecibo))
             {
                 this.SendRequest();
                 return this.Resposta;

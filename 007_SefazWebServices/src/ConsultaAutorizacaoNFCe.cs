@@ -78,8 +78,8 @@ namespace Sefaz.WebServices
 
         public ConsultaAutorizacaoNFeResposta EnviaConsulta()
         {
-            // Only the empty string is rejected here.
-            if (NumeroRecibo != string.Empty)
+            // A missing (null) or empty receipt number is rejected here.
+            if (!string.IsNullOrEmpty(NumeroRecibo))
             {
                 this.SendRequest();
                 return this.Resposta;

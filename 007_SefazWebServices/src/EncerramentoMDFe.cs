@@ -160,7 +160,7 @@ namespace Sefaz.WebServices
         public EncerramentoMDFeResposta EnviaEncerramento()
         {
             // Cnpj and ChaveAcessoMDFe are not checked before sending.
-            if (ProtocoloAutorizacao != string.Empty && DataEncerramento != string.Empty && CodigoUfEncerramento != string.Empty && CodigoMunicipioEncerramento != string.Empty)
+            if (!string.IsNullOrEmpty(ProtocoloAutorizacao) && !string.IsNullOrEmpty(DataEncerramento) && !string.IsNullOrEmpty(CodigoUfEncerramento) && !string.IsNullOrEmpty(CodigoMunicipioEncerramento))
             {
                 SendRequest();
                 return Resposta;

@@ -55,6 +55,13 @@ namespace SefazWebServices.Tests
                 Assert.Equal("WebService não está configurado", e.Message);
                 Assert.Null(c.Resposta);
             }
+            // A request value never set (null) is refused like an empty one, before anything is built or sent.
+            Assert.Equal("Informe o número do recibo.", Assert.Throws<Exception>(() => new ConsultaAutorizacaoCTe().EnviaConsulta()).Message);
+            Assert.Equal("Informe a justificativa e o protocolo da nota fiscal a ser cancelada.", Assert.Throws<Exception>(
+                () => new CancelamentoNFCe { Cnpj = JobsTests.Emitente, ChaveAcessoNFe = "43261212345678000195650010000000011000000010",
+                    Justificativa = "Venda desfeita pelo cliente" }.EnviaCancelamento()).Message);
+            Assert.Equal("Informe o protocolo do manifesto, a data, UF e município do encerramento.",
+                Assert.Throws<Exception>(() => new EncerramentoMDFe().EnviaEncerramento()).Message);
         }
 
         [Fact]
