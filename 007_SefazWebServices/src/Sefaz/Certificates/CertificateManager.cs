@@ -23,7 +23,7 @@ namespace Sefaz.Certificates
                     DateTime.Now, false);
 
                 // Keeps only certificates whose key usage includes digital signature.
-                X509Certificate2Collection filterCollection = certCollection.Find(
+                X509Certificate2Collection filterCollection = findCollection.Find(
                     X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false);
 
                 // Empty input returns null without searching; null input fails in Find and is
