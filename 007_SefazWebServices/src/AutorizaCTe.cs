@@ -105,7 +105,7 @@ namespace Sefaz.WebServices
 		protected override void GerarLote()
 		{
 			// The batch header is built by concatenation; Versao and LoteId go in unescaped.
-			string xml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><enviCTe xmlns=\"http://www.portalfiscal.inf.br/cte\" versao=\""+ Versao +"\"><idLote>"+String.Format ("{0:D12}", LoteId)+"</idLote>";
+			string xml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><enviCTe xmlns=\"http://www.portalfiscal.inf.br/cte\" versao=\""+ Versao +"\"><idLote>"+LoteId.PadLeft(12, '0')+"</idLote>";
 			 
 			System.Xml.XmlDocument DocXML = new System.Xml.XmlDocument();
 			// Reparsing the file drops its XML declaration, so only the root element is embedded

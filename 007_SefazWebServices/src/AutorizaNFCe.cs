@@ -168,7 +168,7 @@ namespace Sefaz.WebServices
             // (nRec) rather than the final result.
             string lote = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
                   "<enviNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + Versao + "\">" +
-                  "<idLote>" + string.Format("{0:D12}", LoteId) + "</idLote>" +
+                  "<idLote>" + LoteId.PadLeft(12, '0') + "</idLote>" +
                   "<indSinc>0</indSinc>";
 
             // Xml must hold no XML declaration at this point, or the batch would not be well

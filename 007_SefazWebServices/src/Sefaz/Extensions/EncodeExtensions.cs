@@ -66,9 +66,9 @@ namespace Sefaz.Extensions
             {
                 foreach (byte c in encoding.GetBytes(value))
                 {
-                    // Lowercase hex with no padding: byte 65 gives "41", but byte 10 gives only
-                    // "a". A null value returns an empty string.
-                    encoded += int.Parse(c.ToString()).ToString("x");
+                    // Lowercase hex, two digits a byte: byte 65 gives "41" and byte 10 gives
+                    // "0a". A null value returns an empty string.
+                    encoded += int.Parse(c.ToString()).ToString("x2");
                 }
             }
             return encoded;
