@@ -53,6 +53,7 @@ namespace SefazWebServices.Tests
             AutorizaNFCe autoriza = new AutorizaNFCe { NomeArquivoXml = arquivo };
             AutorizaNFeResposta lote = autoriza.EnviaNFCe();
             Assert.True(lote.LoteRecebido, lote.xMotivo);
+            Assert.Equal("43", lote.cUf);
 
             // QR code 2.00: key|version|tpAmb|token id|SHA-1(those + token), with Sefaz.xml's url, token and id.
             string parametros = chave + "|2|2|1";
@@ -124,6 +125,8 @@ namespace SefazWebServices.Tests
             Assert.True(lote.LoteRecebido, lote.xMotivo);
             ConsultaAutorizacaoCTeResposta resultado = new ConsultaAutorizacaoCTe { NumeroRecibo = lote.nRec }.EnviaConsulta();
             Assert.True(resultado.LoteProcessado, resultado.xMotivo);
+            Assert.Equal("43", lote.cUf);
+            Assert.Equal("43", resultado.cUf);
             Assert.True(resultado.protCTe.CTeAutorizada, resultado.protCTe.xMotivo);
             Assert.Equal("100", new ConsultaSituacaoCTe { ChaveAcessoCTe = chave }.EnviaConsulta().cStat);
 
@@ -144,6 +147,7 @@ namespace SefazWebServices.Tests
         {
             AutorizaMDFeResposta lote = new AutorizaMDFe { NomeArquivoXml = Novo("mdfe.xml", out chave) }.EnviaCTe();
             Assert.True(lote.LoteRecebido, lote.xMotivo);
+            Assert.Equal("43", lote.cUf);
             ConsultaAutorizacaoMDFeResposta resultado = new ConsultaAutorizacaoMDFe { NumeroRecibo = lote.nRec }.EnviaConsulta();
             Assert.True(resultado.LoteProcessado, resultado.xMotivo);
             return resultado.protMDFe;
