@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Text.RegularExpressions;
@@ -156,9 +158,10 @@ public class ServiceTests
     {
         string common = " -cnpj " + Cnpj + " -chave " + Nfce.Value[0] + " -amb 2 -url " + Ws + "NFeRecepcaoEvento4.asmx -fmt map";
         string output = Run(Cert + string.Concat(new[] { "confirmacao", "Ciência", "desconhecimento", "negação" }.Select(t => "Manifestacao -tipo " + t + common + "\n"))
-            + string.Concat(new[] { "210200", "210210", "210220", "210240" }.Select(t => "Manifestar -seq 2 -tipo " + t + common + "\n")) + "Manifestar -tipo aceite" + common + "\n");
-        Assert.Equal(new[] { "210200", "210210", "210220", "210240", "210200", "210210", "210220", "210240" }, Vs(output, "tpEvento"));
-        Assert.Equal(Enumerable.Repeat("135", 8), Vs(output, "cStat"));
+            + string.Concat(new[] { "210200", "210210", "210220", "210240" }.Select(t => "Manifestar -seq 2 -tipo " + t + common + "\n"))
+            + "Manifestar -seq 3 -tipo negacao -just \"Devolvida a Silva & Filhos\"" + common + "\nManifestar -tipo aceite" + common + "\n");
+        Assert.Equal(new[] { "210200", "210210", "210220", "210240", "210200", "210210", "210220", "210240", "210240" }, Vs(output, "tpEvento"));
+        Assert.Equal(Enumerable.Repeat("135", 9), Vs(output, "cStat"));
         Assert.Equal("Ciência da Operação", V(output, "xEvento", 1));
         Assert.EndsWith(">> error : Tipo manifestação inválida.\n\n>> ", output);
     }
@@ -234,7 +237,7 @@ public class ServiceTests
         Assert.Equal(nfe.ToString(), proc.Element(ns + "NFe").ToString());
         Assert.Equal(V(output, "nProt"), proc.Element(ns + "protNFe").Element(ns + "infProt").Element(ns + "nProt").Value);
 
-        string cancel = "cancelanfce -cnpj " + Cnpj + " -chave " + key + " -prot " + V(output, "nProt") + " -just \"Cancelamento por erro de digitação\" -amb 2 -url " + Ws + "NFeRecepcaoEvento4.asmx\n";
+        string cancel = "cancelanfce -cnpj " + Cnpj + " -chave " + key + " -prot " + V(output, "nProt") + " -just \"Cancelamento por erro de digitação & duplicidade\" -amb 2 -url " + Ws + "NFeRecepcaoEvento4.asmx\n";
         output = Run(Cert + cancel + cancel);
         Assert.Equal(new[] { "135", "573" }, Vs(output, "cStat"));
         Assert.Equal(new[] { "1", "0" }, Vs(output, "EventoRegistrado"));
@@ -256,7 +259,7 @@ public class ServiceTests
     {
         long first = Math.Abs(Guid.NewGuid().GetHashCode()) % 900000000 + 1000;
         string range = " -cnpj " + Cnpj + " -i " + first + " -f " + (first + 2) + " -just \"Numeração pulada\" -amb 2 -url " + Ws + "NFeInutilizacao4.asmx\n";
-        string output = Run(Cert + "inutnfce" + range + "inutilizanfe" + range + "inutilizarnfce" + range);
+        string output = Run(Cert + "inutnfce" + range + "inutilizanfe" + range + "inutilizarnfce" + range.Replace("pulada", "pulada (< 1000)"));
         Assert.Equal(new[] { "102", "102", "256" }, Vs(output, "cStat"));
         Assert.Equal(new[] { "65", "55", "65" }, Vs(output, "mod"));
         Assert.Equal(new[] { "1", "1", "0" }, Vs(output, "Resultado"));
@@ -280,7 +283,7 @@ public class ServiceTests
 
         string evento = " -seq 1 -v 3.00 -uf RS -amb 2 -url " + Ws + "MDFeRecepcaoEvento.asmx -fmt map";
         output = Run(Cert + "eventomdfe -e encerramento -ufenc SC -munenc 4205407 -chmdfe " + keyA + " -prot " + V(output, "nProt") + evento + "\n"
-            + "eventomdfe -e cancelamento -just \"Manifesto emitido em duplicidade\" -chmdfe " + keyB + " -prot " + V(output, "nProt", 1) + evento + "\n"
+            + "eventomdfe -e cancelamento -just \"Manifesto emitido em duplicidade & sem viagem\" -chmdfe " + keyB + " -prot " + V(output, "nProt", 1) + evento + "\n"
             + "eventomdfe -e encerramento -ufenc SC -munenc 4205407 -chmdfe " + keyB + " -prot " + V(output, "nProt", 1) + evento.Replace("-seq 1", "-seq 2") + "\n");
         Assert.Equal(new[] { "110112", "110111", "110112" }, Vs(output, "tpEvento"));
         Assert.Equal(new[] { "135", "135", "580" }, Vs(output, "cStat"));
@@ -332,7 +335,7 @@ public class ServiceTests
     }
 
     [Fact]
-    public void XhrGetAndPostWithHeadersAndBody()
+    public async Task XhrGetAndPostWithHeadersAndBody()
     {
         string output = Run("xhr http://127.0.0.1:8085/ws/01001000/json/ -h \"Accept: application/json\" -fmt map\nxhr http://127.0.0.1:8085/ws/0100/xml/ -fmt map\n"
             + "xhr -x POST " + Ws + "NFeStatusServico4.asmx -h \"SOAPAction=http://www.portalfiscal.inf.br/nfe/wsdl/NFeStatusServico4/nfeStatusServicoNF\" \"X-Teste: 1\" -d \""
@@ -343,6 +346,20 @@ public class ServiceTests
         Assert.Equal(new[] { "200", "400", "200" }, Vs(output, "Status"));
         Assert.Contains("\"localidade\": \"São Paulo\",", output);
         Assert.Contains("<cStat>107</cStat><xMotivo>Serviço em Operação</xMotivo><cUF>35</cUF>", output);
+
+        // A header value keeps its own '=' (a padded token): a listener here reads the header that arrives.
+        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        string echo = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+        free.Stop();
+        using (HttpListener listener = new HttpListener { Prefixes = { echo } })
+        {
+            listener.Start();
+            Task<string> auth = listener.GetContextAsync().ContinueWith(t => { string a = t.Result.Request.Headers["Authorization"]; t.Result.Response.Close(); return a; });
+            Run("xhr " + echo + " -h \"Authorization=Basic dXNlcjpwdw==\"\n");
+            Assert.Same(auth, await Task.WhenAny(auth, Task.Delay(5000)));
+            Assert.Equal("Basic dXNlcjpwdw==", await auth);
+        }
     }
 
     [Fact]

@@ -19,14 +19,14 @@ namespace renlatra.Command
     }
 
     /// <summary>
-    /// Sends chNFe under the CT-e request as well; the key or NSU choice mirrors DownloadDFe.
+    /// Sends the key as chCTe under the CT-e request; the key or NSU choice mirrors DownloadDFe.
     /// </summary>
     protected override string XmlTipoConsulta()
     {
       if (ChaveAcesso.Exists)
-        return "<consChNFe>"
-          + "<chNFe>" + ChaveAcesso.Values[0] + "</chNFe>"
-          + "</consChNFe>";
+        return "<consChCTe>"
+          + "<chCTe>" + ChaveAcesso.Values[0] + "</chCTe>"
+          + "</consChCTe>";
       else
       {
         string NSUZero = NSU.Values[0].PadLeft(15, '0');

@@ -245,7 +245,7 @@ namespace renlatra.Command
             @"               <descEvento>" + DescricaoManifestacao(tpManifestacao) + @"</descEvento>";
             if (Justificativa.Exists)
             {
-                xmlEvento += @"               <xJust>" + Justificativa.Values[0] + @"</xJust>";
+                xmlEvento += @"               <xJust>" + System.Security.SecurityElement.Escape(Justificativa.Values[0]) + @"</xJust>";
             }
             xmlEvento +=
             @"           </detEvento> " +

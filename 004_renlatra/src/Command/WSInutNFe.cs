@@ -51,13 +51,11 @@ namespace renlatra.Command
             {
                 foreach (var text2 in this.HeaderParam.Values)
                 {
-                    // Every '=' becomes ':', so the header name ends at the first '=' or ':' and
-                    // any later '=' inside the value also turns into ':'. A value with no
-                    // separator leaves num at -1 and Substring throws.
-                    var text3 = text2.Replace('=', ':');
-                    var num = text3.IndexOf(':');
-                    var key = text3.Substring(0, num).Trim();
-                    var value = text3.Substring(num + 1).Trim();
+                    // The header name ends at the first '=' or ':'; the value after it is kept as
+                    // written. A value with no separator leaves num at -1 and Substring throws.
+                    var num = text2.IndexOfAny(new[] { '=', ':' });
+                    var key = text2.Substring(0, num).Trim();
+                    var value = text2.Substring(num + 1).Trim();
                     // Headers go on DefaultRequestHeaders, so they apply to every request this
                     // client sends.
                     this.Client.DefaultRequestHeaders.Add(key, value);

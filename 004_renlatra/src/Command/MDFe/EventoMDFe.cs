@@ -245,7 +245,7 @@ namespace renlatra.Command.MDFe
             // The closing cUF is the IBGE code of -ufenc, while cOrgao uses -uf.
             var ufEnc = IBGE.CodigoUF(UfEncerramentoParam.Values[0]).ToString();
 
-            // descEvento repeats the description as the user typed it, casing included, while
+            // descEvento is the fixed text "Encerramento" whatever the casing of -evento, while
             // tpEvento carries the numeric code.
             string xml = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?>" +
                             "<eventoMDFe xmlns=\"http://www.portalfiscal.inf.br/mdfe\" versao=\"" + (VersaoParam.Values[0]).ToString() + "\">" +
@@ -259,7 +259,7 @@ namespace renlatra.Command.MDFe
                             "      <nSeqEvento>" + SequencialEventoParam.Values[0] + "</nSeqEvento>" +
                             "      <detEvento versaoEvento=\"" + VersaoParam.Values[0] + "\">" +
                             "         <evEncMDFe>" +
-                            "            <descEvento>" + DescricaoEventoParam.Values[0] + "</descEvento>" + 
+                            "            <descEvento>Encerramento</descEvento>" + 
                             "            <nProt>" + ProtocoloParam.Values[0] + "</nProt>" + 
                             "            <dtEnc>" + dt + "</dtEnc>" + 
                             "            <cUF>" + ufEnc + "</cUF>" + 
@@ -298,7 +298,7 @@ namespace renlatra.Command.MDFe
                         "         <evCancMDFe>" +
                         "            <descEvento>Cancelamento</descEvento>" +
                         "            <nProt>" + ProtocoloParam.Values[0] + "</nProt>" +
-                        "            <xJust>" + JustificativaParam.Values[0] + "</xJust>" +
+                        "            <xJust>" + System.Security.SecurityElement.Escape(JustificativaParam.Values[0]) + "</xJust>" +
                         "         </evCancMDFe>" +
                         "      </detEvento>" +
                         "   </infEvento>" +

@@ -203,7 +203,7 @@ namespace renlatra.Command.NFCe
                 "           <detEvento versao=\"" + Versao + "\">" +
                 "               <descEvento>Cancelamento</descEvento>" +
                 "               <nProt>" + ProtocoloParam.Values[0] + "</nProt>" +
-                "               <xJust>" + JustificativaParam.Values[0] + "</xJust>" +
+                "               <xJust>" + System.Security.SecurityElement.Escape(JustificativaParam.Values[0]) + "</xJust>" +
                 "           </detEvento>" +
                 "       </infEvento>" +
                 "   </evento>" +

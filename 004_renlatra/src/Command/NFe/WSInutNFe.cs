@@ -174,7 +174,7 @@ namespace renlatra.Command.NFe
             xml += "<nNFIni>" + NotaFiscalInicial.Values[0] + "</nNFIni>";
             xml += "<nNFFin>" + NotaFiscalFinal.Values[0] + "</nNFFin>";
             // Accents are stripped from the justification before it enters the XML.
-            xml += "<xJust>" + Justificativa.Values[0].RemoveAccents() + "</xJust>";
+            xml += "<xJust>" + System.Security.SecurityElement.Escape(Justificativa.Values[0].RemoveAccents()) + "</xJust>";
             xml += "</infInut>";
             xml += "</inutNFe>";
 
