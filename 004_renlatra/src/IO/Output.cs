@@ -36,7 +36,7 @@ namespace renlatra.IO
 
         List<Output_> AdditionalOutputs;
 
-        public bool Empty { get { return Values.Count == 0 && Messages.Count == 0 && Warnings.Count == 0 && Errors.Count == 0; } }
+        public bool Empty { get { return Values.Count == 0 && !FormattedValues.ContainsKey(Format.ToLower()) && Messages.Count == 0 && Warnings.Count == 0 && Errors.Count == 0; } }
 
         /// <summary>
         /// Passing copy shares its value, key and message collections, so writes through either
@@ -215,6 +215,7 @@ namespace renlatra.IO
                     output += v;
                 }
                 output += s;
+                written = true;
             }
 
             // When no key was chosen through OutputKey, every written value is output, and
@@ -349,8 +350,9 @@ namespace renlatra.IO
             }
             
 
-            // A writer opened here from OutputFilename stays open unless DisposeStream is set.
-            if (this.DisposeStream && finalOutput != null)
+            // A writer opened here from OutputFilename is always closed; a writer that was given
+            // is closed only when DisposeStream is set.
+            if ((this.DisposeStream || this.OutputStream == null) && finalOutput != null)
             {
                 finalOutput.Dispose();
             }
