@@ -250,14 +250,20 @@ namespace renlatra.Command
             {
                 client.Timeout = Int32.Parse(TimeoutParam.Values[0]);
             }
-            else
+            else if (remetente.Timeout != 0)
             {
                 client.Timeout = remetente.Timeout;
             }
 
-            client.Send(mailMsg);
-            mailMsg.Attachments.Dispose();
-            mailMsg.Dispose();
+            try
+            {
+                client.Send(mailMsg);
+            }
+            finally
+            {
+                mailMsg.Attachments.Dispose();
+                mailMsg.Dispose();
+            }
 
 
             CommandResponseOutput output = new CommandResponseOutput(this);
