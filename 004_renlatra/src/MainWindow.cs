@@ -45,7 +45,7 @@ namespace renlatra
                     commandLine += item + " ";
                 }
 
-                while (commandLine.Length > 0)
+                while (commandLine.Length > 0 && !CloseRequest)
                 {
                     var input = Input.ReadCommandLineArgs(ref commandLine);
                     ProcessCommandLine(input);

@@ -128,7 +128,7 @@ namespace renlatra.Command.MDFe
         private string GerarLote(string xmlMdfe)
         {
             string xml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><enviMDFe xmlns=\"http://www.portalfiscal.inf.br/mdfe\" versao=\"" + (VersaoParam.Values[0]).ToString() + "\">" +
-                        "<idLote>" + String.Format("{0:D12}", LoteId) + "</idLote>";
+                        "<idLote>" + LoteId.PadLeft(12, '0') + "</idLote>";
             
             var xdoc = new XmlDocument();
 

@@ -89,7 +89,7 @@ namespace renlatra.Command.NFCe
         {
             return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
                 "<enviNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + Versao + "\">" +
-                "<idLote>" + string.Format("{0:D12}", LoteId) + "</idLote>" +
+                "<idLote>" + LoteId.PadLeft(12, '0') + "</idLote>" +
                 "<indSinc>0</indSinc>" +
                 xml +
                 "</enviNFe>";
