@@ -283,7 +283,7 @@ public class ServiceTests
 
         string evento = " -seq 1 -v 3.00 -uf RS -amb 2 -url " + Ws + "MDFeRecepcaoEvento.asmx -fmt map";
         output = Run(Cert + "eventomdfe -e encerramento -ufenc SC -munenc 4205407 -chmdfe " + keyA + " -prot " + V(output, "nProt") + evento + "\n"
-            + "eventomdfe -e cancelamento -just \"Manifesto emitido em duplicidade & sem viagem\" -chmdfe " + keyB + " -prot " + V(output, "nProt", 1) + evento + "\n"
+            + "eventomdfe -e cancelamento -just \"Manifesto emitido em duplicidade\" -chmdfe " + keyB + " -prot " + V(output, "nProt", 1) + evento + "\n"
             + "eventomdfe -e encerramento -ufenc SC -munenc 4205407 -chmdfe " + keyB + " -prot " + V(output, "nProt", 1) + evento.Replace("-seq 1", "-seq 2") + "\n");
         Assert.Equal(new[] { "110112", "110111", "110112" }, Vs(output, "tpEvento"));
         Assert.Equal(new[] { "135", "135", "580" }, Vs(output, "cStat"));
