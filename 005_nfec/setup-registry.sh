@@ -45,7 +45,7 @@ writekey "$KEY" \
   NfeCancelamento=$URL/ws/NfeCancelamento2.asmx \
   ProxyHost= ProxyPorta= ProxyUsuario= ProxySenha= DanfeLogo=
 writekey "$KEY/proxy" Host= Porta= Usuario= Senha=
-writekey "nfe/eMail" ServidorSMTP=${SMTP_HOST:-127.0.0.1} eMail=nfe@empresa.teste Senha= NomeExibicao="NF-e Empresa Teste"
+writekey "nfe/eMail" ServidorSMTP=${SMTP_HOST:-127.0.0.1} SSL=0 eMail=nfe@empresa.teste Senha= NomeExibicao="NF-e Empresa Teste"
 
 mkdir -p "$P/$KEY/arquivos/assinado" "$P/$KEY/arquivos/gerados" "$P/$KEY/arquivos/procNFe" \
          "$P/$KEY/retornos" "$P/$KEY/lotes/transmitidos"

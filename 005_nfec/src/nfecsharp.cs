@@ -774,6 +774,7 @@ namespace nfec
             catch (Exception erro)
             {
                 MessageBox.Show("Erro inesperado ao gerar NF-e" + "\r\n" + erro.Message, "NF-e", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                throw;
             }
             finally
             {
@@ -835,6 +836,7 @@ namespace nfec
             string erroCod = string.Empty;
             string erroDesc = string.Empty;
             string erroPath = string.Empty;
+            pListaErros = null;
             try
             {
 
@@ -1291,7 +1293,7 @@ namespace nfec
                                         + "\\" + ChaveRegistro + "\\arquivos" + "\\" + "110110-" + chNFe + String.Format("{0:D2}", idLote) + "-EventoNfe.xml";
 
             String cverProcEvento = chaveNFe.GetValue("verProcEvento").ToString();
-            String resposta = String.Empty;
+            String resposta = "ok";
 
             try
             {
@@ -1310,7 +1312,7 @@ namespace nfec
                     arqNFeCorrecao.WriteLine("<verEvento>" + cverProcEvento + "</verEvento>");
                     arqNFeCorrecao.WriteLine("<detEvento versao=\"" + cverProcEvento + "\">");
                     arqNFeCorrecao.WriteLine("<descEvento>Carta de Correção</descEvento>");
-                    arqNFeCorrecao.WriteLine("<xCorrecao>" + xCorrecao + "</xCorrecao>");
+                    arqNFeCorrecao.WriteLine("<xCorrecao>" + System.Security.SecurityElement.Escape(xCorrecao) + "</xCorrecao>");
                     arqNFeCorrecao.WriteLine("<xCondUso>A Carta de Correcao e disciplinada pelo paragrafo 1o-A do art. 7o do Convenio S/N, de 15 de dezembro de 1970 e pode ser utilizada para regularizacao de erro ocorrido na emissao de documento fiscal, desde que o erro nao esteja relacionado com: I - as variaveis que determinam o valor do imposto tais como: base de calculo, aliquota, diferenca de preco, quantidade, valor da operacao ou da prestacao; II - a correcao de dados cadastrais que implique mudanca do remetente ou do destinatario; III - a data de emissao ou de saida.</xCondUso>");
                     arqNFeCorrecao.WriteLine("</detEvento>");
                     arqNFeCorrecao.WriteLine("</infEvento>");
@@ -1333,7 +1335,7 @@ namespace nfec
                 chaveNFe.Close();
             }
 
-            return "ok";
+            return resposta;
         }
 
         public String GerarLoteEvento(String chNFe, int idLote, int sequencialEvento, String codigoEvento)
@@ -1383,6 +1385,7 @@ namespace nfec
             catch (Exception erro)
             {
                 MessageBox.Show("Erro inesperado ao tentar gerar arquivo de Lote de Evento. " + "\r\n" + erro.Message, "NF-e", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                throw;
             }
             finally
             {
@@ -1630,7 +1633,7 @@ namespace nfec
             try
             {
                 System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient(chaveEmail.GetValue("ServidorSMTP").ToString());
-                smtp.EnableSsl = chaveEmail.GetValue("ServidorSMTP").ToString() == "1";
+                smtp.EnableSsl = chaveEmail.GetValue("SSL").ToString() == "1";
                 smtp.Credentials = new System.Net.NetworkCredential(chaveEmail.GetValue("eMail").ToString(), chaveEmail.GetValue("Senha").ToString());
 
                 System.Net.Mail.MailMessage mail = new System.Net.Mail.MailMessage();

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Windows.Forms;
 using System.Xml;
 using Microsoft.Win32;
 using nfec;
@@ -42,11 +43,23 @@ namespace nfec.Tests
             key.Close();
         }
 
+        // Runs a call that shows a message box when it fails, closing each box as it opens.
+        static T SemAvisos<T>(Func<T> chamada)
+        {
+            using (System.Windows.Forms.Timer relogio = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                relogio.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Close(); };
+                relogio.Start();
+                return chamada();
+            }
+        }
+
         // A new NF-e (number and cNF drawn at random, so the stand-in has not seen its key), signed.
-        String Gera(out int nNF)
+        // camposDest below 21 leaves out the last customer fields, as 001's sample data does.
+        String Gera(out int nNF, int camposDest = 21)
         {
             nNF = Sorteio.Next(100000, 999999999);
-            String[] ide = Vazio(17), emit = Vazio(15), dest = Vazio(21), total = Vazio(19), transp = Vazio(15);
+            String[] ide = Vazio(17), emit = Vazio(15), dest = Vazio(camposDest), total = Vazio(19), transp = Vazio(15);
             ide[1] = Sorteio.Next(1, 99999999).ToString(); ide[2] = "VENDA"; ide[3] = "0"; ide[4] = "55"; ide[5] = "1"; ide[6] = nNF.ToString();
             ide[7] = DateTime.Now.ToString("yyyy-MM-dd"); ide[8] = ide[7]; ide[9] = "1"; ide[10] = "4314902"; ide[11] = "1"; ide[12] = "1"; ide[14] = "10:00:00";
             emit[0] = "EMPRESA TESTE LTDA"; emit[2] = "RUA A"; emit[3] = "1"; emit[5] = "CENTRO"; emit[6] = "4314902"; emit[7] = "PORTO ALEGRE";
@@ -102,6 +115,9 @@ namespace nfec.Tests
             Assert.Equal("http://www.w3.org/2000/09/xmldsig#rsa-sha1", ((XmlElement)xml.GetElementsByTagName("SignatureMethod")[0]).GetAttribute("Algorithm"));
             Assert.True(nfe.ValidarArquivoXML(Assinado(chNFe), "nfe_v2.00.xsd"));
             Assert.Null(nfe.ValidarArquivoXMLNew(Assinado(chNFe), "nfe_v2.00.xsd", false));
+
+            // A field missing from the arrays ends the writing: the error reaches the caller, no key.
+            Assert.Throws<IndexOutOfRangeException>(() => SemAvisos(() => Gera(out nNF, 16)));
         }
 
         [Fact]
@@ -113,13 +129,14 @@ namespace nfec.Tests
             File.WriteAllText(invalido, File.ReadAllText(Assinado(chNFe)).Replace("<cNF>", "<cNF>x").Replace("<CEP>88010001", "<CEP>8801"));
 
             Assert.False(nfe.ValidarArquivoXML(invalido, "nfe_v2.00.xsd"));
-            List<nfeErro> erros = new nfecsharp(Chave).ValidarArquivoXMLNew(invalido, "nfe_v2.00.xsd", false);
+            List<nfeErro> erros = nfe.ValidarArquivoXMLNew(invalido, "nfe_v2.00.xsd", false);
 
             Assert.Equal(2, erros.Count);
             Assert.All(erros, e => Assert.StartsWith("* ", e.Erro));
             Assert.All(erros, e => Assert.Matches("^Posicao: [0-9]+\r\n$", e.Posicao));
             Assert.All(erros, e => Assert.Matches("^Linha: 1\r\n$", e.Linha));
             Assert.Null(new nfecsharp(Chave).ValidarArquivoXMLNew(invalido, "nfe_v2.00.xsd", false));
+            Assert.Null(nfe.ValidarArquivoXMLNew(invalido, "nfe_v2.00.xsd", false)); // not the list read before
         }
 
         [Fact]
@@ -160,14 +177,18 @@ namespace nfec.Tests
             String chNFe = Autoriza(out nRec, out nProt);
             String pastaLote = Path.Combine(P, "arquivos", "assinado");
 
-            nfe.NfeCartaDeCorrecao(chNFe, 1, "Correcao do endereco de entrega", 1, "-03:00");
-            Assert.True(nfe.ValidarArquivoXML(Path.Combine(pastaLote, "110110-" + chNFe + "01-EventoNfe-assinado.xml"), "evento_v1.00.xsd"));
+            Assert.Equal("ok", SemAvisos(() => nfe.NfeCartaDeCorrecao(chNFe, 1, "Correcao do endereco de entrega: Silva & Filhos", 1, "-03:00")));
+            Assert.True(SemAvisos(() => nfe.ValidarArquivoXML(Path.Combine(pastaLote, "110110-" + chNFe + "01-EventoNfe-assinado.xml"), "evento_v1.00.xsd")));
             nfe.GerarLoteEvento(chNFe, 1, 1, "110110");
             String cce = nfe.NfeRecepcaoEvento(Path.Combine(pastaLote, "110110-" + chNFe + "01000000000001-EventoNfe-env-lot.xml"), "110110");
             Assert.Matches("^135#Evento registrado e vinculado a NF-e#[0-9]{15}$", cce);
             XmlDocument proc = new XmlDocument();
             proc.Load(nfe.DistribuicaoCCeNFe(chNFe, nProt, 1));
             Assert.Equal(cce.Split('#')[2], proc.GetElementsByTagName("nProt")[0].InnerText);
+            Assert.Equal("Correcao do endereco de entrega: Silva & Filhos", proc.GetElementsByTagName("xCorrecao")[0].InnerText);
+            // The event file cannot be written (a folder holds its name): the letter is not ok.
+            Directory.CreateDirectory(Path.Combine(P, "arquivos", "110110-" + chNFe + "02-EventoNfe.xml"));
+            Assert.Equal("Erro", SemAvisos(() => nfe.NfeCartaDeCorrecao(chNFe, 2, "Correcao do endereco de entrega", 2, "-03:00")));
 
             Assert.Equal("", nfe.NfeCancelamentoEvento(chNFe, 1, 1, "-03:00", nProt, "Cancelamento por erro de digitacao"));
             nfe.GerarLoteEvento(chNFe, 1, 1, "110111");
@@ -222,6 +243,12 @@ namespace nfec.Tests
             Assert.NotNull(recebida);
             Assert.Contains("X-RcptTo: cliente@exemplo.com.br", recebida);
             Assert.Contains("filename=anexo.xml", recebida);
+
+            // With SSL set, nothing goes in clear: this server offers no TLS, so the sending fails.
+            RegistryKey email = Registry.CurrentUser.OpenSubKey("nfe\\eMail", true);
+            email.SetValue("SSL", "1");
+            try { Assert.False(SemAvisos(() => nfe.EnviaEmail("cliente@exemplo.com.br", assunto, "Segue a NF-e.", anexo))); }
+            finally { email.SetValue("SSL", "0"); email.Close(); }
         }
 
         // The client is chosen from the URL text: "…4" service name, then "Autorizacao", then any '2'.
