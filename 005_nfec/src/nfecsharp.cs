@@ -936,9 +936,15 @@ namespace nfec
                         {
                             StreamReader arqr_NFE = new StreamReader(arqNFe[i]);
 
-                            while (!arqr_NFE.EndOfStream)
-                                loteNFe.Append(arqr_NFE.ReadLine().Remove(0, 38));
-                            arqr_NFE.Close();
+                            try
+                            {
+                                while (!arqr_NFE.EndOfStream)
+                                    loteNFe.Append(arqr_NFE.ReadLine().Remove(0, 38));
+                            }
+                            finally
+                            {
+                                arqr_NFE.Close();
+                            }
 
                             if (File.Exists(arqNFe[i].Replace("assinado.xml", String.Format("{0:D12}", idLote) + "-env-lot.xml")))
                                 File.Delete(arqNFe[i].Replace("assinado.xml", String.Format("{0:D12}", idLote) + "-env-lot.xml"));
@@ -1600,9 +1606,15 @@ namespace nfec
                     // #### Remoção dos 38 primeiros caracteres de cada linha do arquivo assinado ####
                     StreamReader arqr_NFE = new StreamReader(pathAssinado);
 
-                    while (!arqr_NFE.EndOfStream)
-                        conteudo.Append(arqr_NFE.ReadLine().Remove(0,38));
-                    arqr_NFE.Close();
+                    try
+                    {
+                        while (!arqr_NFE.EndOfStream)
+                            conteudo.Append(arqr_NFE.ReadLine().Remove(0,38));
+                    }
+                    finally
+                    {
+                        arqr_NFE.Close();
+                    }
                     
                     conteudo.Append("<protNFe versao=\"" + chaveNFe.GetValue("verProc") + "\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
                     conteudo.Append(cRetorno.InnerXml);

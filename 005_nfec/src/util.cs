@@ -1277,8 +1277,8 @@ namespace nfec
         public string NfeCartaCorrecao(string tpAmb, string noSerieCert, string hostWS, string pathXML, bool trace)
         {
             // Sends an event through the version 2 event service, using VerProc as the header
-            // version. The reply is saved with the "-can.xml" suffix, the same name the
-            // cancellation reply uses for the same key, so one file overwrites the other.
+            // version. The reply is saved as 110110-<chNFe>-retEvento.xml, the name NfeEvento
+            // gives the reply of the same event.
             RegistryKey key = Registry.CurrentUser.OpenSubKey(ChaveRegistro, true);
 
             Certificado certificado = new Certificado();
@@ -1328,7 +1328,7 @@ namespace nfec
 
             string retorno2 = retorno.InnerXml;
 
-            StreamWriter sw2 = new StreamWriter((key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\" + ChaveRegistro + @"\retornos\" + RetornaValorTag(xmlCabec.DocumentElement.InnerXml, "chNFe") + "-can.xml");
+            StreamWriter sw2 = new StreamWriter((key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\" + ChaveRegistro + @"\retornos\110110-" + RetornaValorTag(xmlCabec.DocumentElement.InnerXml, "chNFe") + "-retEvento.xml");
             sw2.WriteLine(retorno2);
             sw2.Close();
 
@@ -2165,8 +2165,14 @@ namespace nfec
             reader.ValidationEventHandler += new System.Xml.Schema.ValidationEventHandler(reader_ValidationEventHandler);
             // Reading every node to the end is what triggers validation. The loop body is empty on
             // purpose, and the handler fires once per error, not once per file.
-            while (reader.Read()) { }
-            reader.Close();
+            try
+            {
+                while (reader.Read()) { }
+            }
+            finally
+            {
+                reader.Close();
+            }
             return ret;
         }
 
