@@ -231,7 +231,7 @@ namespace nfec.Tests
         [Fact]
         public void EnviaEmailSendsTheFileToTheRecipient()
         {
-            // Through setup.sh's SMTP server on SMTP's own port (the settings under HKCU\nfe\eMail name only the host).
+            // Through setup.sh's SMTP server on SMTP's own port (the settings under HKCU\nfe\eMail name no port).
             String assunto = "NF-e " + Guid.NewGuid().ToString("N"), anexo = Path.Combine(P, "anexo.xml");
             File.WriteAllText(anexo, "<NFe/>");
             using (new System.Net.Sockets.TcpClient("127.0.0.1", 25)) { } // else EnviaEmail's message box would wait
