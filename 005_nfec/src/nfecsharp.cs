@@ -961,6 +961,7 @@ namespace nfec
             catch (Exception erro)
             {
                 MessageBox.Show("Erro inesperado ao tentar gerar arquivo de Lote. " + "\r\n" + erro.Message, "NF-e", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                throw;
             }
             finally
             {

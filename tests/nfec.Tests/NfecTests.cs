@@ -154,6 +154,12 @@ namespace nfec.Tests
             Assert.Equal(2, xml.GetElementsByTagName("Signature").Count);
             Assert.False(File.Exists(Assinado(ch1)));
             Assert.True(File.Exists(Assinado(ch1).Replace("assinado.xml", "000000000007-env-lot.xml")));
+
+            // A signed file saved again with a line break before its last tag: a short line the lot cannot take.
+            int n3;
+            String ch3 = Gera(out n3);
+            File.WriteAllText(Assinado(ch3), File.ReadAllText(Assinado(ch3)).Replace("</NFe>", "\r\n</NFe>"));
+            Assert.Throws<ArgumentOutOfRangeException>(() => SemAvisos(() => nfe.GerarLote(Assinado(ch3), 8)));
         }
 
         [Fact]
