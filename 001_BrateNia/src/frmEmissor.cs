@@ -1289,6 +1289,7 @@ namespace BrateNia
                         }
                         else
                         {
+                            _retornoCancelamento = "";
                             if (MessageBox.Show("Deseja cancelar a NF-e " + linha.Cells["NotaFiscal"].Value.ToString() + "?", "Atenção!", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                             {
                                 _justificativa = InputBox.Show("Cancelamento NFe", "Informe a justificativa do cancelamento (no mínimo 15 caracteres)");
@@ -1314,7 +1315,7 @@ namespace BrateNia
                             {
                                 MessageBox.Show("Erro no evento de cancelamento:\r\n" + _retornoCancelamento.ToString(), "Atenção!", MessageBoxButtons.OK, MessageBoxIcon.Stop);
                             }
-                            else if (_justificativa != "cancel")
+                            else if (_retornoCancelamento == "ok")
                             {
                                 MessageBox.Show("NF-e " + linha.Cells[1].Value.ToString() + " cancelada com sucesso.", "Atenção!", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             }
@@ -2011,7 +2012,7 @@ namespace BrateNia
             _TextoCorrecao = this.TrimAllWhitespace(this.RemoveCaracteresInvalidosXml(this.RemoveAcentos(_TextoCorrecao)));
             if (_TextoCorrecao != "" && _TextoCorrecao != "cancel")
             {
-                if (_TextoCorrecao.Length > 15 && _TextoCorrecao.Length <= 1000)
+                if (_TextoCorrecao.Length >= 15 && _TextoCorrecao.Length <= 1000)
                 {
                     OleDbCommand commandRegistroEvento = new OleDbCommand("SELECT MAX(NumeroLote) As NumeroLote FROM RegistroEvento;", bancoNFe);
                     OleDbDataReader dataReaderRegistroEvento = commandRegistroEvento.ExecuteReader();
@@ -2127,7 +2128,7 @@ namespace BrateNia
             {
                 MessageBox.Show(_retorno.ToString(), "Atenção!", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
-            else if (_TextoCorrecao != "cancel" && _TextoCorrecao != "erro")
+            else if (_retorno == "ok")
             {
                 MessageBox.Show("Evento de Carta de Correção da NF-e " + NotaFiscal + " registrado e vinculado.", "Atenção!", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 this.CarregaGrid(this.Empresa, this.Pagina);

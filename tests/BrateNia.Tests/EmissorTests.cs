@@ -278,14 +278,22 @@ public partial class BrateNiaTests
             Clicar(e, "toolStripButtonCancelarNFe");
             Assert.StartsWith("Data de autorização da NF-e é superior a 7 dias", Mensagens.Single());
 
+            // NF-e 2 (listed first) gets a short justification, NF-e 1 an empty one: one error, and none repeated or
+            // success told for NF-e 1.
+            Executa("INSERT INTO ProcessamentoNFe (Empresa, NotaFiscal, Emissao, CodigoSituacao, ChaveAcessoNFe, NumeroProtocoloNFe, DataHoraGeracao) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
+                    1, 2, DateTime.Today, 3, "chave2", "135000000000002", DateTime.Now.AddHours(1));
+            Executa("INSERT INTO Emitente (Empresa, NotaFiscal, Emissao, NomeFantasia) VALUES (@p0, @p1, @p2, @p3)", 1, 2, DateTime.Today, "Empresa Teste");
+            Executa("INSERT INTO Destinatario (Empresa, NotaFiscal, Emissao, RazaoSocial) VALUES (@p0, @p1, @p2, @p3)", 1, 2, DateTime.Today, "Cliente");
             Executa("UPDATE ProcessamentoNFe SET DataAutorizacaoNFe=@p0", DateTime.Now.AddDays(-6));
-            Marca(e, 1);
-            foreach (var r in new[] { "Yes", "curta demais", "Yes", "Mercadoria devolvida & nota emitida em duplicidade" }) Respostas.Enqueue(r);
+            Marca(e, 1, 2);
+            foreach (var r in new[] { "Yes", "curta demais", "Yes", "", "Yes", "Mercadoria devolvida & nota emitida em duplicidade" }) Respostas.Enqueue(r);
             Clicar(e, "toolStripButtonCancelarNFe");
+            Assert.Equal(new[] { "Deseja cancelar a NF-e 2?", "A justificativa deve conter mais de 15 caracteres.", "Erro no evento de cancelamento:\r\nErro na justificativa.",
+                                 "Deseja cancelar a NF-e 1?" }, Mensagens.Skip(1));
+            Executa("DELETE FROM ProcessamentoNFe WHERE NotaFiscal=@p0", 2);
             Marca(e, 1);
             Clicar(e, "toolStripButtonCancelarNFe");
-            Assert.Contains("A justificativa deve conter mais de 15 caracteres.", Mensagens);
-            Assert.Contains("NF-e 1 cancelada com sucesso.", Mensagens);
+            Assert.Equal("NF-e 1 cancelada com sucesso.", Mensagens.Last());
             Assert.Equal("6", Sit(1));
             Assert.Equal("Mercadoria devolvida   nota emitida em duplicidade", Valor("SELECT JustificativaCancelamento FROM ProcessamentoNFe"));
             Assert.Matches("^[0-9]{15}$", Valor("SELECT NumeroProtocoloCancelamento FROM ProcessamentoNFe"));
@@ -303,6 +311,11 @@ public partial class BrateNiaTests
             string chave = Autoriza(e, 1);
             Executa("INSERT INTO RegistroEvento (CodigoEvento, Data, Empresa, NotaFiscal, Emissao, Texto, NumeroLote) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
                     110111, DateTime.Now, 1, 99, DateTime.Today, "outro lote", 41);
+            // An empty text sends nothing and tells no success.
+            Marca(e, 1);
+            foreach (var r in new[] { "Yes", "" }) Respostas.Enqueue(r);
+            Clicar(e, "toolStripButtonCCe");
+            Assert.Equal("Deseja gerar carta de correção para NF-e 1?", Mensagens.Single());
             Marca(e, 1);
             foreach (var r in new[] { "Yes", "Peso bruto & líquido corretos: 10 kg" }) Respostas.Enqueue(r);
             Clicar(e, "toolStripButtonCCe");
