@@ -221,13 +221,13 @@ namespace BrateNia
                             {
 								// Every "Danfe" in the path becomes "Modelos", e.g. C:\NFe\Danfe
 								// gives C:\NFe\Modelos. The folder is created if it does not
-								// exist.
+								// exist and a Danfe folder is set.
 								var endDanfe = leitor1["DiretorioNFeDanfe"].ToString().Replace("Danfe","Modelos");
 								// Single quotes are doubled so the path is a valid SQL text
 								// literal.
 								Conexao.Executa("UPDATE Parametro SET DiretorioNFeModelos='" + endDanfe.Replace("'", "''") + "' WHERE Empresa=" + leitor1["Empresa"].ToString(), cdb);
 
-								if (!Directory.Exists(endDanfe))
+								if (endDanfe != "" && !Directory.Exists(endDanfe))
                                 {
 									Directory.CreateDirectory(endDanfe);
                                 }

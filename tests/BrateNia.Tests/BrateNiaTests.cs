@@ -148,7 +148,7 @@ public partial class BrateNiaTests
         string pasta = Path.Combine(Path.GetTempPath(), "bratenia-" + Guid.NewGuid().ToString("N"));
         var emissao = new DateTime(2024, 3, 5);
         Executa("INSERT INTO Empresa (Empresa, Fantasia) VALUES (@p0, @p1)", 87, "Filial");
-        Executa("INSERT INTO Parametro (Empresa, ChaveDeRegistro, DiretorioNFeDanfe) VALUES (@p0, @p1, @p2)", 87, "nfe", pasta + "/Danfe/");
+        Executa("INSERT INTO Parametro (Empresa, ChaveDeRegistro, DiretorioNFeDanfe) VALUES (@p0, @p1, @p2), (@p3, @p1, NULL)", 87, "nfe", pasta + "/Danfe/", 88);
         Executa("INSERT INTO ProcessamentoNFe (Empresa, NotaFiscal, Emissao, CodigoSituacao, DataEnvioEmail, DataHoraGeracao) VALUES " +
                 "(@p0, @p1, @p2, @p3, @p4, @p5), (@p0, @p6, @p2, @p3, @p4, @p5)", 87, 1, emissao, 3, emissao.AddHours(10), emissao.AddHours(9), 2);
         Executa("INSERT INTO RegistroEvento (CodigoEvento, Data, Empresa, NotaFiscal, Emissao, Texto) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)", 110110, emissao.AddDays(1), 87, 1, emissao, "x");
