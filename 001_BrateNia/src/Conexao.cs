@@ -122,11 +122,12 @@ namespace BrateNia
         /// </summary>
         public static string Fd(DateTime d)
         {
-            // SQL Server gets a quoted day-first string, Access a #-delimited month-first literal;
-            // for 5 March 2024 that is '05-03-2024' or #03/05/2024#.
+            // SQL Server gets a quoted yyyyMMdd string (read the same whatever the server's
+            // language), Access a #-delimited month-first literal; for 5 March 2024 that is
+            // '20240305' or #03/05/2024#.
             if (gMSS)
             {
-                return "'" + d.ToString("dd-MM-yyyy") + "'";
+                return "'" + d.ToString("yyyyMMdd") + "'";
             }
             else
             {
@@ -149,7 +150,7 @@ namespace BrateNia
         {
             if (gMSS)
             {
-                return "'" + d.ToString("dd-MM-yyyy HH:mm:ss") + "'";
+                return "'" + d.ToString("s") + "'";
             }
             else
             {
