@@ -125,10 +125,9 @@ namespace BrateNia
 
         public static string FormataCnpj(string cnpj)
         {
-            // Zeros are padded on the left, so "1234567000199" becomes "01.234.567/0001-99". A
-            // hyphen in the input is not removed, so an already formatted CNPJ throws on the
-            // longer string.
-            string CNPJ = cnpj.Replace(".", "").Replace("/", "");
+            // Zeros are padded on the left, so "1234567000199" becomes "01.234.567/0001-99". An
+            // already formatted CNPJ gives the same result.
+            string CNPJ = cnpj.Replace(".", "").Replace("/", "").Replace("-", "");
             if (CNPJ.Length < 14)
             {
                 CNPJ = new String('0', 14 - CNPJ.Length) + CNPJ;

@@ -245,6 +245,20 @@ public partial class BrateNiaTests
     }
 
     [Fact]
+    public void Pdf_CnpjJaFormatado_LinhaQuebradaAbaixoDoMaisAltoDaLinha()
+    {
+        Assert.Equal("12.345.678/0001-95", Comum.FormataCnpj("12.345.678/0001-95"));
+
+        // In a 100-wide frame: 40x30, 40x10, then a 40x10 that wraps below the taller first one.
+        var tipo = typeof(Comum).Assembly.GetType("BrateNia.PdfHelper.Frame");
+        object quadro = Activator.CreateInstance(tipo, 0.0, 0.0, 100.0, 100.0);
+        var adiciona = tipo.GetMethod("AddFrame", new[] { typeof(double), typeof(double) });
+        foreach (var altura in new[] { 30.0, 10.0 }) adiciona.Invoke(quadro, new object[] { 40.0, altura });
+        var quebrado = adiciona.Invoke(quadro, new object[] { 40.0, 10.0 });
+        Assert.Equal(30.0, ((PdfSharp.Drawing.XPoint)tipo.GetProperty("Position").GetValue(quebrado)).Y);
+    }
+
+    [Fact]
     public void Excluir_SoOndeASituacaoPermite()
     {
         BancoNovo();

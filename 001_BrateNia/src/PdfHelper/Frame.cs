@@ -17,6 +17,10 @@ namespace BrateNia.PdfHelper
         /// </summary>
         private Frame LastFrame { get; set; }
         /// <summary>
+        /// Bottom of the tallest child added so far (AddFrame), where the next wrapped row starts.
+        /// </summary>
+        private double RowBottom { get; set; }
+        /// <summary>
         /// Fonte padrão tratada pelo elemento.
         /// </summary>
         public XFont Font { get; set; }
@@ -264,6 +268,7 @@ namespace BrateNia.PdfHelper
         public Frame AddFrame(Frame frame)
         {
             SetUpFrame(frame);
+            RowBottom = Math.Max(RowBottom, frame.Position.Y + frame.Size.Height);
             // LastFrame is updated only after positioning, so placement always compares against
             // the previous sibling.
             LastFrame = frame;
@@ -291,10 +296,9 @@ namespace BrateNia.PdfHelper
                 currentPoint.X = (lastRect.X + lastRect.Width) + this.Spacing.Width;
                 currentPoint.Y = lastRect.Y;
                 nextLinePoint.X = content.X;
-                // A wrapped row starts below the previous sibling only, not below the tallest
-                // frame in the row. Mixed heights in one row can therefore overlap on the next
-                // row.
-                nextLinePoint.Y = (lastRect.Y + lastRect.Height) + this.Spacing.Height;
+                // A wrapped row starts below the tallest frame in the row, not only below the
+                // previous sibling, so mixed heights in one row do not overlap the next row.
+                nextLinePoint.Y = Math.Max(lastRect.Y + lastRect.Height, RowBottom) + this.Spacing.Height;
             }
             // The 0.02 tolerance absorbs the rounding done by ScaleW. For example, two children of
             // ScaleW(50) must still fit on one row.
@@ -327,6 +331,7 @@ namespace BrateNia.PdfHelper
             // After this call the next child is placed at the content origin again, for example to
             // start a new layout on the same page.
             LastFrame = null;
+            RowBottom = 0;
         }
 
         /// <summary>
