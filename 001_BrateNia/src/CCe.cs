@@ -213,6 +213,7 @@ namespace BrateNia
                 // 60 pixels, without a printed caption.
                 Image bmBarra = Barcode.DoEncode(TYPE.CODE128, chNFe.InnerText, false, 300, 60);
                 ifBarra.DrawImage(page.Graphics, bmBarra, System.Drawing.Imaging.ImageFormat.Bmp);
+                bmBarra.Dispose();
 
                 lfLegenda1.DrawString(page.Graphics, "Chave de acesso NF-e" );
                 lfProtocolo1.DrawString(page.Graphics, Comum.FormataChaveAcesso(chNFe.InnerText));
@@ -252,9 +253,9 @@ namespace BrateNia
 
         private void ImprimeDadosDestinatario(Page page, XmlNodeWrapper infNFe)
         {
-            // Height 31 fits the 8 point legend row, 20 point boxes and the vertical spacing
-            // between rows.
-            using (Frame fDest = Frame.AddToParent(page, page.ScaleW(100), 31))
+            // Height 33 fits the 8 point legend row, 20 point boxes and the 5 point vertical
+            // spacing between rows.
+            using (Frame fDest = Frame.AddToParent(page, page.ScaleW(100), 33))
             {
                 fDest.Spacing = new XSize(5, 5);
 

@@ -322,6 +322,9 @@ namespace BrateNia
                 codigoBarras.Save(stream, ImageFormat.Bmp);
                 XImage ximgCodigoBarras = XImage.FromStream(stream);
                 page.Graphics.DrawImage(ximgCodigoBarras, new XRect(frame.BoxRect().X + 4, frame.BoxRect().Y + 5, frame.BoxRect().Width - 8, 40));
+                ximgCodigoBarras.Dispose();
+                stream.Dispose();
+                codigoBarras.Dispose();
 
                 double y = frame.BoxRect().Y + 55;
                 page.Graphics.DrawString(Comum.FormataChaveAcesso(chNFe.InnerText), FonteC, XBrushes.Black, new XPoint(frame.BoxRect().X + 15, y));

@@ -165,6 +165,7 @@ namespace BrateNia
                 object TLS12Value = regProc.GetValue("TLS12");
                 object TLS11Value = regProc.GetValue("TLS11");
                 object TLSValue = regProc.GetValue("TLS10");
+                regProc.Close();
                 string SSL3str = (SSL3Value != null) ? SSL3Value.ToString() : string.Empty;
                 string TLS12str = (TLS12Value != null) ? TLS12Value.ToString() : string.Empty;
                 string TLS11str = (TLS11Value != null) ? TLS11Value.ToString() : string.Empty;
@@ -294,6 +295,7 @@ namespace BrateNia
                             RegistryKey regProducao = Registry.CurrentUser.OpenSubKey(ChaveDeRegistro, true);
                             verProc = regProducao.GetValue("verProc").ToString();
                             Logotipo = regProducao.GetValue("DanfeLogo").ToString();
+                            regProducao.Close();
                         }
                     }
                     else

@@ -25,6 +25,7 @@ namespace BrateNia.PdfHelper
         {
             XImage image = XImage.FromFile(filename);
             DrawImage(gfx, image);
+            image.Dispose();
         }
 
         public void DrawImage(XGraphics gfx, Stream stream)
