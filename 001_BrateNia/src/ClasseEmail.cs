@@ -179,6 +179,3 @@ namespace BrateNia {
         }
     }
 }
-
-// Program.cs imports this namespace; the e-mail classes above are in BrateNia itself.
-namespace BrateNia.Nfe.Email { }

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Data.SqlClient;
 
 using WeifenLuo.WinFormsUI.Docking;
-using BrateNia.Nfe.Email;
 
 namespace BrateNia
 {
