@@ -70,7 +70,7 @@ namespace BrateNia
             this.Mensageiro.AoFazerCCe += this.FazerCceMsg;
         }
 
-        private void FazerCceMsg(Object obj, CCeEventData data)
+        private void FazerCceMsg(Object sender, CCeEventData data)
         {
             using (OleDbConnection bancoNFe = Conexao.getInstancia().AbreConexao())
             {
@@ -1364,16 +1364,16 @@ namespace BrateNia
         {
             DataGridView dgv = sender as DataGridView;
 
-            int _codigoEvento = int.Parse(dgv.Rows[e.RowIndex].Cells[11].Value.ToString());
-            if (_codigoEvento == 4) //Não autorizada
+            int _codigoSituacao = int.Parse(dgv.Rows[e.RowIndex].Cells[11].Value.ToString());
+            if (_codigoSituacao == 4) //Não autorizada
             {
                 dgv.Rows[e.RowIndex].DefaultCellStyle.ForeColor = Color.Red;
             }
-            else if (_codigoEvento == 6) //Cancelada
+            else if (_codigoSituacao == 6) //Cancelada
             {
                 dgv.Rows[e.RowIndex].DefaultCellStyle.ForeColor = Color.Silver;
             }
-            else if (_codigoEvento == 7) //Denegada
+            else if (_codigoSituacao == 7) //Denegada
             {
                 dgv.Rows[e.RowIndex].DefaultCellStyle.ForeColor = Color.DarkCyan;
             }
@@ -1433,11 +1433,11 @@ namespace BrateNia
             {
                 return;
             }
-            int _codigoEvento = int.Parse(Grid[11, e.RowIndex].Value.ToString());
+            int _codigoSituacao = int.Parse(Grid[11, e.RowIndex].Value.ToString());
             int _NumeroNotaFiscal = int.Parse(Grid[1, e.RowIndex].Value.ToString());
             int _EmpresaNF = Empresa;
             DateTime dataEmissao = Convert.ToDateTime(Grid[2, e.RowIndex].Value.ToString());
-            if (_codigoEvento == 4 || _codigoEvento == 7) //Denegada, Não Autorizada
+            if (_codigoSituacao == 4 || _codigoSituacao == 7) //Denegada, Não Autorizada
             {
                 using (OleDbConnection bancoNFe = Conexao.getInstancia().AbreConexao())
                 {
@@ -1469,7 +1469,7 @@ namespace BrateNia
                 }//Fim using
 
             }//Fim if
-            else if (_codigoEvento == 6)
+            else if (_codigoSituacao == 6)
             {
                 using (OleDbConnection bancoNFe = Conexao.getInstancia().AbreConexao())
                 {
