@@ -146,8 +146,8 @@ namespace BrateNia
 		
 		private void gerenciadorDeArquivosToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-        	frmGerenciadorDeArquivos formMINHAS = new frmGerenciadorDeArquivos();
-        	formMINHAS.Show();
+        	frmGerenciadorDeArquivos gerenciador = new frmGerenciadorDeArquivos();
+        	gerenciador.Show();
 		}
 		
 		private void versãoToolStripMenuItem_Click(object sender, EventArgs e)
@@ -214,18 +214,18 @@ namespace BrateNia
 					{
 						Conexao.Executa("ALTER TABLE Parametro ADD DiretorioNFeModelos TEXT(255) NULL", cdb);
 
-                        var leitor1 = Conexao.Busca("SELECT Empresa,DiretorioNFeDanfe FROM Parametro",cdb);
-						if (leitor1.HasRows)
+                        var leitor = Conexao.Busca("SELECT Empresa,DiretorioNFeDanfe FROM Parametro",cdb);
+						if (leitor.HasRows)
                         {
-							while(leitor1.Read())
+							while(leitor.Read())
                             {
 								// Every "Danfe" in the path becomes "Modelos", e.g. C:\NFe\Danfe
 								// gives C:\NFe\Modelos. The folder is created if it does not
 								// exist and a Danfe folder is set.
-								var endDanfe = leitor1["DiretorioNFeDanfe"].ToString().Replace("Danfe","Modelos");
+								var endDanfe = leitor["DiretorioNFeDanfe"].ToString().Replace("Danfe","Modelos");
 								// Single quotes are doubled so the path is a valid SQL text
 								// literal.
-								Conexao.Executa("UPDATE Parametro SET DiretorioNFeModelos='" + endDanfe.Replace("'", "''") + "' WHERE Empresa=" + leitor1["Empresa"].ToString(), cdb);
+								Conexao.Executa("UPDATE Parametro SET DiretorioNFeModelos='" + endDanfe.Replace("'", "''") + "' WHERE Empresa=" + leitor["Empresa"].ToString(), cdb);
 
 								if (endDanfe != "" && !Directory.Exists(endDanfe))
                                 {
@@ -233,7 +233,7 @@ namespace BrateNia
                                 }
 							}
                         }
-						leitor1.Close();
+						leitor.Close();
 
 						Conexao.Executa("UPDATE Parametro SET Versao=5", cdb);
 					}
