@@ -612,16 +612,16 @@ namespace BrateNia
                                     var xmlEvento = resposta;
                                     if (System.IO.File.Exists(xmlEvento))
                                     {
-                                        string XMlString = System.IO.File.ReadAllText(xmlEvento).Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", string.Empty);
-                                        var comandoString2 = "INSERT INTO XmlAutorizacao (Empresa, NotaFiscal, Emissao, Evento, Sequencial, DocumentoXml) VALUES (" + Conexao.Fn(this.Empresa)
+                                        string xmlString = System.IO.File.ReadAllText(xmlEvento).Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", string.Empty);
+                                        var comandoString = "INSERT INTO XmlAutorizacao (Empresa, NotaFiscal, Emissao, Evento, Sequencial, DocumentoXml) VALUES (" + Conexao.Fn(this.Empresa)
                                             + "," + Conexao.Fn(NumeroNotaFiscal)
                                             + "," + Conexao.Fd(dataEmissao)
                                             + "," + Conexao.Fn(0)
                                             + "," + Conexao.Fn(1)
-                                            + "," + Conexao.Fs(XMlString)
+                                            + "," + Conexao.Fs(xmlString)
                                             + ")";
-                                        var cmd2 = new OleDbCommand(comandoString2, bancoNFe);
-                                        cmd2.ExecuteNonQuery();
+                                        var cmd = new OleDbCommand(comandoString, bancoNFe);
+                                        cmd.ExecuteNonQuery();
                                     }
 
                                     // - Impressão automática
@@ -792,16 +792,16 @@ namespace BrateNia
                         var xmlEvento = _retornoNfeRecepcaoEvento;
                         if (System.IO.File.Exists(xmlEvento))
                         {
-                            string XMlString = System.IO.File.ReadAllText(xmlEvento).Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", string.Empty);
-                            var comandoString2 = "INSERT INTO XmlAutorizacao (Empresa, NotaFiscal, Emissao, Evento, Sequencial, DocumentoXml) VALUES (" + Conexao.Fn(this.Empresa)
+                            string xmlString = System.IO.File.ReadAllText(xmlEvento).Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", string.Empty);
+                            var comandoString = "INSERT INTO XmlAutorizacao (Empresa, NotaFiscal, Emissao, Evento, Sequencial, DocumentoXml) VALUES (" + Conexao.Fn(this.Empresa)
                                 + "," + Conexao.Fn(numeroNFe)
                                 + "," + Conexao.Fd(Convert.ToDateTime(dataEmissao.ToString()))
                                 + "," + Conexao.Fn(110111)
                                 + "," + Conexao.Fn(1)
-                                + "," + Conexao.Fs(XMlString)
+                                + "," + Conexao.Fs(xmlString)
                                 + ")";
-                            var cmd2 = new OleDbCommand(comandoString2, bancoNFe);
-                            cmd2.ExecuteNonQuery();
+                            var cmd = new OleDbCommand(comandoString, bancoNFe);
+                            cmd.ExecuteNonQuery();
                         }
 
                         _retornoNfeRecepcaoEvento = System.IO.File.Exists(_retornoNfeRecepcaoEvento) ? "ok" : "Arquivo não encontrado";
@@ -2086,16 +2086,16 @@ namespace BrateNia
                             var xmlEvento = _retorno;
                             if (System.IO.File.Exists(xmlEvento))
                             {
-                                string XMlString = System.IO.File.ReadAllText(xmlEvento).Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", string.Empty);
-                                var comandoString2 = "INSERT INTO XmlAutorizacao (Empresa, NotaFiscal, Emissao, Evento, Sequencial, DocumentoXml) VALUES (" + Conexao.Fn(this.Empresa)
+                                string xmlString = System.IO.File.ReadAllText(xmlEvento).Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", string.Empty);
+                                var comandoString = "INSERT INTO XmlAutorizacao (Empresa, NotaFiscal, Emissao, Evento, Sequencial, DocumentoXml) VALUES (" + Conexao.Fn(this.Empresa)
                                     + "," + Conexao.Fn(NotaFiscal)
                                     + "," + Conexao.Fd(System.Convert.ToDateTime(Emissao))
                                     + "," + Conexao.Fn(110110)
                                     + "," + Conexao.Fn(numeroSequencial)
-                                    + "," + Conexao.Fs(XMlString)
+                                    + "," + Conexao.Fs(xmlString)
                                     + ")";
-                                var cmd2 = new OleDbCommand(comandoString2, bancoNFe);
-                                cmd2.ExecuteNonQuery();
+                                var cmd = new OleDbCommand(comandoString, bancoNFe);
+                                cmd.ExecuteNonQuery();
                             }
 
                             // -- Verifica se o XML de retorno foi salvo na pasta.
