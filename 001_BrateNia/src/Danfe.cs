@@ -1097,15 +1097,15 @@ namespace BrateNia
 				// Shows the unit price with 2, 4 or 6 decimals depending on its precision. For
 				// example, 1.2345 uses 4 decimals, and anything beyond 4 uses 6 decimals without
 				// group separators.
-				int dec1 = GetDecimalCount(ValorUnitario);
+				int decimais = GetDecimalCount(ValorUnitario);
 
-				string fmt1 = "###,##0.00";
-				if (dec1 > 4)
-					fmt1 = "#####0.000000";
-				else if (dec1 > 2)
-					fmt1 = "###,##0.0000";
+				string formato = "###,##0.00";
+				if (decimais > 4)
+					formato = "#####0.000000";
+				else if (decimais > 2)
+					formato = "###,##0.0000";
 
-				grade.Unitario.DrawText(gfx, ValorUnitario.ToString(fmt1), Fonte, XStringFormats.CenterRight);
+				grade.Unitario.DrawText(gfx, ValorUnitario.ToString(formato), Fonte, XStringFormats.CenterRight);
 				grade.Total.DrawText(gfx, ValorTotal.ToString("###,##0.00"), Fonte, XStringFormats.CenterRight);
 
 				// Zero or missing tax values leave their cells blank.
