@@ -213,8 +213,7 @@ namespace GalveTix.General
                         // start 2, length 10 gives "CDEF"; a startIndex beyond the text still
                         // throws.
                         length = Math.Min(length, node.InnerText.Length - startIndex);
-                        string result = node.InnerText.Substring(startIndex, length);
-                        return result;
+                        return node.InnerText.Substring(startIndex, length);
                     }
                 }
                 else
@@ -274,9 +273,7 @@ namespace GalveTix.General
             {
                 xPath = xPath.Replace("#", "ns:");
 
-                XmlNode node = _XmlNode.SelectSingleNode(xPath, _NamespaceManager);
-
-                return node;
+                return _XmlNode.SelectSingleNode(xPath, _NamespaceManager);
             }
             else
             {
@@ -296,9 +293,7 @@ namespace GalveTix.General
             {
                 xPath = xPath.Replace("#", "ns:");
 
-                XmlNodeList nodeList = _XmlNode.SelectNodes(xPath, _NamespaceManager);
-
-                return nodeList;
+                return _XmlNode.SelectNodes(xPath, _NamespaceManager);
             }
             else
             {

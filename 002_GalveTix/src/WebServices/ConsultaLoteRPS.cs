@@ -36,8 +36,7 @@ namespace GalveTix.WebServices
             wsConsultaLoteRPS.ConsultaLoteRPS wscli = new wsConsultaLoteRPS.ConsultaLoteRPS();
             wscli.Url = GetWebServiceUrl();
             wscli.ClientCertificates.Add(GalveTix.General.Emissor.Certificado);
-            string respWS = wscli.mConsultaLoteRPS(xml, GetXmlHeader());
-            return respWS;
+            return wscli.mConsultaLoteRPS(xml, GetXmlHeader());
         }
 
         /// <summary>

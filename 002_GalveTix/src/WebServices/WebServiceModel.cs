@@ -70,8 +70,7 @@ namespace GalveTix.WebServices
                 // Any nonzero result from Assinar is treated as a failure and carries its message.
                 if (retAss == 0)
                 {
-                    string xmlAssinado = AssinaDoc.XMLStringAssinado;
-                    return xmlAssinado;
+                    return AssinaDoc.XMLStringAssinado;
                 }
                 else
                 {

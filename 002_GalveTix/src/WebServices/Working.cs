@@ -328,7 +328,7 @@ namespace GalveTix.General
             if (!decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out parsed))
                 return "NULL";
 
-            return value.ToString();
+            return value;
         }
 
         public static string Number(long value)
@@ -385,7 +385,7 @@ namespace GalveTix.General
                 // searches for an empty subject.
                 if (X509Cert != null)
                 {
-                    _oSubject = X509Cert.Subject.ToString();
+                    _oSubject = X509Cert.Subject;
                 }
 
                 //  Carrega o certificado
@@ -404,7 +404,7 @@ namespace GalveTix.General
                 else
                 {
                     _X509_Cert = scollection[0];
-                    string _Key_Algorith = _X509_Cert.GetKeyAlgorithm().ToString();
+                    string _Key_Algorith = _X509_Cert.GetKeyAlgorithm();
 
                     XmlDocument _XmlDocEnvio = new XmlDocument();
                     // Insignificant whitespace, such as the indentation GenerateXml writes, is
@@ -923,9 +923,7 @@ namespace GalveTix.WebServices
 
         protected override string GenerateXml()
         {
-            string strXml = string.Empty;
-
-            return strXml;
+            return string.Empty;
         }
 
         public override string GetXmlName()
