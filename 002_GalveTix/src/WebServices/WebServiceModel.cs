@@ -36,10 +36,10 @@ namespace GalveTix.WebServices
             if (this.ValidateSchemas(Emissor.Empresa.DiretorioXmlAssinado + this.GetXmlName() + ".xml"))
             {
                 string strRetorno = this.CallWebService(xml);
-                string temp = Emissor.Empresa.DiretorioXmlRetorno + this.GetXmlName() + ".xml";
+                string pathRetorno = Emissor.Empresa.DiretorioXmlRetorno + this.GetXmlName() + ".xml";
                 // The reply is saved before errors are read, so it is kept even when ReadErrors
                 // throws.
-                File.WriteAllText(temp, strRetorno);
+                File.WriteAllText(pathRetorno, strRetorno);
                 if (!this.ReadErrors(strRetorno))
                 {
                     this.ReadReturnedXml(strRetorno);

@@ -440,9 +440,9 @@ namespace GalveTix.General
                                     signedXml.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA1Url;
                                     Reference reference = new Reference();
                                     reference.DigestMethod = SignedXml.XmlDsigSHA1Url;
-                                    XmlAttributeCollection _Uri = _node.Attributes;
+                                    XmlAttributeCollection _atributos = _node.Attributes;
 
-                                    foreach (XmlAttribute _atributo in _Uri)
+                                    foreach (XmlAttribute _atributo in _atributos)
                                     {
                                         if (_atributo.Name == "Id")
                                         {
@@ -555,11 +555,11 @@ namespace GalveTix.General
             settings.Schemas.Add(null, pathSchema);
             settings.ValidationEventHandler += new ValidationEventHandler(validationCallBack);
 
-            XmlReader r1 = XmlReader.Create(pathXml, settings);
+            XmlReader reader = XmlReader.Create(pathXml, settings);
             // Validation happens while the reader runs, so the whole file has to be read before
             // _validXml is final.
-            while (r1.Read()) { }
-            r1.Close();
+            while (reader.Read()) { }
+            reader.Close();
 
             return _validXml;
         }
@@ -682,13 +682,13 @@ namespace GalveTix.General
                 if (name == "")
                     return null;
 
-                X509Certificate2Collection signingCerts2 = signingCerts.Find(X509FindType.FindBySubjectDistinguishedName, name, false);
+                X509Certificate2Collection matchingCerts = signingCerts.Find(X509FindType.FindBySubjectDistinguishedName, name, false);
 
-                if (signingCerts2.Count == 0)
+                if (matchingCerts.Count == 0)
                 {
                     return null;
                 }
-                selectedCert = signingCerts2[0];
+                selectedCert = matchingCerts[0];
                 x509certStore.Close();
 
                 return selectedCert;
@@ -718,13 +718,13 @@ namespace GalveTix.General
                 if (serialnumber == "")
                     return null;
 
-                X509Certificate2Collection signingCerts2 = signingCerts.Find(X509FindType.FindBySerialNumber, serialnumber, false);
+                X509Certificate2Collection matchingCerts = signingCerts.Find(X509FindType.FindBySerialNumber, serialnumber, false);
 
-                if (signingCerts2.Count == 0)
+                if (matchingCerts.Count == 0)
                 {
                     return null;
                 }
-                selectedCert = signingCerts2[0];
+                selectedCert = matchingCerts[0];
                 x509certStore.Close();
 
                 return selectedCert;
@@ -751,13 +751,13 @@ namespace GalveTix.General
 
                 // This opens a modal selection dialog, so it has to be called from the UI thread.
                 // An empty selection returns null.
-                X509Certificate2Collection signingCerts2 = X509Certificate2UI.SelectFromCollection(signingCerts, "Certificados Digitais", "Selecione o Certificado Digital para uso no aplicativo", X509SelectionFlag.SingleSelection);
+                X509Certificate2Collection selectedCerts = X509Certificate2UI.SelectFromCollection(signingCerts, "Certificados Digitais", "Selecione o Certificado Digital para uso no aplicativo", X509SelectionFlag.SingleSelection);
 
-                if (signingCerts2.Count == 0)
+                if (selectedCerts.Count == 0)
                 {
                     return null;
                 }
-                selectedCert = signingCerts2[0];
+                selectedCert = selectedCerts[0];
                 x509certStore.Close();
 
                 return selectedCert;
