@@ -198,8 +198,7 @@ namespace DalreRia
         /// </summary>
         public string EnviarEmail()
         {
-            string vRetorno = EnviarEmail2();
-            return vRetorno;
+            return EnviarEmail2();
         }
     }
 }
