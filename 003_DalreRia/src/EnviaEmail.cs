@@ -84,8 +84,7 @@ namespace DalreRia
             // such as the one left by a trailing ';', are dropped later in the attachment loop.
             if (Anexo != string.Empty)
             {
-                string[] vAnexo = Anexo.Split(';');
-                Anexos = vAnexo;
+                Anexos = Anexo.Split(';');
             }
             //Config SMTP
             SmtpClient SmtpServer = new SmtpClient();
