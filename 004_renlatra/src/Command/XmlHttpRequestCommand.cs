@@ -42,26 +42,26 @@ namespace renlatra.Command
         protected override CommandResponseOutput Execute(CommandLineArgs args)
         {
             var commandResponseOutput = new CommandResponseOutput(this);
-            var text = "GET";
+            var method = "GET";
             if (this.MethodParam.Exists)
             {
-                text = this.MethodParam.Values[0];
+                method = this.MethodParam.Values[0];
             }
             if (this.HeaderParam.Exists)
             {
-                foreach (var text2 in this.HeaderParam.Values)
+                foreach (var header in this.HeaderParam.Values)
                 {
                     // The header name ends at the first '=' or ':'; the value after it is kept as
-                    // written. A value with no separator leaves num at -1 and Substring throws.
-                    var num = text2.IndexOfAny(new[] { '=', ':' });
-                    var key = text2.Substring(0, num).Trim();
-                    var value = text2.Substring(num + 1).Trim();
+                    // written. A value with no separator leaves separator at -1 and Substring throws.
+                    var separator = header.IndexOfAny(new[] { '=', ':' });
+                    var key = header.Substring(0, separator).Trim();
+                    var value = header.Substring(separator + 1).Trim();
                     // Headers go on DefaultRequestHeaders, so they apply to every request this
                     // client sends.
                     this.Client.DefaultRequestHeaders.Add(key, value);
                 }
             }
-            var text4 = this.UrlParam.Values[0];
+            var url = this.UrlParam.Values[0];
             StringContent content = null;
             if (this.DataParam.Exists)
             {
@@ -71,38 +71,38 @@ namespace renlatra.Command
             System.Threading.Tasks.Task<HttpResponseMessage> task;
             // Method names are matched case-sensitively, so "post" falls through to the
             // invalid-method exception.
-            if (text == "GET")
+            if (method == "GET")
             {
-                task = this.Client.GetAsync(text4);
+                task = this.Client.GetAsync(url);
             }
-            else if (text == "POST")
+            else if (method == "POST")
             {
                 // Without -d, content stays null and POST or PUT sends no body.
-                task = this.Client.PostAsync(text4, content);
+                task = this.Client.PostAsync(url, content);
             }
-            else if (text == "PUT")
+            else if (method == "PUT")
             {
-                task = this.Client.PutAsync(text4, content);
+                task = this.Client.PutAsync(url, content);
             }
             else
             {
-                if (!(text == "DELETE"))
+                if (!(method == "DELETE"))
                 {
                     throw new Exception("Método inválido");
                 }
-                task = this.Client.DeleteAsync(text4);
+                task = this.Client.DeleteAsync(url);
             }
             // Blocks until the response arrives; a transport failure surfaces here wrapped in an
             // AggregateException.
             task.Wait();
             // Non-success status codes do not throw; they are reported as a number in the output.
             var statusCode = (int)task.Result.StatusCode;
-            var task2 = task.Result.Content.ReadAsStringAsync();
-            task2.Wait();
-            commandResponseOutput.Values["Method"] = text;
+            var bodyTask = task.Result.Content.ReadAsStringAsync();
+            bodyTask.Wait();
+            commandResponseOutput.Values["Method"] = method;
             commandResponseOutput.Values["Url"] = this.UrlParam.Values[0];
             commandResponseOutput.Values["Status"] = statusCode.ToString();
-            commandResponseOutput.Values["Resposta"] = task2.Result;
+            commandResponseOutput.Values["Resposta"] = bodyTask.Result;
             return commandResponseOutput;
         }
     }
