@@ -133,17 +133,17 @@ namespace renlatra.Command.MDFe
 
                 // Only inner status 100 marks the MDF-e as authorised. Any other inner status
                 // leaves the protocol details out of the output.
-                var cteAutorizado = cStatAtributo.InnerText == "100" ? "1" : "0";
-                output.Values["MDFeAutorizado"] = cteAutorizado;
+                var mdfeAutorizado = cStatAtributo.InnerText == "100" ? "1" : "0";
+                output.Values["MDFeAutorizado"] = mdfeAutorizado;
 
-                if (cteAutorizado == "1")
+                if (mdfeAutorizado == "1")
                 {
-                    XmlNode protCTeNode = retorno.SelectSingleNode("/protMDFe");
+                    XmlNode protMDFeNode = retorno.SelectSingleNode("/protMDFe");
                     // raw-xml is set only for an authorised MDF-e. Every other outcome leaves it
                     // unset.
                     output.FormatValues["raw-xml"] = retorno.Node.OuterXml;
 
-                    output.Values["protMDFe"] = protCTeNode.OuterXml;
+                    output.Values["protMDFe"] = protMDFeNode.OuterXml;
 
                     XmlNode chMDFeNode = retorno.SelectSingleNode("/protMDFe/infProt/chMDFe");
                     XmlNode dhRecbtoNode = retorno.SelectSingleNode("/protMDFe/infProt/dhRecbto");
