@@ -109,10 +109,10 @@ namespace renlatra.Command.NFCe
             var evento = GeraXmlEvento();
 
             // Assina XML
-            string evento2 = GlobalCertificate.Sign(evento, "infEvento");
+            string eventoAssinado = GlobalCertificate.Sign(evento, "infEvento");
 
             // Envia pedido de cancelamento e guarda resultado.
-            var xmlRetEnvento = new XmlNodeWrapper(EnviaWebService(evento2));
+            var xmlRetEnvento = new XmlNodeWrapper(EnviaWebService(eventoAssinado));
 
             // Retorna os dados
             output.FormatValues["raw-xml"] = xmlRetEnvento.Node.OuterXml;
@@ -132,8 +132,8 @@ namespace renlatra.Command.NFCe
             if (!infEvento.Empty)
             {
                 var tpAmb = infEvento.SelectSingleNode("tpAmb");
-                var cStat2 = infEvento.SelectSingleNode("cStat");
-                var xMotivo2 = infEvento.SelectSingleNode("xMotivo");
+                var cStatEvento = infEvento.SelectSingleNode("cStat");
+                var xMotivoEvento = infEvento.SelectSingleNode("xMotivo");
                 var chNFe = infEvento.SelectSingleNode("chNFe");
                 var tpEvento = infEvento.SelectSingleNode("tpEvento");
                 var xEvento = infEvento.SelectSingleNode("xEvento");
@@ -145,9 +145,9 @@ namespace renlatra.Command.NFCe
                 var nProt = infEvento.SelectSingleNode("nProt");
 
                 // Only 135 marks the cancellation as registered.
-                output.Values["EventoRegistrado"] = cStat2.InnerText == "135" ? "1" : "0";
-                output.Values["cStat"] = cStat2.InnerText;
-                output.Values["xMotivo"] = xMotivo2.InnerText;
+                output.Values["EventoRegistrado"] = cStatEvento.InnerText == "135" ? "1" : "0";
+                output.Values["cStat"] = cStatEvento.InnerText;
+                output.Values["xMotivo"] = xMotivoEvento.InnerText;
 
                 if (tpAmb != null) { output.Values["tpAmb"] = tpAmb.InnerText; }
                 if (chNFe != null) { output.Values["chNFe"] = chNFe.InnerText; }
