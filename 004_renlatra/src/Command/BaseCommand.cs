@@ -76,7 +76,7 @@ namespace renlatra.Command
             return new XmlResponseFormat();
         }
 
-        public virtual bool Help(Output_ output)
+        public virtual bool Help(BufferedOutput output)
         {
             return false;
         }

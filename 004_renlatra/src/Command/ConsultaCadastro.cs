@@ -157,7 +157,7 @@ namespace renlatra.Command
       return output;
     }
 
-    public override bool Help(IO.Output_ output)
+    public override bool Help(IO.BufferedOutput output)
     {
       output.WriteLine("Consulta cadastro do contribuinte.");
       output.WriteLine("Necessário informar parâmetro CNPJ ou CPF.");

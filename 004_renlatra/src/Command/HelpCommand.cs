@@ -37,7 +37,7 @@ namespace renlatra.Command
             }
 
             StringWriter text = new StringWriter();
-            using (Output_ help = new Output_(text))
+            using (BufferedOutput help = new BufferedOutput(text))
             {
                 if (!command.Help(help))
                     throw new Exception("Command \"" + CommandName + "\" has no help.");
@@ -48,7 +48,7 @@ namespace renlatra.Command
             return output;
         }
 
-        public override bool Help(Output_ output)
+        public override bool Help(BufferedOutput output)
         {
             output.WriteLine("Type help and the name of the command.");
 

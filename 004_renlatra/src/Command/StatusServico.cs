@@ -44,7 +44,7 @@ namespace renlatra.Command
             return output;
         }
 
-        public override bool Help(Output_ output)
+        public override bool Help(BufferedOutput output)
         {
             output.WriteLine("Name       : NFeStatusServico, NFeStatus");
             output.WriteLine("Parameters : output, certificate, apelido");

@@ -10,7 +10,7 @@ namespace renlatra.IO
     /// <summary>
     /// Collects values, messages, warnings and errors, then writes them all at once when disposed.
     /// </summary>
-    class Output_ : IDisposable
+    class BufferedOutput : IDisposable
     {
         /// <summary>
         /// These control characters wrap each section and end the output only when Flags is set, so
@@ -34,7 +34,7 @@ namespace renlatra.IO
         public string Format { get; set; }
         public bool Flags { get; set; }
 
-        List<Output_> AdditionalOutputs;
+        List<BufferedOutput> AdditionalOutputs;
 
         public bool Empty { get { return Values.Count == 0 && !FormattedValues.ContainsKey(Format.ToLower()) && Messages.Count == 0 && Warnings.Count == 0 && Errors.Count == 0; } }
 
@@ -42,14 +42,14 @@ namespace renlatra.IO
         /// Passing copy shares its value, key and message collections, so writes through either
         /// object show up in both; errors, warnings and extra outputs are never shared.
         /// </summary>
-        public Output_(TextWriter outStream, Output_ copy = null)
+        public BufferedOutput(TextWriter outStream, BufferedOutput copy = null)
         {
             this.Initialize(copy);
             this.OutputStream = outStream;
             this.OutputFilename = string.Empty;
         }
 
-        public Output_(string filename, Output_ copy = null)
+        public BufferedOutput(string filename, BufferedOutput copy = null)
         {
             this.Initialize(copy);
             this.OutputStream = null;
@@ -59,7 +59,7 @@ namespace renlatra.IO
         /// <summary>
         /// Format falls back to "text" and Flags to FlagsDefault when nothing is copied.
         /// </summary>
-        private void Initialize(Output_ copy)
+        private void Initialize(BufferedOutput copy)
         {
             if (copy == null)
             {
@@ -81,11 +81,11 @@ namespace renlatra.IO
             }
             this.Errors = new List<string>();
             this.Warnings = new List<string>();
-            this.AdditionalOutputs = new List<Output_>();
+            this.AdditionalOutputs = new List<BufferedOutput>();
             this.DisposeStream = false;
         }
 
-        public void AddOutput(Output_ output) {
+        public void AddOutput(BufferedOutput output) {
             this.AdditionalOutputs.Add(output);
         }
 
@@ -142,9 +142,9 @@ namespace renlatra.IO
 
             if (this.Flags)
             {
-                r = Output_.STX.ToString();
-                s = Output_.ETX.ToString();
-                t = Output_.EOT.ToString();
+                r = BufferedOutput.STX.ToString();
+                s = BufferedOutput.ETX.ToString();
+                t = BufferedOutput.EOT.ToString();
             }
             else
             {
@@ -325,7 +325,7 @@ namespace renlatra.IO
         /// </summary>
         public void Dispose()
         {
-            foreach( Output_ additional in AdditionalOutputs )
+            foreach( BufferedOutput additional in AdditionalOutputs )
             {
                 additional.Dispose();
             }
