@@ -135,7 +135,7 @@ namespace renlatra
 
                 // Here "valid" only means a certificate with the same subject name is present in
                 // the store.
-                nome = X509.Subject.ToString();
+                nome = X509.Subject;
                 X509Store collection = new X509Store("MY", System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser);
                 collection.Open(OpenFlags.OpenExistingOnly);
                 return (collection.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, nome, false).Count > 0);

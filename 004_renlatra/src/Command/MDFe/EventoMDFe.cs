@@ -248,7 +248,7 @@ namespace renlatra.Command.MDFe
             // descEvento is the fixed text "Encerramento" whatever the casing of -evento, while
             // tpEvento carries the numeric code.
             string xml = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?>" +
-                            "<eventoMDFe xmlns=\"http://www.portalfiscal.inf.br/mdfe\" versao=\"" + (VersaoParam.Values[0]).ToString() + "\">" +
+                            "<eventoMDFe xmlns=\"http://www.portalfiscal.inf.br/mdfe\" versao=\"" + VersaoParam.Values[0] + "\">" +
                             "   <infEvento Id=\"" + EventoId + "\">" +
                             "      <cOrgao>" + uf + "</cOrgao>" +
                             "      <tpAmb>" + AmbienteParam.Values[0] + "</tpAmb>" +
@@ -285,7 +285,7 @@ namespace renlatra.Command.MDFe
 
             // In the cancellation, descEvento is fixed text regardless of how -evento was typed.
             string xml = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?>" +
-                        "<eventoMDFe xmlns=\"http://www.portalfiscal.inf.br/mdfe\" versao=\"" + (VersaoParam.Values[0]).ToString() + "\">" +
+                        "<eventoMDFe xmlns=\"http://www.portalfiscal.inf.br/mdfe\" versao=\"" + VersaoParam.Values[0] + "\">" +
                         "   <infEvento Id=\"" + EventoId + "\">" +
                         "      <cOrgao>" + uf + "</cOrgao>" +
                         "      <tpAmb>" + AmbienteParam.Values[0] + "</tpAmb>" +

@@ -127,7 +127,7 @@ namespace renlatra.Command.MDFe
         /// <returns>XML do lote</returns>
         private string GerarLote(string xmlMdfe)
         {
-            string xml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><enviMDFe xmlns=\"http://www.portalfiscal.inf.br/mdfe\" versao=\"" + (VersaoParam.Values[0]).ToString() + "\">" +
+            string xml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><enviMDFe xmlns=\"http://www.portalfiscal.inf.br/mdfe\" versao=\"" + VersaoParam.Values[0] + "\">" +
                         "<idLote>" + LoteId.PadLeft(12, '0') + "</idLote>";
             
             var xdoc = new XmlDocument();
