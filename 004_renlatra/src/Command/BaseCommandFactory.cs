@@ -36,8 +36,7 @@ namespace renlatra.Command
             string key = commandName.ToLower();
             if (sCommands.ContainsKey(key))
             {
-                var newCommand = sCommands[key].Create();
-                return newCommand;
+                return sCommands[key].Create();
             }
             else
             {

@@ -138,9 +138,7 @@ namespace renlatra.Command.MDFe
             
             var xmlEnviMDFe = xdoc.DocumentElement.OuterXml;
 
-            string xmlEnvio = xml + xmlEnviMDFe + "</enviMDFe>";
-
-            return xmlEnvio;
+            return xml + xmlEnviMDFe + "</enviMDFe>";
         }
 
         /// <summary>
