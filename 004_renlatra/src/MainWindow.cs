@@ -163,7 +163,7 @@ namespace renlatra
             BaseCommandFactory.Register(new Command.NFCe.CancelaNFCeFactory());
             BaseCommandFactory.Register(new TimeoutCommandFactory(this));
             BaseCommandFactory.Register(new CertificateFactory());
-            BaseCommandFactory.Register(new Command.NFe.InutilizaNFCeFactory());
+            BaseCommandFactory.Register(new Command.NFe.InutilizaNFeFactory());
             BaseCommandFactory.Register(new EmailCommandFactory());
             BaseCommandFactory.Register(new DbCommandFactory());
             BaseCommandFactory.Register(new CepCommandFactory());

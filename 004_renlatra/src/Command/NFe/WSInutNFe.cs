@@ -182,7 +182,7 @@ namespace renlatra.Command.NFe
         }
     }
 
-    internal class InutilizaNFCeFactory : BaseCommandFactory
+    internal class InutilizaNFeFactory : BaseCommandFactory
     {
         public override BaseCommand Create()
         {
