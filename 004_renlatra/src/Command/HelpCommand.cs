@@ -8,7 +8,7 @@ namespace renlatra.Command
 {
     class HelpCommand : BaseCommand
     {
-        string CommandName = String.Empty;
+        string RequestedCommandName = String.Empty;
         string[] CommandArgs;
         int CommandOffset;
 
@@ -30,17 +30,17 @@ namespace renlatra.Command
             BaseCommand command = this;
             if (name.Exists)
             {
-                CommandName = name.Values[0];
-                command = BaseCommandFactory.GetCommand(CommandName);
+                RequestedCommandName = name.Values[0];
+                command = BaseCommandFactory.GetCommand(RequestedCommandName);
                 if (command == null)
-                    throw new Exception("Command \"" + CommandName + "\" does not exist.");
+                    throw new Exception("Command \"" + RequestedCommandName + "\" does not exist.");
             }
 
             StringWriter text = new StringWriter();
             using (BufferedOutput help = new BufferedOutput(text))
             {
                 if (!command.Help(help))
-                    throw new Exception("Command \"" + CommandName + "\" has no help.");
+                    throw new Exception("Command \"" + RequestedCommandName + "\" has no help.");
             }
 
             CommandResponseOutput output = new CommandResponseOutput(this);
