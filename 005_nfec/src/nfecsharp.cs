@@ -531,8 +531,6 @@ namespace nfec
                     }
 
                     /* PIS */
-                    string teste = detProd[i, 31];
-
                     arqNFe.WriteLine("     <PIS>");
                     if (detProd[i, 31] == "01" || detProd[i, 31] == "02")
                     {

@@ -372,8 +372,6 @@ namespace nfec
                 if (trace)
                     MessageBox.Show(retorno.InnerXml, "Retorno de Msg - NFeRetRecepcao2");
 
-                string nRec2 = RetornaValorTag(retorno2, "nRec");
-
                 // The reply is saved as retornos\<nRec>-pro-rec.xml under PathPrincipal, or under
                 // the startup folder when PathPrincipal is empty. The retornos folder must already
                 // exist. An empty nRec gives the file name "-pro-rec.xml".
@@ -461,8 +459,6 @@ namespace nfec
                     MessageBox.Show(retorno.InnerXml, "Retorno de Msg - NFeRetRecepcao2");
 
 
-                string nRec2 = RetornaValorTag(retorno2, "nRec");
-
                 StreamWriter sw2 = new StreamWriter((key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\" + ChaveRegistro + @"\retornos\" + RetornaValorTag(retorno2, "nRec").Replace("<nRec xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty) + "-pro-rec.xml");
                 sw2.WriteLine("<retConsReciNFe versao=\"" + key.GetValue("verProc").ToString() + "\">" + retorno2 + "</retConsReciNFe>");
                 sw2.Close();
@@ -532,8 +528,6 @@ namespace nfec
                 if (trace)
                     MessageBox.Show(retorno.InnerXml, "Retorno de Msg - NFeRetRecepcao2");
 
-
-                string nRec2 = RetornaValorTag(retorno2, "nRec");
 
                 StreamWriter sw2 = new StreamWriter((key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\" + ChaveRegistro + @"\retornos\" + RetornaValorTag(retorno2, "nRec").Replace("<nRec xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty) + "-pro-rec.xml");
                 sw2.WriteLine("<retConsReciNFe versao=\"" + cabec.versaoDados + "\">" + retorno2 + "</retConsReciNFe>");
