@@ -1057,8 +1057,8 @@ namespace nfec
 
                     if (File.Exists(pathAssinado))
                     {
-                        util cNFe2 = new util(ChaveRegistro);
-                        retorno = cNFe2.NfeInutilizacao(chaveNFe.GetValue("NoSerieCertificado").ToString(),
+                        util cNFe = new util(ChaveRegistro);
+                        retorno = cNFe.NfeInutilizacao(chaveNFe.GetValue("NoSerieCertificado").ToString(),
                                                         chaveNFe.GetValue("NfeInutilizacao").ToString(),
                                                         pathAssinado,
                                                         chaveNFe.GetValue("AtivaTrace").ToString() == "1");
