@@ -1346,7 +1346,7 @@ namespace nfec
         public String GerarLoteEvento(String chNFe, int idLote, int sequencialEvento, String codigoEvento)
         {
             RegistryKey chaveNFe = Registry.CurrentUser.OpenSubKey(ChaveRegistro, true);
-            String retSepararString = (chaveNFe.GetValue("PathPrincipal").ToString() == string.Empty ? System.Windows.Forms.Application.StartupPath : chaveNFe.GetValue("PathPrincipal").ToString()) + "\\" + 
+            String pathEventoAssinado = (chaveNFe.GetValue("PathPrincipal").ToString() == string.Empty ? System.Windows.Forms.Application.StartupPath : chaveNFe.GetValue("PathPrincipal").ToString()) + "\\" + 
                 ChaveRegistro + "\\arquivos" + "\\assinado" + "\\" + codigoEvento + "-" + chNFe + String.Format("{0:D2}", idLote) + "-EventoNfe-assinado.xml";
             String pathLote = (chaveNFe.GetValue("PathPrincipal").ToString() == string.Empty ? System.Windows.Forms.Application.StartupPath : chaveNFe.GetValue("PathPrincipal").ToString())
                         + "\\" + ChaveRegistro + "\\arquivos" + "\\assinado\\" + codigoEvento + "-" + chNFe + String.Format("{0:D2}", sequencialEvento) + String.Format("{0:D12}", idLote) + "-EventoNfe-env-lot.xml";
@@ -1365,7 +1365,7 @@ namespace nfec
                 loteNFe.Append("<envEvento versao=\"" + cverProcEvento + "\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
                 loteNFe.Append("<idLote>" + String.Format("{0:D15}", idLote) + "</idLote>");
 
-                String[] arqNFe = retSepararString.Split(Convert.ToChar(";"));
+                String[] arqNFe = pathEventoAssinado.Split(Convert.ToChar(";"));
 
                 for (int i = 0; i < arqNFe.Length; i++)
                 {
