@@ -722,9 +722,9 @@ namespace nfec
                     arqNFe.WriteLine("\t\t\t\t<vLiq>" + util.FormataValor(cobr[2], 2) + "</vLiq>");
                     arqNFe.WriteLine("\t\t\t</fat>");
 
-                    String[] nDup = cobr[3].Split(Convert.ToChar(";"));
-                    String[] dVenc = cobr[4].Split(Convert.ToChar(";"));
-                    String[] vDup = cobr[5].Split(Convert.ToChar(";"));
+                    String[] nDup = cobr[3].Split(';');
+                    String[] dVenc = cobr[4].Split(';');
+                    String[] vDup = cobr[5].Split(';');
 
                     for (int x = 0; x < nDup.Length; x++)
                     {
@@ -922,7 +922,7 @@ namespace nfec
                 loteNFe.Append("<indSinc>0</indSinc>");
 
                 String[] arqNFe;
-                arqNFe = pathNFe.Split(Convert.ToChar(";"));
+                arqNFe = pathNFe.Split(';');
 
                 for (int i = 0; i < arqNFe.Length; i++)
                 {
@@ -1365,7 +1365,7 @@ namespace nfec
                 loteNFe.Append("<envEvento versao=\"" + cverProcEvento + "\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
                 loteNFe.Append("<idLote>" + String.Format("{0:D15}", idLote) + "</idLote>");
 
-                String[] arqNFe = pathEventoAssinado.Split(Convert.ToChar(";"));
+                String[] arqNFe = pathEventoAssinado.Split(';');
 
                 for (int i = 0; i < arqNFe.Length; i++)
                 {

@@ -1405,7 +1405,7 @@ namespace nfec
             // The result is motive and receipt date joined by a space and trimmed, then "#nProt"
             // when a protocol exists. For example: "Autorizado o uso da NF-e
             // 2019-01-10T10:00:00-03:00#135190000000001".
-            retorno2 = Convert.ToString(RetornaValorTag(retorno2, "xMotivo") + " " + RetornaValorTag(retorno2, "dhRecbto")).Trim().Replace("<xMotivo xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty) + (protocolo == string.Empty ? string.Empty : "#" + protocolo);
+            retorno2 = (RetornaValorTag(retorno2, "xMotivo") + " " + RetornaValorTag(retorno2, "dhRecbto")).Trim().Replace("<xMotivo xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty) + (protocolo == string.Empty ? string.Empty : "#" + protocolo);
 
             return (retorno2 == string.Empty ? retorno.InnerText : retorno2);
 
@@ -1526,7 +1526,7 @@ namespace nfec
                 string retorno2 = retorno.InnerXml;
                 string protocolo = RetornaValorTag(retorno2, "nProt");
 
-                retorno2 = Convert.ToString(RetornaValorTag(retorno2, "xMotivo") + " " + RetornaValorTag(retorno2, "dhRecbto")).Trim().Replace("<xMotivo xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty).Replace("<dhRecbto xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty) + (protocolo == string.Empty ? string.Empty : "#" + protocolo);
+                retorno2 = (RetornaValorTag(retorno2, "xMotivo") + " " + RetornaValorTag(retorno2, "dhRecbto")).Trim().Replace("<xMotivo xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty).Replace("<dhRecbto xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty) + (protocolo == string.Empty ? string.Empty : "#" + protocolo);
 
                 return (retorno2 == string.Empty ? retorno.InnerText : retorno2);
 
@@ -1585,7 +1585,7 @@ namespace nfec
                 string retorno2 = retorno.InnerXml;
                 string protocolo = RetornaValorTag(retorno2, "nProt");
 
-                retorno2 = Convert.ToString(RetornaValorTag(retorno2, "xMotivo") + " " + RetornaValorTag(retorno2, "dhRecbto")).Trim().Replace("<xMotivo xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty).Replace("<dhRecbto xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty) + (protocolo == string.Empty ? string.Empty : "#" + protocolo);
+                retorno2 = (RetornaValorTag(retorno2, "xMotivo") + " " + RetornaValorTag(retorno2, "dhRecbto")).Trim().Replace("<xMotivo xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty).Replace("<dhRecbto xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty) + (protocolo == string.Empty ? string.Empty : "#" + protocolo);
 
                 return (retorno2 == string.Empty ? retorno.InnerText : retorno2);
 
@@ -1619,7 +1619,7 @@ namespace nfec
                 string protocolo = RetornaValorTag(retorno, "nProt");
                 key.Close();
 
-                return Convert.ToString(RetornaValorTag(retorno, "xMotivo") + " " + RetornaValorTag(retorno, "dhRecbto")).Trim() + (protocolo == string.Empty ? string.Empty : "#" + protocolo);
+                return (RetornaValorTag(retorno, "xMotivo") + " " + RetornaValorTag(retorno, "dhRecbto")).Trim() + (protocolo == string.Empty ? string.Empty : "#" + protocolo);
             }
         }
 
