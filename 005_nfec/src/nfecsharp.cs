@@ -793,11 +793,8 @@ namespace nfec
         {
             util cNFe = new util(ChaveRegistro);
             RegistryKey chaveNFe = Registry.CurrentUser.OpenSubKey(ChaveRegistro, true);
-            String validade = String.Empty;
 
-            validade = cNFe.DataValidadeCertificado(chaveNFe.GetValue("NoSerieCertificado").ToString());
-
-            return validade;
+            return cNFe.DataValidadeCertificado(chaveNFe.GetValue("NoSerieCertificado").ToString());
         }
 
         public String AssinarArquivoXML(String pathArquivo, String tagURI)

@@ -204,11 +204,7 @@ namespace nfec
         /// </summary>
         public static string FormataData(DateTime dataAtual)
         {
-            string data = string.Empty;
-
-            data = Convert.ToString(dataAtual.ToString("yyyy-MM-ddTHH:mm:ss")) + "-03:00";
-
-            return data;
+            return dataAtual.ToString("yyyy-MM-ddTHH:mm:ss") + "-03:00";
         }
 
         /// <summary>
