@@ -74,29 +74,29 @@ namespace Sefaz.WebServices
 		{
             // The reply is read only through retEnviCte; any other root leaves all fields at their
             // defaults.
-            XmlFile asd = new XmlFile(resposta);
-            XmlFile file0 = new XmlFile(asd.getTag("/#retEnviCte"));
+            XmlFile responseXml = new XmlFile(resposta);
+            XmlFile retEnvi = new XmlFile(responseXml.getTag("/#retEnviCte"));
             // Without retEnviCte, cStat stays null and LoteRecebido is false.
-            if (!file0.endOfFile())
+            if (!retEnvi.endOfFile())
             {
                 // int.Parse throws on a missing or non-numeric tpAmb, so the constructor fails
                 // instead of defaulting.
-                this.tpAmb = (Ambiente)int.Parse(file0.getTagText("#tpAmb"));
-                this.verAplic = file0.getTagText("#verAplic");
-                this.cStat = file0.getTagText("#cStat");
-                this.xMotivo = file0.getTagText("#xMotivo");
-                this.cUf = file0.getTagText("#cUF");
+                this.tpAmb = (Ambiente)int.Parse(retEnvi.getTagText("#tpAmb"));
+                this.verAplic = retEnvi.getTagText("#verAplic");
+                this.cStat = retEnvi.getTagText("#cStat");
+                this.xMotivo = retEnvi.getTagText("#xMotivo");
+                this.cUf = retEnvi.getTagText("#cUF");
 
                 // infRec may be absent, for example when the batch is rejected. nRec, dhRecbto and
                 // tMed then stay null while cStat and xMotivo are still filled.
-                XmlFile file = new XmlFile(file0.getTag("#infRec"));
-                if (!file.endOfFile())
+                XmlFile infRec = new XmlFile(retEnvi.getTag("#infRec"));
+                if (!infRec.endOfFile())
                 {
-                    this.nRec = file.getTagText("#nRec");
-                    this.dhRecbto = file.getTagDate("#dhRecbto");
+                    this.nRec = infRec.getTagText("#nRec");
+                    this.dhRecbto = infRec.getTagDate("#dhRecbto");
                     // tMed is kept as text; callers parse it if they use it to time the receipt
                     // query.
-                    this.tMed = file.getTagText("#tMed");
+                    this.tMed = infRec.getTagText("#tMed");
                 }
             }
 		}

@@ -72,27 +72,27 @@ namespace Sefaz.WebServices
 		/// <param name="resposta">Resposta da SEFAZ</param>
 		public AutorizaMDFeResposta(string resposta) : base(resposta)
 		{
-            XmlFile asd = new XmlFile(resposta);
+            XmlFile responseXml = new XmlFile(resposta);
             // Fields are read only when retEnviMDFe is found; otherwise every field stays default
             // and LoteRecebido is false.
-            XmlFile file0 = new XmlFile(asd.getTag("/#retEnviMDFe"));
-            if (!file0.endOfFile())
+            XmlFile retEnvi = new XmlFile(responseXml.getTag("/#retEnviMDFe"));
+            if (!retEnvi.endOfFile())
 			{
 				// int.Parse throws on a missing or non-numeric tpAmb, which aborts construction.
-				this.tpAmb = (Ambiente)int.Parse(file0.getTagText("#tpAmb"));
-				this.cUf = file0.getTagText("#cUF");
-				this.verAplic = file0.getTagText("#verAplic");
-				this.cStat = file0.getTagText("#cStat");
-				this.xMotivo = file0.getTagText("#xMotivo");
+				this.tpAmb = (Ambiente)int.Parse(retEnvi.getTagText("#tpAmb"));
+				this.cUf = retEnvi.getTagText("#cUF");
+				this.verAplic = retEnvi.getTagText("#verAplic");
+				this.cStat = retEnvi.getTagText("#cStat");
+				this.xMotivo = retEnvi.getTagText("#xMotivo");
 
 				// infRec may be absent, for example on rejection. nRec, dhRecbto and tMed then
 				// stay null, while cStat and xMotivo are still set.
-				XmlFile file = new XmlFile(file0.getTag("#infRec"));
-				if (!file.endOfFile())
+				XmlFile infRec = new XmlFile(retEnvi.getTag("#infRec"));
+				if (!infRec.endOfFile())
 				{
-					this.nRec = file.getTagText("#nRec");
-					this.dhRecbto = file.getTagDate("#dhRecbto");
-					this.tMed = file.getTagText("#tMed");
+					this.nRec = infRec.getTagText("#nRec");
+					this.dhRecbto = infRec.getTagDate("#dhRecbto");
+					this.tMed = infRec.getTagText("#tMed");
 				}
 			}
 		}
