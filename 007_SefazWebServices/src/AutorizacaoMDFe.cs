@@ -82,24 +82,24 @@ namespace Sefaz.WebServices
 			// The protocol node is wrapped twice: the outer wrapper supplies the versao attribute
 			// and the inner one reads the fields under infProt.
 			XmlFile xmlProtMDFe = new XmlFile(protMDFe);
-			XmlFile file = new XmlFile(xmlProtMDFe.getTag("#infProt"));
+			XmlFile infProt = new XmlFile(xmlProtMDFe.getTag("#infProt"));
 			// Without infProt every property keeps its default (null strings, tpAmb 0), so
 			// MDFeAutorizada then returns false.
-			if (!file.endOfFile())
+			if (!infProt.endOfFile())
 			{
 				this.versao = xmlProtMDFe.getTagText("@versao");
 				// int.Parse throws when tpAmb is missing or not numeric, so the constructor fails
 				// instead of leaving tpAmb at its default.
-				this.tpAmb = (Ambiente)int.Parse(file.getTagText("#tpAmb"));
-				this.verAplic = file.getTagText("#verAplic");
-				this.chMDFe = file.getTagText("#chMDFe");
+				this.tpAmb = (Ambiente)int.Parse(infProt.getTagText("#tpAmb"));
+				this.verAplic = infProt.getTagText("#verAplic");
+				this.chMDFe = infProt.getTagText("#chMDFe");
 				// dhRecbto is read through getTagDate, not getTagText, so its text is whatever
 				// that helper produces.
-				this.dhRecbto = file.getTagDate("#dhRecbto");
-				this.nProt = file.getTagText("#nProt");
-				this.digVal = file.getTagText("#digVal");
-                this.cStat = file.getTagText("#cStat");
-                this.xMotivo = file.getTagText("#xMotivo");
+				this.dhRecbto = infProt.getTagDate("#dhRecbto");
+				this.nProt = infProt.getTagText("#nProt");
+				this.digVal = infProt.getTagText("#digVal");
+                this.cStat = infProt.getTagText("#cStat");
+                this.xMotivo = infProt.getTagText("#xMotivo");
 			}
 		}
 	}

@@ -88,21 +88,21 @@ namespace Sefaz.WebServices
 			XmlFile xmlProtNFe = new XmlFile(protNFe);
 			// The outer wrapper supplies the versao attribute; the inner one reads only the fields
 			// under infProt.
-			XmlFile file = new XmlFile(xmlProtNFe.getTag("#infProt"));
+			XmlFile infProt = new XmlFile(xmlProtNFe.getTag("#infProt"));
 			// Without infProt every field keeps its default (null strings, tpAmb 0), and
 			// NFeAutorizada is false.
-			if (!file.endOfFile())
+			if (!infProt.endOfFile())
 			{
 				this.versao = xmlProtNFe.getTagText("@versao");
 				// int.Parse throws on a missing or non-numeric tpAmb, which aborts construction.
-				this.tpAmb = (Ambiente)int.Parse(file.getTagText("#tpAmb"));
-				this.verAplic = file.getTagText("#verAplic");
-				this.chNFe = file.getTagText("#chNFe");
-				this.dhRecbto = file.getTagDate("#dhRecbto");
-				this.nProt = file.getTagText("#nProt");
-				this.digVal = file.getTagText("#digVal");
-				this.cStat = file.getTagText("#cStat");
-				this.xMotivo = file.getTagText("#xMotivo");
+				this.tpAmb = (Ambiente)int.Parse(infProt.getTagText("#tpAmb"));
+				this.verAplic = infProt.getTagText("#verAplic");
+				this.chNFe = infProt.getTagText("#chNFe");
+				this.dhRecbto = infProt.getTagDate("#dhRecbto");
+				this.nProt = infProt.getTagText("#nProt");
+				this.digVal = infProt.getTagText("#digVal");
+				this.cStat = infProt.getTagText("#cStat");
+				this.xMotivo = infProt.getTagText("#xMotivo");
 			}
 		}
 	}
