@@ -59,8 +59,8 @@ namespace Sefaz.WebServices
 				// string, so reading this property never throws.
 				try
 				{
-					Sefaz.Xml.XmlFile xmlUTF8 = new Sefaz.Xml.XmlFile(this.Xml);
-					return xmlUTF8.getTag("#CTe").OuterXml;
+					Sefaz.Xml.XmlFile xml = new Sefaz.Xml.XmlFile(this.Xml);
+					return xml.getTag("#CTe").OuterXml;
 				}
 				catch (Exception)
 				{

@@ -59,8 +59,8 @@ namespace Sefaz.WebServices
 				// so this getter never throws.
 				try
 				{
-					Sefaz.Xml.XmlFile xmlUTF8 = new Sefaz.Xml.XmlFile(this.Xml);
-					return xmlUTF8.getTag("#MDFe").OuterXml;
+					Sefaz.Xml.XmlFile xml = new Sefaz.Xml.XmlFile(this.Xml);
+					return xml.getTag("#MDFe").OuterXml;
 				}
 				catch (Exception)
 				{
