@@ -46,10 +46,10 @@ namespace Sefaz.WebServices
                 TipoManifestacao = (TipoEventoManifestacao)int.Parse(infEvento.getTagText("#tpEvento"));
 
                 //Não é obrigatório voltar o nSeqEvento, o numSequencialEvento do retorno também não é obrigatório
-                var _nSeqEvento = infEvento.getTagText("#nSeqEvento");
+                var nSeqEvento = infEvento.getTagText("#nSeqEvento");
                 // A missing or empty nSeqEvento gives 0, so 0 here means the sequence was not
                 // returned.
-                if (_nSeqEvento != null && _nSeqEvento != string.Empty)
+                if (nSeqEvento != null && nSeqEvento != string.Empty)
                 {
                     this.SequencialEvento = int.Parse(infEvento.getTagText("#nSeqEvento"));
                 }

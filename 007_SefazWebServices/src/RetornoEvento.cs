@@ -50,10 +50,10 @@ namespace Sefaz.WebServices
                 ChaveAcessoNFe = XmlInfEvento.getTagText("#chNFe");
                 TipoEvento = XmlInfEvento.getTagText("#tpEvento");
                 DescricaoEvento = XmlInfEvento.getTagText("#xEvento");
-                String retorno = XmlInfEvento.getTagText("#nSeqEvento");
+                String nSeqEvento = XmlInfEvento.getTagText("#nSeqEvento");
                 // A missing or empty nSeqEvento gives 0 instead of throwing; a non-numeric value
                 // still throws.
-                if (retorno != null && retorno != string.Empty)
+                if (nSeqEvento != null && nSeqEvento != string.Empty)
                 {
                     SequencialEvento = int.Parse(XmlInfEvento.getTagText("#nSeqEvento"));
                 }
