@@ -68,7 +68,7 @@ namespace Sefaz.Extensions
                 {
                     // Lowercase hex, two digits a byte: byte 65 gives "41" and byte 10 gives
                     // "0a". A null value returns an empty string.
-                    encoded += int.Parse(c.ToString()).ToString("x2");
+                    encoded += c.ToString("x2");
                 }
             }
             return encoded;
