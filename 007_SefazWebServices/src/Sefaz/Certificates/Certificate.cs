@@ -61,8 +61,7 @@ namespace Sefaz.Certificates
                 return false;
             }
 
-            string subjectName = x509c.Subject.ToString();
-            new X509Certificate2();
+            string subjectName = x509c.Subject;
 
             X509Store store = new X509Store("MY", StoreLocation.CurrentUser);
             store.Open(OpenFlags.OpenExistingOnly);
